@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Windows.Input;
 
-using ArchestrA.Diagnostics;
+using ElleLix.Diagnostics;
 using LicenseManagerEntity;
 using LicenseManagerModel;
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using ArchestrA.Diagnostics;
+using ElleLix.Diagnostics;
 using LicenseManagerEntity;
 using LicenseManagerModel;
 using LicenseManagerModel.XmlSerializerBase;

@@ -9,7 +9,7 @@ namespace LicenseManagerViewModel
     using System.Linq;
     using System.ServiceProcess;
     using System.Windows;
-    using ArchestrA.Diagnostics;
+    using ElleLix.Diagnostics;
     using LicenseManagerEntity;
     using LicenseManagerModel;
 

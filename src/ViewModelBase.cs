@@ -7,7 +7,7 @@ namespace LicenseManagerViewModel
     using System.Diagnostics.CodeAnalysis;
     using System.Linq;
     using System.Reflection;
-    using ArchestrA.Diagnostics;
+    using ElleLix.Diagnostics;
     using LicenseManagerEntity;
     #endregion
 
