@@ -45,7 +45,7 @@ namespace LicenseManagerViewModel
                     // Machine selected: uninstall every license fetched for it. Only licenses
                     // whose LicenseServerVersion contains the machine's ServiceVersion are kept,
                     // so a machine with no matching version gets the "not available" message.
-                    ObservableCollection<LicenseNode> nonAssiginedLicense = this.FetchLicenseForMachine(this.selectedMachineToInstall, this.selectedMachineToInstall.NodeType);
+                    ObservableCollection<LicenseNode> nonAssiginedLicense = FetchLicenseForMachine(this.selectedMachineToInstall, this.selectedMachineToInstall.NodeType);
                     var licenseObject = new ObservableCollection<LicenseNode>(from a in nonAssiginedLicense where a.LicenseServerVersion.Contains(this.selectedMachineToInstall.ServiceVersion) select a);
                     if (licenseObject != null && licenseObject.Count > 0)
                     {

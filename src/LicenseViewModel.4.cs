@@ -318,7 +318,7 @@ namespace LicenseManagerViewModel
                 machineName = MachineViewModel.SelectedMachine.MachineName;
             }
 
-            Machine machine = MachineViewModel.FetchMachineNodesWithChilds(machineName, nodeType).FirstOrDefault();
+            Machine machine = UsageViewModel.FetchMachineNodesWithChilds(machineName, nodeType).FirstOrDefault();
             if (machine == null)
             {
                 this.installationResultInSingleNode = "Install license failed. Inputs are empty.";
@@ -359,7 +359,7 @@ namespace LicenseManagerViewModel
             LicenseViewModel.SelectedNonAssignedLicense = installLicense;
             // An upgrade install, or a machine with no licenses yet, installs directly. Otherwise
             // the config dialog is raised through fy so the user can choose.
-            if (IsUpgradeLicenseInstalled(installLicense) || !this.IsLicensesInstalled(machine, nodeType))
+            if (IsUpgradeLicenseInstalled(installLicense) || !IsLicensesInstalled(machine, nodeType))
             {
                 // A false value marks a fresh install rather than an append.
                 LicenseViewModel.InstallType = false;
@@ -511,7 +511,7 @@ namespace LicenseManagerViewModel
                 case MachineOrLicenseType.ServerLicense:
                     {
                         // install license on parent server lic file {based on the installed server version}
-                        Machine machine = this.FetchMachineObjectBasedOnServerVersion(installLicenseObject);
+                        Machine machine = FetchMachineObjectBasedOnServerVersion(installLicenseObject);
                         if (machine != null)
                         {
                             MachineViewModel.SelectedAssignToNodeMachine = machine;
@@ -748,7 +748,7 @@ namespace LicenseManagerViewModel
                 if (!IsInstallStartedForSingleNode)
                 {
                     this.FetchTheSelectedValuesForInstall();
-                    result = this.ValidateProductsInformation(this.selectedMachineToInstall);
+                    result = ValidateProductsInformation(this.selectedMachineToInstall);
                 }
 
                 if (string.IsNullOrEmpty(result))

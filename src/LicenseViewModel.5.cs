@@ -10,8 +10,6 @@ using System.Threading;
 using System.Timers;
 using System.Windows;
 using ElleLix.Diagnostics;
-using LicenseManagerControl.Command;
-using LicenseManagerControl.Resource;
 using LicenseManagerEntity;
 using LicenseManagerModel;
 using Application = System.Windows.Application;

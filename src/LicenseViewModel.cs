@@ -167,7 +167,7 @@ namespace LicenseManagerViewModel
             }
 
             // Fetching list of purchase license based on node type
-            var purchaseLicenseNodeNodes = LicenseTreeModel.FetchLicenseNodesBasedOnSelectedNodeType(machineObject.NodeType, machineObject);
+            System.Collections.Generic.IEnumerable<LicenseNode> purchaseLicenseNodeNodes = LicenseTreeModel.FetchLicenseNodesBasedOnSelectedNodeType(machineObject.NodeType, machineObject);
 
             if (purchaseLicenseNodeNodes != null && purchaseLicenseNodeNodes.ToList().Count > 0)
             {

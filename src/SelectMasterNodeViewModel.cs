@@ -13,7 +13,7 @@ namespace LicenseManagerViewModel
     using System.Windows.Input;
     using System.Windows.Threading;
     using ElleLix.Diagnostics;
-    using ElleLix.LicenseManager.LicenseManagerEntity;
+    using LicenseManagerEntity;
     using LicenseManagerModel;
 
     /// <summary>

@@ -1,0 +1,9 @@
+namespace LicenseManagerModel.XmlSerializerBase
+{
+    /// <summary>
+    /// Reads and writes the data files.
+    /// </summary>
+    internal static class DataFile
+    {
+    }
+}
