@@ -83,6 +83,7 @@ namespace LicenseManagerEntity
         public string LicenseNodeType { get; set; }
 
         /// <summary>Gets or sets the machines the license is installed on ("HOST" or "HOST(SERVICE)").</summary>
+        [XmlIgnore]
         public List<string> MachinesList { get; set; }
 
         /// <summary>Gets or sets the machine column of a grid row.</summary>
@@ -154,6 +155,7 @@ namespace LicenseManagerEntity
         }
 
         /// <summary>Gets or sets the user's comment.</summary>
+        [XmlIgnore]
         public string LicenseComment { get; set; }
 
         /// <summary>Gets or sets the licensee company.</summary>

@@ -11,7 +11,7 @@ namespace LicenseManagerModel
     /// <summary>
     /// A session of queries and edits of the stored licenses.
     /// </summary>
-    public class LicenseDataModel : IDisposable
+    public partial class LicenseDataModel : IDisposable
     {
         public IEnumerable<LicenseNode> FetchAllLicenseNodes() { throw new NotImplementedException("Issue 4"); }
         public IEnumerable<LicenseNode> FetchLicenseBySerialNumber(MachineOrLicenseType licenseType, string serialNumber) { throw new NotImplementedException("Issue 4"); }
@@ -22,8 +22,6 @@ namespace LicenseManagerModel
         public string UpdateGroupNameInComponent(ObservableCollection<LicenseNode> licenses, MachineOrLicenseType licenseType, string groupName) { throw new NotImplementedException("Issue 4"); }
         public string UpdateParentGroupName(string groupName, string parentGroupName) { throw new NotImplementedException("Issue 4"); }
         public string UpdateLicenseComment(string componentName, string serialNumber, MachineOrLicenseType licenseType, string comment) { throw new NotImplementedException("Issue 4"); }
-        public string UpdateLicensesByOrder(Machine machine, IEnumerable<LicenseNode> licenses) { throw new NotImplementedException("Issue 6"); }
-        public ObservableCollection<LicenseServerUsage> FetchLicenseServerUsage2(LicenseNode license, string serverName, ref string error) { throw new NotImplementedException("Issue 8"); }
 
         public void Dispose()
         {

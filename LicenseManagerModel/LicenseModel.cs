@@ -11,7 +11,7 @@ namespace LicenseManagerModel
     /// <summary>
     /// A session of license operations: import, delete, assignment and groups.
     /// </summary>
-    public class LicenseModel : IDisposable
+    public partial class LicenseModel : IDisposable
     {
         public event EventHandler<LicenseModelEventArgs> LicenseModelEvent;
         public event EventHandler<LicenseModelEventArgs> StartImportProgressEvent;
@@ -32,13 +32,6 @@ namespace LicenseManagerModel
         public string LicenseFileCheckOnLocalMachine(LicenseNode license) { throw new NotImplementedException("Issue 5"); }
         public IList<LicenseNode> FetchLicense(MachineOrLicenseType licenseType, string serialNumber) { throw new NotImplementedException("Issue 5"); }
         public string VerifyAndDeleteDirectory(string result, LicenseNode license) { throw new NotImplementedException("Issue 5"); }
-        public string UpdateLicenseDataModel(Machine machine, LicenseNode license, bool assign) { throw new NotImplementedException("Issue 6"); }
-        public string UpdateMachineDataModel(Machine machine) { throw new NotImplementedException("Issue 6"); }
-        public string DeleteAndUpdateSelectedLicenseContent(LicenseNode license, Machine machine) { throw new NotImplementedException("Issue 6"); }
-        public string DeleteTheSelectedLicenseRelatedFile(LicenseNode license, Machine machine) { throw new NotImplementedException("Issue 6"); }
-        public string AddLicenseGroup(string groupName, string parentGroupName) { throw new NotImplementedException("Issue 4"); }
-        public string DeleteLicenseGroup(string groupName) { throw new NotImplementedException("Issue 4"); }
-        public string RenameLicenseGroup(string oldName, string newName) { throw new NotImplementedException("Issue 4"); }
 
         public void Dispose()
         {
