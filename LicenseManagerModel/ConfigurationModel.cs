@@ -11,12 +11,10 @@ namespace LicenseManagerModel
     /// <summary>
     /// The configuration of this PC: its mode in the registry, its node configuration and the grid column layout in isolated storage.
     /// </summary>
-    public class ConfigurationModel
+    public partial class ConfigurationModel
     {
         public bool IsColumnConfigurationExist { get { throw new NotImplementedException("Issue 4"); } }
         public IEnumerable<GridColumn> IsolatedStorageGridColumnRead() { throw new NotImplementedException("Issue 4"); }
         public void IsolatedStorageForGridColum(IEnumerable<GridColumn> columns) { throw new NotImplementedException("Issue 4"); }
-        public void CreateModeRegistryEntry(string mode) { throw new NotImplementedException("Issue 9"); }
-        public void CreateNodeConfiguration(string masterNodeName, string groupStatus) { throw new NotImplementedException("Issue 9"); }
     }
 }
