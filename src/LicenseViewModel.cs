@@ -110,7 +110,7 @@ namespace LicenseManagerViewModel
             if (ManageDataModel.AssignedLicenses != null)
             {
                 return new ObservableCollection<LicenseNode>(
-                    ManageDataModel.AssignedLicenses.Where(node => node.MachinesList.All(x => x.ToUpperInvariant().Equals(machineObject.MachineName.ToUpperInvariant()))));
+                    ManageDataModel.AssignedLicenses.Where(node => node.MachinesList.Contains(LicenseManagerUtility.FetchTheMachineName(machineObject))));
             }
             else
             {
@@ -386,8 +386,8 @@ namespace LicenseManagerViewModel
             {
                 case MachineOrLicenseType.Group:
                     // With the configuration type set to "TRUE", all purchased licenses of the
-                    // group are offered, assigned or not; otherwise only unassigned group-type
-                    // licenses of that group.
+                    // group are offered, assigned or not; otherwise only the unassigned licenses
+                    // of that group, of any type.
                     if (ManageDataModel.LicenseConfigurationType.ToUpper(CultureInfo.InvariantCulture).Equals("TRUE"))
                     {
                         purchaseLicense = new ObservableCollection<LicenseNode>(
@@ -397,8 +397,7 @@ namespace LicenseManagerViewModel
                     {
                         purchaseLicense = new ObservableCollection<LicenseNode>(
                             ManageDataModel.NonAssignedLicenses.Where(a =>
-                                                            a.LicenseType.Equals(nodeType)
-                                                            && a.GroupName.ToUpperInvariant().Equals(groupName.ToUpperInvariant())));
+                                                            a.GroupName.ToUpperInvariant().Equals(groupName.ToUpperInvariant())));
                     }
 
                     break;
