@@ -152,7 +152,7 @@ namespace LicenseManagerViewModel
                 string clipboardString = Clipboard.GetText();
                 // A tab-separated field that contains a comma is wrapped in quotes. The opening
                 // quote goes after the tab before the comma, and the closing quote before the tab
-                // after it. Example: the parts "A\tB" and "C\tD" become "A\t\"B" and "C\"\t\"D". A
+                // after it. Example: the parts "A\tB" and "C\tD" become "A\t\"B" and "C\"\tD". A
                 // part with no tab gets no quote.
                 if (clipboardString.Contains(","))
                 {
@@ -187,7 +187,7 @@ namespace LicenseManagerViewModel
                             }
 
                             j = c.LastIndexOf("\t", StringComparison.Ordinal);
-                            if ((j != -1))
+                            if ((j != -1) && (i < splitted.Length - 1))
                             {
                                 c = c.Insert(j + 1, "\"");
                                 splitted[i] = c;
