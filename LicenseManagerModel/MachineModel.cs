@@ -3,8 +3,8 @@ namespace LicenseManagerModel
     #region Using directives.
     using System;
     using System.Collections.Generic;
-    using System.Collections.ObjectModel;
-    using System.Text;
+    using System.IO;
+    using System.Linq;
     using LicenseManagerEntity;
     #endregion
 
@@ -13,12 +13,75 @@ namespace LicenseManagerModel
     /// </summary>
     public class MachineModel : IDisposable
     {
-        public static bool IsContainsInvalidlicense { get; private set; }
-        public string TurnAsMaster() { throw new NotImplementedException("Issue 9"); }
-        public void TurnAsClient() { throw new NotImplementedException("Issue 9"); }
+        #region Properties
 
+        /// <summary>
+        /// Gets a value indicating whether the last switch of this PC found an invalid license
+        /// file (one that holds no license) in its license path.
+        /// </summary>
+        public static bool IsContainsInvalidlicense { get; private set; }
+
+        #endregion
+
+        #region Public Methods
+
+        /// <summary>
+        /// Turns this PC into the master: enters it with its license path, checks its licenses
+        /// and keeps the mode.
+        /// </summary>
+        /// <returns>The message for the user.</returns>
+        public string TurnAsMaster()
+        {
+            return TurnThisMachine(ConfigurationModeType.Master, "License Manager is configured as Master Node.");
+        }
+
+        /// <summary>
+        /// Turns this PC into a client of a master: keeps the mode.
+        /// </summary>
+        public void TurnAsClient()
+        {
+            new ConfigurationModel().CreateModeRegistryEntry(ConfigurationModeType.Client.ToString());
+        }
+
+        /// <summary>
+        /// Releases the model.
+        /// </summary>
         public void Dispose()
         {
         }
+
+        #endregion
+
+        #region Internal Methods
+
+        /// <summary>
+        /// Enters this PC in the machines with its license path, marks it when a license file
+        /// there is invalid, tells whether one of its licenses has expired, and keeps the mode.
+        /// </summary>
+        /// <param name="mode">The mode of this PC.</param>
+        /// <param name="message">The message for the user.</param>
+        /// <returns>The message.</returns>
+        internal static string TurnThisMachine(ConfigurationModeType mode, string message)
+        {
+            using (SingleNodeModel singleNodeModel = new SingleNodeModel())
+            {
+                singleNodeModel.AddMachinesOnSingleNodeConfiguration(Environment.MachineName);
+            }
+
+            List<Machine> machines = ManageDataModel.ReadMachines();
+            Machine thisMachine = machines.First(a => a.NodeType == MachineOrLicenseType.Machine && SingleNodeModel.IsThisMachine(a.MachineName));
+            string path = thisMachine.LicenseFilePath;
+            IEnumerable<string> files = Directory.Exists(path) ? Directory.GetFiles(path) : new[] { path };
+            List<List<LicenseNode>> licenseFiles = files.Where(a => a.ToUpperInvariant().EndsWith(".LIC", StringComparison.Ordinal) && File.Exists(a)).Select(LicenseFile.Read).ToList();
+
+            IsContainsInvalidlicense = licenseFiles.Any(a => a.Count == 0);
+            ImportLicenseModel.IsContainsExpiredlicense = licenseFiles.Any(a => a.Any(license => license.IsExpired));
+            thisMachine.HasInvalidLicense = IsContainsInvalidlicense;
+            ManageDataModel.WriteMachines(machines);
+            new ConfigurationModel().CreateModeRegistryEntry(mode.ToString());
+            return message;
+        }
+
+        #endregion
     }
 }

@@ -1,0 +1,145 @@
+namespace LicenseManager.Tests
+{
+    using System;
+    using System.IO;
+    using System.Linq;
+    using LicenseManagerEntity;
+    using LicenseManagerModel;
+    using LicenseManagerViewModel;
+    using Microsoft.Win32;
+    using Xunit;
+
+    public class ConfigurationTests : IDisposable
+    {
+        private const string Key = @"SOFTWARE\Ixvoto\LicenseManager";
+
+        private static string ModeOf(string machineName)
+        {
+            return new DiscoveryMasterModel().ValidateMachineByRegistryReading(machineName);
+        }
+
+        public void Dispose()
+        {
+            Registry.LocalMachine.DeleteSubKeyTree(Key, false);
+        }
+
+        [Fact]
+        public void ModeAndNodeConfigurationAreReadBackForThisPC()
+        {
+            ConfigurationModeViewModel configuration = new ConfigurationModeViewModel();
+            Registry.LocalMachine.DeleteSubKeyTree(Key, false);
+            Assert.Equal(string.Empty, ModeOf(Environment.MachineName));
+
+            configuration.CreateModeRegistryEntry(ConfigurationModeType.Master.ToString());
+            configuration.CreateNodeConfiguration("MASTER1", "Purchase");
+            Assert.Equal("Master", ModeOf(Environment.MachineName.ToLowerInvariant()));
+            Assert.Equal("MASTER1", Registry.LocalMachine.OpenSubKey(Key).GetValue("MasterNode"));
+
+            WizardModeViewModel.StorePersistenceValue();
+            Assert.Equal(string.Empty, Registry.LocalMachine.OpenSubKey(Key).GetValue("MasterNode"));
+            Assert.Equal("None", Registry.LocalMachine.OpenSubKey(Key).GetValue("GroupStatus"));
+        }
+
+        [Fact]
+        public void SingleNodeSwitchEntersThisPCAndReportsItsLicenses()
+        {
+            using (TestData data = new TestData())
+            {
+                string licensePath = Path.Combine(data.Root, "License");
+                Directory.CreateDirectory(licensePath);
+                data.WriteLicense(Path.Combine("License", "old.lic"), "100-1", "Client", expiry: "1-jan-2000");
+                File.WriteAllText(Path.Combine(licensePath, "broken.lic"), "not a license");
+
+                // The steps of ConfigurationModeViewModel.LoadSingleNodeCommand after the service.
+                string message;
+                using (SingleNodeModel model = new SingleNodeModel())
+                {
+                    model.RemoveInvalidServicesRelatedServerMachines();
+                    message = model.TurnAsSingleNode();
+                }
+
+                Assert.Equal("License Manager is configured as Single Node.", message);
+                Assert.True(File.Exists(Path.Combine(data.Root, "Data", "Machines.xml")));
+                Machine thisPC = ManageDataModel.MachinesCollection.Single();
+                Assert.Equal(Environment.MachineName, thisPC.MachineName);
+                Assert.Equal(licensePath, thisPC.LicenseFilePath);
+                Assert.True(thisPC.HasInvalidLicense && !thisPC.RemoteMachine);
+                Assert.True(MachineModel.IsContainsInvalidlicense && ImportLicenseModel.IsContainsExpiredlicense);
+                Assert.Equal("None", ModeOf(Environment.MachineName));
+                Assert.True(SingleNodeModel.CanTurnAsSingleNode());
+
+                // A second machine is added by name, once; then this PC can't turn single node.
+                using (SingleNodeModel model = new SingleNodeModel())
+                {
+                    model.AddMachinesOnSingleNodeConfiguration("HOST2");
+                    model.AddMachinesOnSingleNodeConfiguration("host2");
+                }
+
+                Machine host2 = ManageDataModel.MachinesCollection.Single(a => a.MachineName == "HOST2");
+                Assert.True(host2.RemoteMachine && host2.LicenseFilePath.StartsWith(@"\\HOST2\", StringComparison.Ordinal));
+                Assert.Equal(2, ManageDataModel.MachinesCollection.Count);
+                Assert.False(SingleNodeModel.CanTurnAsSingleNode());
+            }
+        }
+
+        [Fact]
+        public void MasterAndClientSwitchesKeepTheModeAndClearOldFindings()
+        {
+            using (TestData data = new TestData())
+            {
+                string broken = Path.Combine(data.Root, "License", "broken.lic");
+                Directory.CreateDirectory(Path.GetDirectoryName(broken));
+                File.WriteAllText(broken, "not a license");
+                using (SingleNodeModel model = new SingleNodeModel())
+                {
+                    model.TurnAsSingleNode();
+                }
+
+                File.Delete(broken);
+                data.WriteLicense(Path.Combine("License", "ok.lic"), "200-1", "Client");
+
+                string message;
+                using (MachineModel model = new MachineModel())
+                {
+                    message = model.TurnAsMaster();
+                }
+
+                Assert.Equal("License Manager is configured as Master Node.", message);
+                Assert.False(MachineModel.IsContainsInvalidlicense || ImportLicenseModel.IsContainsExpiredlicense);
+                Assert.False(ManageDataModel.MachinesCollection.Single().HasInvalidLicense);
+                Assert.Equal("Master", ModeOf(Environment.MachineName));
+
+                using (MachineModel model = new MachineModel())
+                {
+                    model.TurnAsClient();
+                }
+
+                Assert.Equal("Client", ModeOf(Environment.MachineName));
+            }
+        }
+
+        [Fact]
+        public void WizardPreferencesAreKeptAndAdvancedModeClosesTheWizard()
+        {
+            WizardModeViewModel wizard = new WizardModeViewModel();
+            try
+            {
+                wizard.IsChecked = true;
+                wizard.WizardModeType = "Multiple";
+                wizard.ItemChangedCommand.Execute(null);
+                WizardModeViewModel again = new WizardModeViewModel();
+                Assert.True(again.IsChecked && again.WizardViewType);
+                Assert.Equal("Multiple", again.WizardModeType);
+
+                object sender = null;
+                again.SingleNodeWizardModeEventHandler += (s, e) => sender = s;
+                again.AdvancedModeCommand.Execute(null);
+                Assert.Equal("Close", sender);
+            }
+            finally
+            {
+                wizard.StorageFile.DeleteFile("LicenseManagerConfiguration.xml");
+            }
+        }
+    }
+}
