@@ -376,10 +376,10 @@ namespace LicenseManagerViewModel
                         // Get the configured Mode value from registry.
                         this.regEntry = model.ValidateMachineByRegistryReading(masterNode);
 
-                        // Only a registry value equal to the Client mode name goes on to the
+                        // Only a registry value equal to the Master mode name goes on to the
                         // service and port checks; every other value, including empty, goes to
                         // RaiseEventHandler.
-                        if (this.regEntry.Equals(ConfigurationModeType.Client.ToString()))
+                        if (this.regEntry.Equals(ConfigurationModeType.Master.ToString()))
                         {
                             // The service must be running before the port is tested; each failed
                             // check raises its message and returns without switching this machine
