@@ -613,8 +613,8 @@ namespace LicenseManagerViewModel
             if (tempCollection != null && item != null)
             {
                 // Unlike the batch lookup, this compares the exact text before the first '-'.
-                // Server items match rows typed "SERVER", and other items match on their enum
-                // name, compared case-insensitively.
+                // Server items match rows typed "SERVER", and other items match on their node type
+                // text, compared case-insensitively.
                 if (item.LicenseType.Equals(MachineOrLicenseType.Server))
                 {
                     return new ObservableCollection<ManageUpgrades>(
@@ -624,7 +624,7 @@ namespace LicenseManagerViewModel
                 else
                 {
                     return new ObservableCollection<ManageUpgrades>(
-                        tempCollection.Where(a => a.LicenseType.ToUpper(CultureInfo.InvariantCulture).Equals(item.LicenseType.ToString().ToUpper(CultureInfo.InvariantCulture))
+                        tempCollection.Where(a => a.LicenseType.ToUpper(CultureInfo.InvariantCulture).Equals(item.LicenseNodeType.ToUpper(CultureInfo.InvariantCulture))
                             && a.SerialNumber.Split('-')[0].Equals(item.SerialNumber.Split('-')[0])));
                 }               
             }
