@@ -64,11 +64,11 @@ namespace LicenseManagerEntity
     }
 
     /// <summary>
-    /// One option line of a license server's options file.
+    /// One option line of a license server's options file: INCLUDE FeatureName EntityType LicenseOptionName.
     /// </summary>
     public class LicenseServerConfigurationNode
     {
-        /// <summary>Gets or sets the option keyword, e.g. INCLUDE or RESERVE.</summary>
+        /// <summary>Gets or sets the user or host name the feature is given to; unique in the options.</summary>
         public string LicenseOptionName { get; set; }
 
         /// <summary>Gets or sets the feature the option applies to.</summary>
@@ -76,9 +76,6 @@ namespace LicenseManagerEntity
 
         /// <summary>Gets or sets the entity type, e.g. USER or HOST.</summary>
         public string EntityType { get; set; }
-
-        /// <summary>Gets or sets the entity name.</summary>
-        public string EntityName { get; set; }
     }
 
     /// <summary>
