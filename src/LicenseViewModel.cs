@@ -110,7 +110,7 @@ namespace LicenseManagerViewModel
             if (ManageDataModel.AssignedLicenses != null)
             {
                 return new ObservableCollection<LicenseNode>(
-                    ManageDataModel.AssignedLicenses.Where(node => node.MachinesList.All(x => x.ToUpperInvariant().Equals(machineObject.MachineName.ToUpperInvariant()))));
+                    ManageDataModel.AssignedLicenses.Where(node => node.MachinesList.Contains(LicenseManagerUtility.FetchTheMachineName(machineObject))));
             }
             else
             {
