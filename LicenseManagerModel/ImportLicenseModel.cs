@@ -13,6 +13,10 @@ namespace LicenseManagerModel
     /// </summary>
     public static class ImportLicenseModel
     {
+        /// <summary>
+        /// Gets a value indicating whether the last import read an expired license; the import
+        /// (LicenseModel.CreateNonAssignedLicenseNodes) sets it.
+        /// </summary>
         public static bool IsContainsExpiredlicense { get; internal set; }
     }
 }
