@@ -13,7 +13,7 @@ namespace LicenseManagerModel
     /// </summary>
     public partial class LicenseDataModel : IDisposable
     {
-        public IEnumerable<LicenseNode> FetchAllLicenseNodes() { throw new NotImplementedException("Issue 4"); }
+        public IEnumerable<LicenseNode> FetchAllLicenseNodes() { return ManageDataModel.ReadLicenses(); }
         public IEnumerable<LicenseNode> FetchLicenseBySerialNumber(MachineOrLicenseType licenseType, string serialNumber) { throw new NotImplementedException("Issue 4"); }
         public LicenseNode FetchLicense(MachineOrLicenseType licenseType, string serialNumber) { throw new NotImplementedException("Issue 4"); }
         public LicenseNode FetchLicenseByLicensePath(string licensePath) { throw new NotImplementedException("Issue 4"); }

@@ -168,10 +168,8 @@ namespace LicenseManagerViewModel
             IEnumerable<LicenseNode> filteredCollection = null;
             using (var dataModel = new LicenseDataModel())
             {
-                // The license type is taken from the static SelectedLicense, not from
-                // licenseObject, so SelectedLicense must already be set before this runs. Only
-                // active License nodes on the same server count.
-                filteredCollection = dataModel.FetchAllLicenseNodes().Where(a => a.IsActive && a.ComponentName == licenseObject.ComponentName && a.NodeType == MachineOrLicenseType.License && a.LicenseType == SelectedLicense.LicenseType && string.Compare(a.ServerName, licenseObject.ServerName, StringComparison.OrdinalIgnoreCase) == 0);
+                // Only active License nodes of the same type on the same server count.
+                filteredCollection = dataModel.FetchAllLicenseNodes().Where(a => a.IsActive && a.ComponentName == licenseObject.ComponentName && a.NodeType == MachineOrLicenseType.License && a.LicenseType == licenseObject.LicenseType && string.Compare(a.ServerName, licenseObject.ServerName, StringComparison.OrdinalIgnoreCase) == 0);
             }
 
             // Like above, the query is lazy and runs here, after the data model is disposed. If
