@@ -90,8 +90,8 @@ namespace LicenseManagerModel
         }
 
         /// <summary>
-        /// Gives the folder where the installed licenses of a machine live: the license path
-        /// itself, or the folder of a single .lic file.
+        /// Gives the folder that holds a machine's license path (its single .lic file or its
+        /// license folder), as this PC sees it; the caller joins the path's own name to it.
         /// </summary>
         /// <param name="machineName">The machine name.</param>
         /// <param name="licenseFilePath">The license path of the machine.</param>
@@ -103,12 +103,7 @@ namespace LicenseManagerModel
                 return string.Empty;
             }
 
-            if (licenseFilePath.ToUpperInvariant().EndsWith(".LIC", StringComparison.Ordinal))
-            {
-                return Path.GetDirectoryName(licenseFilePath);
-            }
-
-            return licenseFilePath;
+            return Path.GetDirectoryName(licenseFilePath);
         }
 
         /// <summary>

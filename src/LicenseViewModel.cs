@@ -110,7 +110,7 @@ namespace LicenseManagerViewModel
             if (ManageDataModel.AssignedLicenses != null)
             {
                 return new ObservableCollection<LicenseNode>(
-                    ManageDataModel.AssignedLicenses.Where(node => node.MachinesList.All(x => x.ToUpperInvariant().Equals(machineObject.MachineName.ToUpperInvariant()))));
+                    ManageDataModel.AssignedLicenses.Where(node => node.MachinesList.Any(x => x.ToUpperInvariant().Equals(machineObject.MachineName.ToUpperInvariant()))));
             }
             else
             {
@@ -512,7 +512,7 @@ namespace LicenseManagerViewModel
                 {
                     purchaseLicences1 =
                         new ObservableCollection<LicenseNode>(
-                            ManageDataModel.PurchaseLicenses.Where(a => a.LicenseType.Equals(nodeType) && a.ServiceVersion.Contains(serviceVersion)));
+                            ManageDataModel.PurchaseLicenses.Where(a => a.LicenseType.Equals(nodeType) && a.GroupName.ToUpperInvariant().Equals(groupName.ToUpperInvariant()) && a.LicenseServerVersion.Contains(serviceVersion)));
                 }
                 else
                 {
@@ -526,7 +526,7 @@ namespace LicenseManagerViewModel
                 {
                     purchaseLicences1 =
                         new ObservableCollection<LicenseNode>(
-                            ManageDataModel.NonAssignedLicenses.Where(a => a.LicenseType.Equals(nodeType) && a.ServiceVersion.Contains(serviceVersion)));
+                            ManageDataModel.NonAssignedLicenses.Where(a => a.LicenseType.Equals(nodeType) && a.GroupName.ToUpperInvariant().Equals(groupName.ToUpperInvariant()) && a.LicenseServerVersion.Contains(serviceVersion)));
                 }
                 else
                 {
@@ -545,11 +545,11 @@ namespace LicenseManagerViewModel
                             a => a.LicenseType.Equals(nodeType)
                             && a.ComponentName.ToUpperInvariant().Contains(LicenseMessages.ANY.ToUpperInvariant())
                             && a.GroupName.ToUpperInvariant().Equals(groupName.ToUpperInvariant())
-                            && a.ServiceVersion.Contains(serviceVersion)));
+                            && a.LicenseServerVersion.Contains(serviceVersion)));
 
                 if (purchaseLicences2 != null && purchaseLicences2.ToList().Count > 0)
                 {
-                    foreach (var item in purchaseLicences2)
+                    foreach (var item in purchaseLicences2.Except(purchaseLicences1).ToList())
                     {
                         purchaseLicences1.Add(item);
                     }
