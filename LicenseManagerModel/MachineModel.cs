@@ -55,7 +55,7 @@ namespace LicenseManagerModel
         #region Internal Methods
 
         /// <summary>
-        /// Enters this PC in the machines with its license path, marks it when a license file
+        /// Enters this PC in the machines with its license path and installed products, marks it when a license file
         /// there is invalid, tells whether one of its licenses has expired, and keeps the mode.
         /// </summary>
         /// <param name="mode">The mode of this PC.</param>
@@ -77,6 +77,7 @@ namespace LicenseManagerModel
             IsContainsInvalidlicense = licenseFiles.Any(a => a.Count == 0);
             ImportLicenseModel.IsContainsExpiredlicense = licenseFiles.Any(a => a.Any(license => license.IsExpired));
             thisMachine.HasInvalidLicense = IsContainsInvalidlicense;
+            thisMachine.ProductsList = SingleNodeModel.FetchInstalledProducts();
             ManageDataModel.WriteMachines(machines);
             new ConfigurationModel().CreateModeRegistryEntry(mode.ToString());
             return message;

@@ -10,6 +10,7 @@ namespace LicenseManagerModel
     using System.Security.Principal;
     using System.ServiceProcess;
     using LicenseManagerEntity;
+    using Microsoft.Win32;
     #endregion
 
     /// <summary>
@@ -99,7 +100,7 @@ namespace LicenseManagerModel
                 Directory.CreateDirectory(licenseFilePath);
             }
 
-            machines.Add(new Machine { MachineName = machineName, NodeType = MachineOrLicenseType.Machine, LicenseFilePath = licenseFilePath, RemoteMachine = remoteMachine });
+            machines.Add(new Machine { MachineName = machineName, NodeType = MachineOrLicenseType.Machine, LicenseFilePath = licenseFilePath, RemoteMachine = remoteMachine, ProductsList = remoteMachine ? null : FetchInstalledProducts() });
             ManageDataModel.WriteMachines(machines);
         }
 
@@ -137,6 +138,20 @@ namespace LicenseManagerModel
         #endregion
 
         #region Internal Methods
+
+        /// <summary>
+        /// Reads the supported products installed on this PC: every key under the maker's key
+        /// HKEY_LOCAL_MACHINE\SOFTWARE\Ixvoto other than the License Manager's own.
+        /// </summary>
+        /// <returns>The products.</returns>
+        internal static List<Product> FetchInstalledProducts()
+        {
+            using (RegistryKey makerKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Ixvoto"))
+            {
+                return makerKey == null ? new List<Product>() : makerKey.GetSubKeyNames()
+                    .Where(a => !string.Equals(a, "LicenseManager", StringComparison.OrdinalIgnoreCase)).Select(a => new Product { ProductName = a }).ToList();
+            }
+        }
 
         /// <summary>
         /// Tells whether a machine name is this PC.
