@@ -21,6 +21,7 @@ namespace LicenseManager.Tests
         public void Dispose()
         {
             Registry.LocalMachine.DeleteSubKeyTree(Key, false);
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Ixvoto\Runtime", false);
         }
 
         [Fact]
@@ -49,6 +50,7 @@ namespace LicenseManager.Tests
                 Directory.CreateDirectory(licensePath);
                 data.WriteLicense(Path.Combine("License", "old.lic"), "100-1", "Client", expiry: "1-jan-2000");
                 File.WriteAllText(Path.Combine(licensePath, "broken.lic"), "not a license");
+                Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Ixvoto\Runtime").Close();
 
                 // The steps of ConfigurationModeViewModel.LoadSingleNodeCommand after the service.
                 string message;
@@ -64,6 +66,7 @@ namespace LicenseManager.Tests
                 Assert.Equal(Environment.MachineName, thisPC.MachineName);
                 Assert.Equal(licensePath, thisPC.LicenseFilePath);
                 Assert.True(thisPC.HasInvalidLicense && !thisPC.RemoteMachine);
+                Assert.Equal("RUNTIME", thisPC.ProductsList.Single().ProductName.ToUpperInvariant());
                 Assert.True(MachineModel.IsContainsInvalidlicense && ImportLicenseModel.IsContainsExpiredlicense);
                 Assert.Equal("None", ModeOf(Environment.MachineName));
                 Assert.True(SingleNodeModel.CanTurnAsSingleNode());
