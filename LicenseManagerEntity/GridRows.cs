@@ -9,26 +9,37 @@ namespace LicenseManagerEntity
     /// </summary>
     public class LicenseUsageInfo
     {
+        /// <summary>Gets or sets the status text.</summary>
         public string StatusType { get; set; }
 
+        /// <summary>Gets or sets the feature name.</summary>
         public string FeatureName { get; set; }
 
+        /// <summary>Gets or sets the license type.</summary>
         public MachineOrLicenseType LicenseType { get; set; }
 
+        /// <summary>Gets or sets the remaining count.</summary>
         public string RemainingLicense { get; set; }
 
+        /// <summary>Gets or sets the date the license was used last.</summary>
         public string LastLicenseUsed { get; set; }
 
+        /// <summary>Gets or sets the expiry date.</summary>
         public string ExpiryDate { get; set; }
 
+        /// <summary>Gets or sets the spare text.</summary>
         public string LicenseSpare { get; set; }
 
+        /// <summary>Gets or sets the count in use.</summary>
         public string InUseCount { get; set; }
 
+        /// <summary>Gets or sets "Yes" or "No".</summary>
         public string Licensed { get; set; }
 
+        /// <summary>Gets or sets the minimum count.</summary>
         public string MinCount { get; set; }
 
+        /// <summary>Gets or sets the maximum count.</summary>
         public string MaxCount { get; set; }
     }
 
@@ -46,17 +57,22 @@ namespace LicenseManagerEntity
     /// </summary>
     public class ManageUpgrades
     {
+        /// <summary>Gets or sets the component name.</summary>
         public string ComponentName { get; set; }
 
+        /// <summary>Gets or sets the serial number.</summary>
         public string SerialNumber { get; set; }
 
+        /// <summary>Gets or sets the part number.</summary>
         public string PartNumber { get; set; }
 
         /// <summary>Gets or sets the license's node kind as text ("Local" or "Server").</summary>
         public string LicenseType { get; set; }
 
+        /// <summary>Gets or sets the machine of an installed license.</summary>
         public string MachineName { get; set; }
 
+        /// <summary>Gets or sets the icon path.</summary>
         public string ImagePath { get; set; }
 
         /// <summary>Gets or sets the levels of the batch offered in the row's combo box.</summary>
@@ -83,10 +99,13 @@ namespace LicenseManagerEntity
     /// </summary>
     public class SimsciLicenseProductNode
     {
+        /// <summary>Gets or sets the user or host name.</summary>
         public string EntityName { get; set; }
 
+        /// <summary>Gets or sets the product code.</summary>
         public string ProductCode { get; set; }
 
+        /// <summary>Gets or sets the member type, e.g. USER or HOST.</summary>
         public string MemberType { get; set; }
     }
 }
