@@ -99,9 +99,6 @@ namespace LicenseManagerEntity
         /// <summary>Gets or sets the license server version, e.g. "v11.1"; empty for other licenses.</summary>
         public string LicenseServerVersion { get; set; } = string.Empty;
 
-        /// <summary>Gets or sets the service version the license supports.</summary>
-        public string ServiceVersion { get; set; } = string.Empty;
-
         /// <summary>Gets or sets the license group.</summary>
         public string GroupName { get; set; }
 
