@@ -10,30 +10,6 @@ namespace LicenseManager.Tests
     using LicenseManagerViewModel;
     using Xunit;
 
-    /// <summary>
-    /// Runs a test once the store's queries (issue 4: LicenseDataModel, MachineDataModel) are in;
-    /// until then it is skipped.
-    /// </summary>
-    public sealed class WithQueriesFactAttribute : FactAttribute
-    {
-        public WithQueriesFactAttribute()
-        {
-            try
-            {
-                new MachineDataModel().FetchLicenseConfigurationType();
-                new LicenseDataModel().FetchAllLicenseNodes();
-            }
-            catch (NotImplementedException)
-            {
-                this.Skip = "Needs the queries of issue 4.";
-            }
-            catch (Exception)
-            {
-                // The queries are in; they only lack a data root here.
-            }
-        }
-    }
-
     public class UpgradeTests
     {
         [Fact]
@@ -123,7 +99,7 @@ namespace LicenseManager.Tests
             }
         }
 
-        [WithQueriesFact]
+        [Fact]
         public void NewUserUpgradesToTheNextLevelThenBatchUpgradesToTheLast()
         {
             using (var data = new TestData())
@@ -151,7 +127,7 @@ namespace LicenseManager.Tests
             }
         }
 
-        [WithQueriesFact]
+        [Fact]
         public void ImportedHigherLevelIsInstalledAsAnUpgrade()
         {
             using (var data = new TestData())
@@ -180,7 +156,7 @@ namespace LicenseManager.Tests
             }
         }
 
-        [WithQueriesFact]
+        [Fact]
         public void WizardUpgradesAHigherLevelAndSkipsALowerOne()
         {
             using (var data = new TestData())
