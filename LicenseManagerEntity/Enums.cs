@@ -104,29 +104,76 @@ namespace LicenseManagerEntity
     /// </summary>
     public enum TreeViewItemNodeType
     {
+        /// <summary>Usage tree: the root of all nodes.</summary>
         AllItems,
+
+        /// <summary>Usage tree: the license servers.</summary>
         Server,
+
+        /// <summary>Usage tree: the plain machines.</summary>
         Client,
+
+        /// <summary>A machine.</summary>
         Node,
+
+        /// <summary>A component under a machine.</summary>
         Component,
+
+        /// <summary>A serial number under a component or machine.</summary>
         SerialNumber,
+
+        /// <summary>Usage tree: a product.</summary>
         Product,
+
+        /// <summary>Usage tree: a version.</summary>
         Version,
+
+        /// <summary>Usage tree: the features of a license.</summary>
         Features,
+
+        /// <summary>Usage tree: the features of a license, which keep the usage panel open.</summary>
         UsageFeatures = Features,
+
+        /// <summary>Unassigned licenses: a group.</summary>
         NonAssignedGroup,
+
+        /// <summary>Unassigned licenses: a component.</summary>
         NonAssignedFeature,
+
+        /// <summary>Unassigned licenses: a serial number.</summary>
         NonAssignedSerial,
+
+        /// <summary>Purchase tree: the unassigned licenses.</summary>
         NonAssignedAll,
+
+        /// <summary>Purchase tree: all licenses.</summary>
         ProductAll,
+
+        /// <summary>Purchase tree: the assigned licenses.</summary>
         AssignedAll,
+
+        /// <summary>Assigned licenses: a group.</summary>
         AssignedGroup,
+
+        /// <summary>Assigned licenses: a component.</summary>
         AssignedFeature,
+
+        /// <summary>Assigned licenses: a serial number.</summary>
         AssignedSerial,
+
+        /// <summary>Assigned licenses: a machine that holds the serial number.</summary>
         SpecificLicense,
+
+        /// <summary>A purchase file.</summary>
         PurchaseFile,
+
+        /// <summary>An unassigned purchase file.</summary>
         UnAssignedPurchasedFile,
+
+        /// <summary>The path above the unassigned files.</summary>
         UnAssignedFilesPath,
+
+        /// <summary>The path above the unassigned purchase files.</summary>
         UnAssignedPurchasedFilePath
     }
 

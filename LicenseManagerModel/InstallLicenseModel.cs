@@ -273,6 +273,11 @@ namespace LicenseManagerModel
                 return "License file is not exist.";
             }
 
+            if (LicenseFile.IsExpired(license.ExpiryDate))
+            {
+                return "Install License Failed. The license is expired.";
+            }
+
             if (IsSingleLicenseFile(machine))
             {
                 List<LicenseNode> licenses = installType.Equals(LicenseInstallType.OverWrite) || !File.Exists(machine.LicenseFilePath) ? new List<LicenseNode>() : LicenseFile.Read(machine.LicenseFilePath);
@@ -282,7 +287,7 @@ namespace LicenseManagerModel
             }
             else
             {
-                File.Copy(licenseFilePath, Path.Combine(machine.LicenseFilePath, Path.GetFileName(license.LicenseFilePathInInventory)), true);
+                File.Copy(licenseFilePath, Path.Combine(machine.LicenseFilePath, Path.GetFileName(licenseFilePath)), true);
             }
 
             LicenseManagerLogger2.LogInfo(license.ComponentName + "-" + license.SerialNumber + " license file written on " + machine.MachineName + " (" + installType.ToString() + ").");

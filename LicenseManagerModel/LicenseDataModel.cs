@@ -79,17 +79,20 @@ namespace LicenseManagerModel
         }
 
         /// <summary>
-        /// Fetches the licenses installed on a machine. For a license server the machine name
-        /// stands for each of its services ("HOST(SERVICE)").
+        /// Fetches the licenses installed on a machine, named by its key ("HOST" or
+        /// "HOST(SERVICE)"); for a license server the bare machine name stands for each of its
+        /// services. Names are compared ignoring case.
         /// </summary>
-        /// <param name="machineName">The machine name.</param>
+        /// <param name="machineName">The machine name or key.</param>
         /// <param name="nodeType">The node type of the machine.</param>
         /// <returns>The licenses; empty when none is installed.</returns>
         public ObservableCollection<LicenseNode> FetchLicenseByMachineName(string machineName, MachineOrLicenseType nodeType)
         {
-            string machineKey = (machineName ?? string.Empty).ToUpperInvariant();
+            string machineKey = machineName ?? string.Empty;
             return new ObservableCollection<LicenseNode>(ManageDataModel.ReadLicenses().Where(
-                a => a.MachinesList.Any(entry => nodeType == MachineOrLicenseType.Server ? entry.StartsWith(machineKey + "(", StringComparison.Ordinal) : entry == machineKey)));
+                a => a.MachinesList.Any(entry => nodeType == MachineOrLicenseType.Server
+                    ? entry.Contains("(") && (string.Equals(entry, machineKey, StringComparison.OrdinalIgnoreCase) || entry.StartsWith(machineKey + "(", StringComparison.OrdinalIgnoreCase))
+                    : string.Equals(entry, machineKey, StringComparison.OrdinalIgnoreCase))));
         }
 
         /// <summary>

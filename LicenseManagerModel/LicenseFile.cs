@@ -137,7 +137,7 @@ namespace LicenseManagerModel
             }
 
             int upgradeIndex;
-            string index = headers.ContainsKey("UpgradeIndex") ? Header(headers, "UpgradeIndex") : serialNumber.Substring(serialNumber.IndexOf('-') + 1);
+            string index = headers.ContainsKey("UpgradeIndex") ? Header(headers, "UpgradeIndex") : serialNumber.Contains("-") ? serialNumber.Substring(serialNumber.IndexOf('-') + 1) : "0";
             int.TryParse(index, NumberStyles.Integer, CultureInfo.InvariantCulture, out upgradeIndex);
 
             LicenseNode license = new LicenseNode

@@ -72,7 +72,7 @@ namespace LicenseManagerModel
         /// "HOST(SERVICE)" for a server node.
         /// </summary>
         /// <param name="machine">The machine.</param>
-        /// <returns>The key, upper-cased; empty for no machine.</returns>
+        /// <returns>The key; empty for no machine.</returns>
         public static string FetchTheMachineName(Machine machine)
         {
             if (machine == null || string.IsNullOrEmpty(machine.MachineName))
@@ -86,7 +86,7 @@ namespace LicenseManagerModel
                 name = name + "(" + machine.ServiceName + ")";
             }
 
-            return name.ToUpperInvariant();
+            return name;
         }
 
         /// <summary>

@@ -158,7 +158,7 @@ namespace LicenseManagerModel
                         ImportLicenseModel.IsContainsExpiredlicense = true;
                         if (!this.IsWizardMode)
                         {
-                            this.ShowMessage(string.Format(CultureInfo.CurrentCulture, "{0} license '{1}' with serial number - {2} {3} ", license.LicenseType, license.ComponentName, license.SerialNumber, "is expired."));
+                            this.ShowMessage(string.Format(CultureInfo.CurrentCulture, "{0} license '{1}' with serial number - {2} {3} ", license.LicenseNodeType, license.ComponentName, license.SerialNumber, "is expired."));
                         }
                     }
 
@@ -295,7 +295,8 @@ namespace LicenseManagerModel
         /// <summary>
         /// Keeps one active level in each upgrade batch (license type and serial number before
         /// '-') that the import adds to: the new levels of a batch that has an active level stay
-        /// inactive (they are upgrades of it); in a new batch the lowest level is the active one.
+        /// inactive (they are upgrades of it); in a new batch the highest level that has not
+        /// expired is the active one, the one an install takes.
         /// </summary>
         /// <param name="addedLicenses">The licenses the import adds.</param>
         /// <param name="allLicenses">Every license of the inventory, the added ones included.</param>
@@ -304,10 +305,10 @@ namespace LicenseManagerModel
             foreach (IGrouping<string, LicenseNode> batch in addedLicenses.GroupBy(BatchKey))
             {
                 bool hasActiveLevel = allLicenses.Except(addedLicenses).Any(a => a.IsActive && BatchKey(a) == batch.Key);
-                LicenseNode lowestLevel = batch.OrderBy(a => a.UpgradeIndex).First();
+                LicenseNode activeLevel = batch.OrderBy(a => a.IsExpired).ThenByDescending(a => a.UpgradeIndex).First();
                 foreach (LicenseNode license in batch)
                 {
-                    license.IsActive = !hasActiveLevel && license == lowestLevel;
+                    license.IsActive = !hasActiveLevel && license == activeLevel;
                 }
             }
         }

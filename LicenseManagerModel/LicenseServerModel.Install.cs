@@ -1,6 +1,7 @@
 namespace LicenseManagerModel
 {
     #region Using directives.
+    using System;
     using System.Collections.Generic;
     using System.Linq;
     using System.Xml.Linq;
@@ -92,7 +93,7 @@ namespace LicenseManagerModel
             foreach (KeyValuePair<string, string> configurationFile in ConfigurationFiles)
             {
                 XDocument document = DataFile.Load(configurationFile.Key, configurationFile.Value);
-                List<XElement> entries = document.Root.Elements("Server").Where(a => machineKeys.Contains((string)a.Attribute("Name"))).ToList();
+                List<XElement> entries = document.Root.Elements("Server").Where(a => machineKeys.Contains((string)a.Attribute("Name"), StringComparer.OrdinalIgnoreCase)).ToList();
                 if (entries.Count == 0)
                 {
                     continue;

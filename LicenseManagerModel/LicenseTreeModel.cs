@@ -39,7 +39,7 @@ namespace LicenseManagerModel
             bool allowMultiple = ManageDataModel.LicenseConfigurationType.ToUpper(CultureInfo.InvariantCulture).Equals("TRUE");
             string serviceVersion = machine.ServiceVersion.ToUpper(CultureInfo.InvariantCulture);
             return new ObservableCollection<LicenseNode>(ManageDataModel.PurchaseLicenses.Where(
-                a => a.IsActive && a.LicenseType.Equals(nodeType)
+                a => a.IsActive && (a.LicenseType.Equals(nodeType) || (nodeType == MachineOrLicenseType.Server && a.LicenseType == MachineOrLicenseType.NamedUserLicense))
                 && (nodeType != MachineOrLicenseType.Server || a.LicenseServerVersion.ToUpper(CultureInfo.InvariantCulture).Contains(serviceVersion))
                 && (allowMultiple || !IsAssigned(a) || (nodeType == MachineOrLicenseType.Server && a.ComponentName.ToUpper(CultureInfo.InvariantCulture).Contains(LicenseMessages.ANY)))));
         }

@@ -34,7 +34,8 @@ namespace LicenseManagerModel
         /// <returns>The machine, or null when the machine is not managed as that type.</returns>
         public Machine FetchMachineByMachineName(string machineName, MachineOrLicenseType nodeType)
         {
-            return ManageDataModel.ReadMachines().FirstOrDefault(a => a.NodeType == nodeType && string.Equals(a.MachineName, machineName, StringComparison.OrdinalIgnoreCase));
+            return ManageDataModel.ReadMachines().FirstOrDefault(a => a.NodeType == nodeType
+                && (string.Equals(a.MachineName, machineName, StringComparison.OrdinalIgnoreCase) || string.Equals(LicenseManagerUtility.FetchTheMachineName(a), machineName, StringComparison.OrdinalIgnoreCase)));
         }
 
         /// <summary>

@@ -53,7 +53,7 @@ namespace LicenseManagerModel
         public IList<TreeViewItem> FetchAssignToNodeMachineTreeViewData(LicenseNode selectedNode)
         {
             IEnumerable<Machine> machines = ((IEnumerable<Machine>)ManageDataModel.MachinesCollection ?? Enumerable.Empty<Machine>()).Where(
-                a => a.NodeType.Equals(selectedNode.LicenseType)
+                a => a.NodeType.Equals(selectedNode.LicenseType == MachineOrLicenseType.NamedUserLicense ? MachineOrLicenseType.Server : selectedNode.LicenseType)
                 && (a.NodeType != MachineOrLicenseType.Server || selectedNode.LicenseServerVersion.ToUpper(CultureInfo.InvariantCulture).Contains(a.ServiceVersion.ToUpper(CultureInfo.InvariantCulture))));
             return BuildMachineHierarchy(machines, machine => MachineItem(machine, LicenseManagerUtility.FetchTheMachineName(machine), FetchInstalledLicenses(machine).Count));
         }

@@ -55,6 +55,11 @@ namespace LicenseManagerModel
                 return notInstalled;
             }
 
+            if (newLicense.IsExpired)
+            {
+                return "Upgrade license failed. " + newLicense.ComponentName + "-" + newLicense.SerialNumber + " is expired.";
+            }
+
             try
             {
                 if (!ReplaceInLicenseFile(machine.LicenseFilePath, oldLicense, newLicense))

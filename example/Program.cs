@@ -2,6 +2,7 @@ namespace LicenseManagerExample
 {
     #region Using directives.
     using System;
+    using System.Collections.Generic;
     using System.IO;
     using System.Linq;
     using System.Runtime.Serialization;
@@ -51,7 +52,8 @@ namespace LicenseManagerExample
             LicenseViewModel purchase = (LicenseViewModel)FormatterServices.GetUninitializedObject(typeof(LicenseViewModel));
             purchase.fu += (sender, e) => Console.WriteLine(string.IsNullOrEmpty((string)sender) ? "Done." : (string)sender);
             purchase.fx += (sender, e) => Console.WriteLine(sender);
-            purchase.gc += (sender, e) => Console.WriteLine("Imported " + e.ComponentName + " " + e.SerialNumber);
+            List<string> imported = new List<string>();
+            purchase.gc += (sender, e) => { Console.WriteLine("Imported " + e.ComponentName + " " + e.SerialNumber); imported.Add(e.SerialNumber); };
             purchase.gd += (sender, e) => { };
             purchase.ge += (sender, e) => { };
             purchase.gf += (sender, e) => { };
@@ -61,14 +63,18 @@ namespace LicenseManagerExample
             // Install it on this machine, as the purchase tab's assign-to-node does.
             LicenseViewModel.SelectedTabItem = "Purchase";
             MachineViewModel.SelectedAssignToNodeMachine = ManageDataModel.MachinesCollection.First(a => a.MachineName == Environment.MachineName);
-            LicenseViewModel.SelectedLicense = ManageDataModel.NonAssignedLicenses.FirstOrDefault(a => !a.IsExpired);
-            purchase.InstallLicenseOnSelectedMachine();
+            LicenseNode license = ManageDataModel.NonAssignedLicenses.FirstOrDefault(a => imported.Contains(a.SerialNumber) && !a.IsExpired);
+            if (license != null)
+            {
+                LicenseViewModel.SelectedLicense = license;
+                purchase.InstallLicenseOnSelectedMachine();
+            }
 
             Console.WriteLine();
             Console.WriteLine("Inventory:");
-            foreach (LicenseNode license in ManageDataModel.PurchaseLicenses)
+            foreach (LicenseNode stored in ManageDataModel.PurchaseLicenses)
             {
-                Console.WriteLine("  {0} {1} expires {2}{3} installed on: {4}", license.ComponentName, license.SerialNumber, license.ExpiryDate, license.IsExpired ? " (expired)" : string.Empty, string.Join(", ", license.MachinesList));
+                Console.WriteLine("  {0} {1} expires {2}{3} installed on: {4}", stored.ComponentName, stored.SerialNumber, stored.ExpiryDate, stored.IsExpired ? " (expired)" : string.Empty, string.Join(", ", stored.MachinesList));
             }
 
             Machine machine = MachineViewModel.SelectedAssignToNodeMachine;
@@ -80,7 +86,7 @@ namespace LicenseManagerExample
                 Console.Write(File.ReadAllText(file));
             }
 
-            return ManageDataModel.AssignedLicenses.Any() ? 0 : 1;
+            return license != null && ManageDataModel.AssignedLicenses.Any(a => a.SerialNumber == license.SerialNumber) ? 0 : 1;
         }
     }
 }

@@ -56,7 +56,7 @@ namespace LicenseManagerViewModel
                 processedCollection.Add(license);
             }
             // Takes the upgrade path only when a non-server license with the same base serial
-            // number is already in the data model.
+            // number is already installed on a machine.
             if (IsUpgradeLicenseInstalled(maximumLicenseObj))
             {
                 // Can return null if no active license of this component exists on the server.
@@ -142,9 +142,9 @@ namespace LicenseManagerViewModel
             using (var dataModel = new LicenseDataModel())
             {
                 // A match needs the same base serial, component and license type, and the node
-                // must be a License node. Only the Count below uses this result, and it is
-                // computed while the data model is still open.
-                filteredCollection = dataModel.FetchAllLicenseNodes().Where(a => string.Compare(a.OriginalSerialNo, serialNumberValue, StringComparison.OrdinalIgnoreCase) == 0 && a.ComponentName == licenseObject.ComponentName && a.LicenseType == licenseObject.LicenseType && a.NodeType == MachineOrLicenseType.License);
+                // must be a License node installed on a machine. Only the Count below uses this
+                // result, and it is computed while the data model is still open.
+                filteredCollection = dataModel.FetchAllLicenseNodes().Where(a => string.Compare(a.OriginalSerialNo, serialNumberValue, StringComparison.OrdinalIgnoreCase) == 0 && a.ComponentName == licenseObject.ComponentName && a.LicenseType == licenseObject.LicenseType && a.NodeType == MachineOrLicenseType.License && a.MachinesList.Count > 0);
             }
 
             // The Where is lazy, so it runs here, after the using block has disposed the data
@@ -168,8 +168,8 @@ namespace LicenseManagerViewModel
             IEnumerable<LicenseNode> filteredCollection = null;
             using (var dataModel = new LicenseDataModel())
             {
-                // Only active License nodes of the same type on the same server count.
-                filteredCollection = dataModel.FetchAllLicenseNodes().Where(a => a.IsActive && a.ComponentName == licenseObject.ComponentName && a.NodeType == MachineOrLicenseType.License && a.LicenseType == licenseObject.LicenseType && string.Compare(a.ServerName, licenseObject.ServerName, StringComparison.OrdinalIgnoreCase) == 0);
+                // Only active, installed License nodes of the same type on the same server count.
+                filteredCollection = dataModel.FetchAllLicenseNodes().Where(a => a.IsActive && a.MachinesList.Count > 0 && a.ComponentName == licenseObject.ComponentName && a.NodeType == MachineOrLicenseType.License && a.LicenseType == licenseObject.LicenseType && string.Compare(a.ServerName, licenseObject.ServerName, StringComparison.OrdinalIgnoreCase) == 0);
             }
 
             // Like above, the query is lazy and runs here, after the data model is disposed. If
@@ -316,7 +316,7 @@ namespace LicenseManagerViewModel
                 machineName = MachineViewModel.SelectedMachine.MachineName;
             }
 
-            Machine machine = UsageViewModel.FetchMachineNodesWithChilds(machineName, nodeType).FirstOrDefault();
+            Machine machine = MachineViewModel.FetchMachineNodesWithChilds(machineName, nodeType).FirstOrDefault();
             if (machine == null)
             {
                 this.installationResultInSingleNode = "Install license failed. Inputs are empty.";

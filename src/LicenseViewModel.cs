@@ -191,7 +191,7 @@ namespace LicenseManagerViewModel
             }
 
             // fetch license for which service version not installed in the selected machine
-            var validlicenseNodeNodes = new ObservableCollection<LicenseNode>(purchaseLicenseNodeNodes.Where(a => a.MachinesList == null || !a.MachinesList.Contains(machineName.ToUpperInvariant())));
+            var validlicenseNodeNodes = new ObservableCollection<LicenseNode>(purchaseLicenseNodeNodes.Where(a => a.MachinesList == null || !a.MachinesList.Contains(machineName)));
 
             if (validlicenseNodeNodes.ToList().Count == 0)
             {

@@ -2,6 +2,7 @@ namespace LicenseManagerViewModel
 {
     #region Using directives.
     using System;
+    using System.Collections.Generic;
     using System.Linq;
     using ElleLix.Diagnostics;
     using LicenseManagerEntity;
@@ -49,6 +50,23 @@ namespace LicenseManagerViewModel
         /// edit that is not committed yet.
         /// </summary>
         public static bool LicenseServerConfigGridCellValueChanged { get; set; }
+
+        #endregion
+
+        #region Public Methods
+
+        /// <summary>
+        /// Fetches the nodes of a host that take licenses of a type: its license servers for a
+        /// named-user license, else its nodes of that type.
+        /// </summary>
+        /// <param name="machineName">The host name.</param>
+        /// <param name="licenseType">The license type.</param>
+        /// <returns>The nodes, in the order they are configured.</returns>
+        public static IEnumerable<Machine> FetchMachineNodesWithChilds(string machineName, MachineOrLicenseType licenseType)
+        {
+            MachineOrLicenseType nodeType = licenseType == MachineOrLicenseType.NamedUserLicense ? MachineOrLicenseType.Server : licenseType;
+            return (ManageDataModel.MachinesCollection ?? Enumerable.Empty<Machine>()).Where(a => string.Equals(a.MachineName, machineName, StringComparison.OrdinalIgnoreCase) && a.NodeType == nodeType).ToList();
+        }
 
         #endregion
 

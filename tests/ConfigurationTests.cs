@@ -1,6 +1,7 @@
 namespace LicenseManager.Tests
 {
     using System;
+    using System.Collections.Generic;
     using System.IO;
     using System.Linq;
     using LicenseManagerEntity;
@@ -13,6 +14,20 @@ namespace LicenseManager.Tests
     {
         private const string Key = @"SOFTWARE\Ixvoto\LicenseManager";
 
+        /// <summary>The License Manager's registry values before the test, put back after it.</summary>
+        private readonly Dictionary<string, object> savedValues = new Dictionary<string, object>();
+
+        public ConfigurationTests()
+        {
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(Key))
+            {
+                foreach (string name in key == null ? new string[0] : key.GetValueNames())
+                {
+                    this.savedValues[name] = key.GetValue(name);
+                }
+            }
+        }
+
         private static string ModeOf(string machineName)
         {
             return new DiscoveryMasterModel().ValidateMachineByRegistryReading(machineName);
@@ -21,7 +36,17 @@ namespace LicenseManager.Tests
         public void Dispose()
         {
             Registry.LocalMachine.DeleteSubKeyTree(Key, false);
-            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Ixvoto\Runtime", false);
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Ixvoto\LicenseManagerTestProduct", false);
+            if (this.savedValues.Count > 0)
+            {
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(Key))
+                {
+                    foreach (KeyValuePair<string, object> value in this.savedValues)
+                    {
+                        key.SetValue(value.Key, value.Value);
+                    }
+                }
+            }
         }
 
         [Fact]
@@ -50,7 +75,7 @@ namespace LicenseManager.Tests
                 Directory.CreateDirectory(licensePath);
                 data.WriteLicense(Path.Combine("License", "old.lic"), "100-1", "Client", expiry: "1-jan-2000");
                 File.WriteAllText(Path.Combine(licensePath, "broken.lic"), "not a license");
-                Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Ixvoto\Runtime").Close();
+                Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Ixvoto\LicenseManagerTestProduct").Close();
 
                 // The steps of ConfigurationModeViewModel.LoadSingleNodeCommand after the service.
                 string message;
@@ -66,7 +91,7 @@ namespace LicenseManager.Tests
                 Assert.Equal(Environment.MachineName, thisPC.MachineName);
                 Assert.Equal(licensePath, thisPC.LicenseFilePath);
                 Assert.True(thisPC.HasInvalidLicense && !thisPC.RemoteMachine);
-                Assert.Equal("RUNTIME", thisPC.ProductsList.Single().ProductName.ToUpperInvariant());
+                Assert.Contains(thisPC.ProductsList, a => a.ProductName.ToUpperInvariant() == "LICENSEMANAGERTESTPRODUCT");
                 Assert.True(MachineModel.IsContainsInvalidlicense && ImportLicenseModel.IsContainsExpiredlicense);
                 Assert.Equal("None", ModeOf(Environment.MachineName));
                 Assert.True(SingleNodeModel.CanTurnAsSingleNode());

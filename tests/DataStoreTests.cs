@@ -132,6 +132,8 @@ namespace LicenseManager.Tests
                     Assert.Null(data.FetchLicense(Local, "100"));
                     Assert.Equal("200-0", data.FetchLicenseByLicensePath("200-0.LIC").SerialNumber);
                     Assert.Equal("300-0", Serials(data.FetchLicenseByMachineName("host1", Server)));
+                    Assert.Equal("300-0", Serials(data.FetchLicenseByMachineName("HOST1(LMSVC)", Server)));
+                    Assert.Equal("LMSVC", new MachineDataModel().FetchMachineByMachineName("HOST1(LMSVC)", Server).ServiceName);
                     Assert.Equal("100-0", Serials(data.FetchLicenseByMachineName("HOST1", MachineOrLicenseType.MachineName)));
                 }
             }

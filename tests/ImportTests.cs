@@ -5,14 +5,39 @@ namespace LicenseManager.Tests
     using System.Linq;
     using System.Reflection;
     using System.Text;
+    using System.Xml.Linq;
     using ICSharpCode.SharpZipLib.Zip;
     using LicenseManagerEntity;
     using LicenseManagerModel;
+    using LicenseManagerModel.XmlSerializerBase;
     using LicenseManagerViewModel;
     using Xunit;
 
     public class ImportTests
     {
+        [Fact]
+        public void InDirectInstallModeTheImportedLicenseIsInstalledOnThisPC()
+        {
+            using (var data = new TestData())
+            {
+                string folder = Path.Combine(data.Root, "pc");
+                Directory.CreateDirectory(folder);
+                ManageDataModel.WriteMachines(new[] { new Machine { MachineName = System.Environment.MachineName, LicenseFilePath = folder, ProductsList = new List<Product> { new Product() } } });
+                DataFile.Save(ManageDataModel.ConfigurationFile, new XDocument(new XElement("Configuration", new XElement("ConfigurationMode", "DirectInstallFromFolder"))));
+                Extract(NewImport(), data.WriteLicense("d.lic", "D1", "Client"));
+                LicenseViewModel view = TestData.WithoutConstructor<LicenseViewModel>();
+                view.gc += (s, e) => { };
+                view.gd += (s, e) => { };
+                view.ge += (s, e) => { };
+                view.gf += (s, e) => { };
+
+                view.CreateNonAssignedLicenseObjects();
+
+                Assert.Equal(new[] { "D1.lic" }, Directory.GetFiles(folder).Select(Path.GetFileName));
+                Assert.Equal(new[] { System.Environment.MachineName }, ManageDataModel.PurchaseLicenses.Single().MachinesList);
+            }
+        }
+
         [Fact]
         public void ExtractAllTakesTheLicenseFilesOfNestedArchives()
         {
@@ -73,7 +98,7 @@ namespace LicenseManager.Tests
         }
 
         [Fact]
-        public void OfSeveralUpgradeLevelsInOneImportTheHighestIsInstalledAndTheLowestStaysActive()
+        public void OfSeveralUpgradeLevelsInOneImportTheHighestIsActiveAndInstalled()
         {
             using (var data = new TestData())
             {
@@ -82,7 +107,7 @@ namespace LicenseManager.Tests
                 List<LicenseNode> imported = Import(data.WriteLicense("levels.lic", "L-2", "Client"));
 
                 Assert.Equal("L-3", TestData.WithoutConstructor<LicenseViewModel>().FetchToBeInstalledLicenses(imported).Single().SerialNumber);
-                Assert.Equal("L-1", ManageDataModel.PurchaseLicenses.Single(a => a.IsActive).SerialNumber);
+                Assert.Equal("L-3", ManageDataModel.PurchaseLicenses.Single(a => a.IsActive).SerialNumber);
             }
         }
 

@@ -22,7 +22,7 @@ namespace LicenseManager.Tests
     public class InstallTests
     {
         private static readonly string Host = Environment.MachineName.ToUpperInvariant();
-        private static readonly string ServerKey = Host + "(LMSERVER)";
+        private static readonly string ServerKey = Host + "(LMServer)";
 
         [Fact]
         public void InstallWritesTheFolderFileOrTheFileBlockAndRecordsTheAssignment()
@@ -94,15 +94,23 @@ namespace LicenseManager.Tests
 
                 MachineViewModel.SelectedAssignToNodeMachine = pc;
                 view.InstallLicenseOnSelectedMachine();
+                Select(Stock(data, "500-0", "Client", expiry: "1-jan-2000"), pc);
+                view.InstallLicenseOnSelectedMachine();
                 Assert.Equal(
                     new[]
                     {
                         "InstallLicense Failed. Selected machine is not in connected state.", "Install License Failed. machine has invalid licenses.",
                         "Install License Failed. Supported Products are not installed.", "InstallLicense Failed. Selected machine is not configured with license file.",
-                        "Install License failed. Selected license does not support multiple installation."
+                        "Install License failed. Selected license does not support multiple installation.", "Install License Failed. The license is expired."
                     },
                     messages);
                 Assert.Empty(Directory.GetFiles(pc.LicenseFilePath));
+
+                // A license that passes every check is installed.
+                Select(Stock(data, "600-0", "Client"), pc);
+                view.InstallLicenseOnSelectedMachine();
+                Assert.Equal(new[] { "600-0.lic" }, Directory.GetFiles(pc.LicenseFilePath).Select(Path.GetFileName));
+                Assert.Equal(new[] { Host }, Stored("600-0").MachinesList);
                 Assert.Equal("Install License Failed. License file path is not configured.", LicenseViewModel.FetchValidLicensesToInstall(new Machine { MachineName = Host }));
             }
         }

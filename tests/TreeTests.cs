@@ -12,7 +12,7 @@ namespace LicenseManager.Tests
     public class TreeTests
     {
         /// <summary>
-        /// Groups Plant > Line1; HOST1 and the remote server LICSRV(ELLELIXLM) 11.1; 100-1 Client on
+        /// Groups Plant > Line1; HOST1 and the remote server LICSRV(ElleLixLM) 11.1; 100-1 Client on
         /// HOST1 (Plant), 200-1 Client (Line1), 300-1 ANY server license on LICSRV, 400-1 expired,
         /// 500-1 server license v12.0.
         /// </summary>
@@ -32,7 +32,7 @@ namespace LicenseManager.Tests
             licenses[0].GroupName = "Plant";
             licenses[0].MachinesList = new List<string> { "HOST1" };
             licenses[1].GroupName = "Line1";
-            licenses[2].MachinesList = new List<string> { "LICSRV(ELLELIXLM)" };
+            licenses[2].MachinesList = new List<string> { "LICSRV(ElleLixLM)" };
             ManageDataModel.WriteLicenses(licenses);
             return ManageDataModel.PurchaseLicenses.ToList();
         }
@@ -71,7 +71,7 @@ namespace LicenseManager.Tests
                 Assert.Equal(new[] { "300-1" }, Serials(LicenseViewModel.FetchAssignedLicenseForSerialNumber(LicenseManagerUtility.FetchTheSerialNumberValue(component.SubNodes.Single().ItemValue), component.ItemType).Where(a => a.ComponentName == componentName)));
 
                 // Specific-license level: the machine caption leads to the server and its licenses.
-                TreeViewItem machine = Node(component.SubNodes.Single(), "LICSRV (1) (ELLELIXLM)");
+                TreeViewItem machine = Node(component.SubNodes.Single(), "LICSRV (1) (ElleLixLM)");
                 LicenseViewModel.SelectedLicense = licenses[2];
                 typeof(LicenseViewModel).GetMethod("UpdateSelectedLicenseRelatedMachine", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { machine.ItemValue });
                 Assert.Equal("LICSRV", LicenseViewModel.ManageMachineFromPurchase.MachineName);
@@ -111,7 +111,7 @@ namespace LicenseManager.Tests
                 TreeViewItem machines = new MachineTreeModel().FetchMachineTreeViewData().Single();
                 Assert.Equal(new[] { "Servers", "Clients" }, machines.SubNodes.Select(a => a.ItemValue));
                 Assert.Equal("100-1", LicenseManagerUtility.FetchTheSerialNumberValue(Node(machines.SubNodes[1], "HOST1").SubNodes.Single().ItemValue));
-                TreeViewItem server = Node(machines.SubNodes[0], "LICSRV(ELLELIXLM)");
+                TreeViewItem server = Node(machines.SubNodes[0], "LICSRV(ElleLixLM)");
                 Assert.Equal(TreeViewItemNodeType.SerialNumber, server.SubNodes.Single().ItemLevelType);
                 Assert.Equal("..\\Images\\License-server-stopped.png", server.ServerStatus);
 

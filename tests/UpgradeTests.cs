@@ -36,7 +36,7 @@ namespace LicenseManager.Tests
                 Assert.Equal(new object[] { server, string.Empty }, ManageUpgrade(server, "123-2"));
                 Assert.Equal(new[] { "123-2.lic", "777.lic" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(a => a));
                 Assert.Equal("123-2", LicenseFile.Read(Path.Combine(folder, "123-2.lic")).Single().SerialNumber);
-                Assert.Equal(Environment.MachineName.ToUpperInvariant() + "(SVC): 123-2 777", LicenseManagerUtility.FetchTheMachineName(server) + ": " + Order(server));
+                Assert.Equal(Environment.MachineName + "(svc): 123-2 777", LicenseManagerUtility.FetchTheMachineName(server) + ": " + Order(server));
                 Assert.Equal("123-2", Active("123"));
             }
         }
