@@ -127,6 +127,7 @@ namespace LicenseManager.Tests
                 Assert.Equal("LMSVC", ServerLicenseOptionsViewModel.FetchMachineObject("host1", MachineOrLicenseType.Simsci, "v11.1").ServiceName);
                 Assert.Null(ServerLicenseOptionsViewModel.FetchMachineObject("HOST1", MachineOrLicenseType.Simsci, "v12"));
                 Assert.Equal("HOST2", ServerLicenseOptionsViewModel.FetchMachineObject("host2", Local, null).MachineName);
+                Assert.Null(ServerLicenseOptionsViewModel.FetchMachineObject(string.Empty, MachineOrLicenseType.Simsci, "v11.1").MachineName);
                 using (LicenseDataModel data = new LicenseDataModel())
                 {
                     Assert.Null(data.FetchLicense(Local, "100"));

@@ -170,17 +170,6 @@ namespace LicenseManager.Tests
         }
 
         [Fact]
-        public void FetchMachineObjectFindsTheServerOfTheLicenseVersion()
-        {
-            using (TestData data = new TestData())
-            {
-                Machine server = Server(data, "Server");
-                Assert.Null(ServerLicenseOptionsViewModel.FetchMachineObject(string.Empty, MachineOrLicenseType.Simsci, "v11.1").MachineName);
-                Assert.Equal(server.LicenseFilePath, ServerLicenseOptionsViewModel.FetchMachineObject(server.MachineName, MachineOrLicenseType.Simsci, "v11.1").LicenseFilePath);
-            }
-        }
-
-        [Fact]
         public void AMachineWithoutTheServiceIsUnknownAndAMasterIsReachedOnlyOnItsConfiguredPort()
         {
             using (TestData data = new TestData())

@@ -13,20 +13,6 @@ namespace LicenseManager.Tests
     public class UpgradeTests
     {
         [Fact]
-        public void ManageUpgradeReplacesTheBlockInTheFileAndTheLevelInTheStore()
-        {
-            using (var data = new TestData())
-            {
-                string file = Path.Combine(data.Root, "this.lic");
-                Machine machine = Installed(data, file, "Local");
-                Assert.Equal(new object[] { string.Empty }, ManageUpgrade(machine, "123-1"));
-                Assert.Equal("123-1 777", string.Join(" ", LicenseFile.Read(file).Select(a => a.SerialNumber)));
-                Assert.Equal("123-1 777", Order(machine));
-                Assert.Equal("123-1", Active("123"));
-            }
-        }
-
-        [Fact]
         public void ServerUpgradeInAFolderReplacesTheFileAndAsksForAReread()
         {
             using (var data = new TestData())
@@ -114,7 +100,9 @@ namespace LicenseManager.Tests
                 Assert.Equal("123-2 123-1 123-0", string.Join(" ", single.UpgradeLicenseCollection.Select(a => a.SerialNumber)));
                 single.SelectedComponentForUpgrade = single.UpgradeLicenseCollection.Single(a => a.SerialNumber == "123-1");
                 single.ManageUpgradeCommand.Execute(null);
+                Assert.Equal("123-1 777", string.Join(" ", LicenseFile.Read(file).Select(a => a.SerialNumber)));
                 Assert.Equal("123-1 777", Order(machine));
+                Assert.Equal("123-1", Active("123"));
 
                 var batch = new BatchUpgradeViewModel();
                 batch.PopulateUpgradesCollection();
