@@ -92,7 +92,7 @@ namespace LicenseManagerViewModel
                 return null;
             }
 
-            string machineKey = caption(node).ToUpperInvariant();
+            string machineKey = caption(node);
             return ManageDataModel.MachinesCollection.FirstOrDefault(a => LicenseManagerUtility.FetchTheMachineName(a) == machineKey);
         }
 
