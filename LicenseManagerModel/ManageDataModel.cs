@@ -185,12 +185,19 @@ namespace LicenseManagerModel
         }
 
         /// <summary>
-        /// Reads the machines of the site.
+        /// Reads the machines of the site. A node of this PC, whatever its type, has this PC's
+        /// installed products.
         /// </summary>
         /// <returns>The machines.</returns>
         internal static List<Machine> ReadMachines()
         {
-            return DataFile.Load(MachinesFile, "All").Root.Descendants("Machine").Select(DataFile.FromElement<Machine>).ToList();
+            List<Machine> machines = DataFile.Load(MachinesFile, "All").Root.Descendants("Machine").Select(DataFile.FromElement<Machine>).ToList();
+            foreach (Machine machine in machines.Where(a => !a.RemoteMachine && SingleNodeModel.IsThisMachine(a.MachineName) && (a.ProductsList == null || a.ProductsList.Count == 0)))
+            {
+                machine.ProductsList = SingleNodeModel.FetchInstalledProducts();
+            }
+
+            return machines;
         }
 
         /// <summary>

@@ -11,6 +11,7 @@ namespace LicenseManager.Tests
     using LicenseManagerEntity;
     using LicenseManagerModel;
     using LicenseManagerViewModel;
+    using Microsoft.Win32;
     using Xunit;
 
     /// <summary>
@@ -143,6 +144,28 @@ namespace LicenseManager.Tests
                 Assert.Equal(string.Empty, InstallLicenseModel.InstallLicenseFileBasedOnMachineType(pc, duplicate, duplicate.LicenseFilePathInInventory, LicenseInstallType.OverWrite, true));
                 Assert.Equal(new[] { "300-0.lic" }, Directory.GetFiles(pc.LicenseFilePath).Select(Path.GetFileName));
                 Assert.Equal(new[] { "300-0" }, ManageDataModel.AssignedLicenses.Select(a => a.SerialNumber));
+
+                // AppendLicenseCommand on this PC's license server: it has this PC's products.
+                LicenseNode served = Stock(data, "S1", "S1_ANY_v11.1", "Server");
+                InstallLicenseModel.InstallLicenseFileBasedOnMachineType(server, served, served.LicenseFilePathInInventory, LicenseInstallType.INSTALL_ACTION, true);
+                LicenseViewModel view = Select(Stock(data, "S2", "S2_ANY_v11.1", "Server"), ManageDataModel.MachinesCollection[1]);
+                List<string> messages = new List<string>();
+                view.fu += (sender, e) => messages.Add((string)sender);
+                view.AppendLicenseCommand.Execute(null);
+                Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Ixvoto\LicenseManagerTestProduct").Close();
+                try
+                {
+                    ManageDataModel.Refresh();
+                    Select(LicenseViewModel.SelectedLicense, ManageDataModel.MachinesCollection[1]);
+                    view.AppendLicenseCommand.Execute(null);
+                }
+                finally
+                {
+                    Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Ixvoto\LicenseManagerTestProduct", false);
+                }
+
+                Assert.Equal(new[] { "Install License failed. Supported products are not installed.", string.Empty }, messages);
+                Assert.Equal(new[] { "S1", "S2" }, Serials(server));
             }
         }
 
