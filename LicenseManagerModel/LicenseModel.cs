@@ -296,7 +296,7 @@ namespace LicenseManagerModel
         /// Keeps one active level in each upgrade batch (license type and serial number before
         /// '-') that the import adds to: the new levels of a batch that has an active level stay
         /// inactive (they are upgrades of it); in a new batch the highest level that has not
-        /// expired is the active one, the one an install takes.
+        /// expired is the active one, the one an install takes, with every component of that level.
         /// </summary>
         /// <param name="addedLicenses">The licenses the import adds.</param>
         /// <param name="allLicenses">Every license of the inventory, the added ones included.</param>
@@ -308,7 +308,7 @@ namespace LicenseManagerModel
                 LicenseNode activeLevel = batch.OrderBy(a => a.IsExpired).ThenByDescending(a => a.UpgradeIndex).First();
                 foreach (LicenseNode license in batch)
                 {
-                    license.IsActive = !hasActiveLevel && license == activeLevel;
+                    license.IsActive = !hasActiveLevel && license.UpgradeIndex == activeLevel.UpgradeIndex;
                 }
             }
         }

@@ -104,10 +104,27 @@ namespace LicenseManager.Tests
             {
                 data.WriteLicense("levels.lic", "L-3", "Client");
                 data.WriteLicense("levels.lic", "L-1", "Client");
+                data.WriteLicense("levels.lic", "L-3", "Runtime");
                 List<LicenseNode> imported = Import(data.WriteLicense("levels.lic", "L-2", "Client"));
+                LicenseViewModel view = TestData.WithoutConstructor<LicenseViewModel>();
 
-                Assert.Equal("L-3", TestData.WithoutConstructor<LicenseViewModel>().FetchToBeInstalledLicenses(imported).Single().SerialNumber);
-                Assert.Equal("L-3", ManageDataModel.PurchaseLicenses.Single(a => a.IsActive).SerialNumber);
+                // Every component of the active level is active, offered and installs.
+                Assert.Equal(new[] { "Client", "Runtime" }, view.FetchToBeInstalledLicenses(imported).Select(a => a.ComponentName).OrderBy(a => a));
+                Assert.Equal(new[] { "L-3", "L-3" }, ManageDataModel.PurchaseLicenses.Where(a => a.IsActive).Select(a => a.SerialNumber));
+                string folder = Path.Combine(data.Root, "pc");
+                Directory.CreateDirectory(folder);
+                ManageDataModel.WriteMachines(new[] { new Machine { MachineName = System.Environment.MachineName, LicenseFilePath = folder, ProductsList = new List<Product> { new Product() } } });
+                var messages = new List<object>();
+                view.fu += (s, e) => messages.Add(s);
+                LicenseViewModel.SelectedTabItem = "Purchase";
+                MachineViewModel.SelectedAssignToNodeMachine = ManageDataModel.MachinesCollection.Single();
+                foreach (LicenseNode license in ManageDataModel.PurchaseLicenses.Where(a => a.IsActive).ToList())
+                {
+                    LicenseViewModel.SelectedLicense = license;
+                    view.InstallLicenseOnSelectedMachine();
+                }
+
+                Assert.Equal(new[] { "L-3.lic", "L-3_1.lic" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(a => a));
             }
         }
 
