@@ -1,8 +1,12 @@
 // Stand-in for the Microsoft.Office.Interop.Excel interop types that ExportService calls.
 // Excel is a host program that can't be had here: these are the interop interfaces and enums
-// only, so that the export code builds; a COM Excel instance would implement them.
+// only. Each interface carries the identity of the Excel dispatch interface it stands for, so
+// that on Windows a COM Excel instance implements them and the calls, bound by name through
+// IDispatch, go through the running Excel.
 namespace Microsoft.Office.Interop.Excel
 {
+    using System.Runtime.InteropServices;
+
     /// <summary>Workbook templates.</summary>
     public enum XlWBATemplate { xlWBATWorksheet = -4167 }
 
@@ -28,6 +32,7 @@ namespace Microsoft.Office.Interop.Excel
     public enum Constants { xlAutomatic = -4105, xlNone = -4142 }
 
     /// <summary>The Excel application.</summary>
+    [ComImport, Guid("000208D5-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface _Application
     {
         Workbooks Workbooks { get; }
@@ -39,17 +44,20 @@ namespace Microsoft.Office.Interop.Excel
     }
 
     /// <summary>The Excel application coclass.</summary>
+    [ComImport, Guid("000208D5-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface Application : _Application
     {
     }
 
     /// <summary>The open workbooks.</summary>
+    [ComImport, Guid("000208DB-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface Workbooks
     {
         Workbook Add(object template);
     }
 
     /// <summary>A workbook.</summary>
+    [ComImport, Guid("000208DA-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface Workbook
     {
         Sheets Worksheets { get; }
@@ -57,12 +65,14 @@ namespace Microsoft.Office.Interop.Excel
     }
 
     /// <summary>The sheets of a workbook.</summary>
+    [ComImport, Guid("000208D7-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface Sheets
     {
         object Add(object before, object after, object count, object type);
     }
 
     /// <summary>A worksheet.</summary>
+    [ComImport, Guid("000208D8-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface Worksheet
     {
         string Name { get; set; }
@@ -72,6 +82,7 @@ namespace Microsoft.Office.Interop.Excel
     }
 
     /// <summary>A range of cells.</summary>
+    [ComImport, Guid("00020846-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface Range
     {
         Font Font { get; }
@@ -86,6 +97,7 @@ namespace Microsoft.Office.Interop.Excel
     }
 
     /// <summary>The font of a range.</summary>
+    [ComImport, Guid("0002084D-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface Font
     {
         object Name { get; set; }
@@ -94,12 +106,14 @@ namespace Microsoft.Office.Interop.Excel
     }
 
     /// <summary>The borders of a range.</summary>
+    [ComImport, Guid("00020855-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface Borders
     {
         Border this[XlBordersIndex index] { get; }
     }
 
     /// <summary>One border of a range.</summary>
+    [ComImport, Guid("00020854-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface Border
     {
         object LineStyle { get; set; }
