@@ -100,7 +100,7 @@ namespace LicenseManagerModel
                 Directory.CreateDirectory(licenseFilePath);
             }
 
-            machines.Add(new Machine { MachineName = machineName, NodeType = MachineOrLicenseType.Machine, LicenseFilePath = licenseFilePath, RemoteMachine = remoteMachine, ProductsList = remoteMachine ? null : FetchInstalledProducts() });
+            machines.Add(new Machine { MachineName = machineName, NodeType = MachineOrLicenseType.Machine, LicenseFilePath = licenseFilePath, RemoteMachine = remoteMachine });
             ManageDataModel.WriteMachines(machines);
         }
 

@@ -114,8 +114,6 @@ namespace LicenseManager.Tests
                 string folder = Path.Combine(data.Root, "pc");
                 Directory.CreateDirectory(folder);
                 ManageDataModel.WriteMachines(new[] { new Machine { MachineName = System.Environment.MachineName, LicenseFilePath = folder, ProductsList = new List<Product> { new Product() } } });
-                var messages = new List<object>();
-                view.fu += (s, e) => messages.Add(s);
                 LicenseViewModel.SelectedTabItem = "Purchase";
                 MachineViewModel.SelectedAssignToNodeMachine = ManageDataModel.MachinesCollection.Single();
                 foreach (LicenseNode license in ManageDataModel.PurchaseLicenses.Where(a => a.IsActive).ToList())
