@@ -412,6 +412,12 @@ namespace LicenseManagerViewModel
                     "BatchUpgradeViewModel::ManageBatchUpgradeLicenses():" + operationException.Message
                     + operationException.StackTrace);
                 progressMessage = operationException.Message;
+                this.errorMessages.AppendLine(progressMessage);
+                this.eventArgs.LicenseUpgradeMessage = "ERROR";
+                if (this.UpgradeProcessComplete != null)
+                {
+                    this.UpgradeProcessComplete(null, this.eventArgs);
+                }
             }
             finally
             {
@@ -425,14 +431,6 @@ namespace LicenseManagerViewModel
                 if (this.TreeRefreshEventHandler != null)
                 {
                     this.TreeRefreshEventHandler(progressMessage, null);
-                }
-
-                // UpgradeProcessComplete is raised here on every path, including after the try
-                // block has already raised it. Subscribers therefore see it twice on a normal run,
-                // and on the error path the first call carried the args with "ERROR".
-                if (this.UpgradeProcessComplete != null)
-                {
-                    this.UpgradeProcessComplete(null, null);
                 }
             }
         }
@@ -569,10 +567,10 @@ namespace LicenseManagerViewModel
         {
             if (tempCollection != null && item != null)
             {
-                // Batch membership is a substring test on the key, so any serial containing "123"
-                // joins batch "123". Members come back with the highest UpgradeIndex first.
+                // Batch membership compares the exact key before the first '-', so "1234-0" does
+                // not join batch "123". Members come back with the highest UpgradeIndex first.
                 return new ObservableCollection<LicenseNode>(
-                            tempCollection.Where(a => a.LicenseType.Equals(item.LicenseType) && a.SerialNumber.Contains(item.SerialNumber.Split('-')[0])).OrderByDescending(a => a.UpgradeIndex));
+                            tempCollection.Where(a => a.LicenseType.Equals(item.LicenseType) && a.SerialNumber.Split('-')[0].Equals(item.SerialNumber.Split('-')[0])).OrderByDescending(a => a.UpgradeIndex));
             }
 
             return new ObservableCollection<LicenseNode>();
@@ -612,7 +610,7 @@ namespace LicenseManagerViewModel
         {
             if (tempCollection != null && item != null)
             {
-                // Unlike the batch lookup, this compares the exact text before the first '-'.
+                // Like the batch lookup, this compares the exact text before the first '-'.
                 // Server items match rows typed "SERVER", and other items match on their node type
                 // text, compared case-insensitively.
                 if (item.LicenseType.Equals(MachineOrLicenseType.Server))
@@ -703,7 +701,7 @@ namespace LicenseManagerViewModel
             if (licenseNodes != null && licenseNodes.ToList().Count > 0)
             {
                 assignedLicense = new LicenseNode();
-                assignedLicense = licenseNodes.Where(a => a.SerialNumber.Contains(serialNumber)).FirstOrDefault();
+                assignedLicense = licenseNodes.Where(a => a.SerialNumber.Split('-')[0].Equals(serialNumber)).FirstOrDefault();
             }
 
             return assignedLicense;
@@ -906,9 +904,10 @@ namespace LicenseManagerViewModel
                         // instead of 2.
                         if (manageUpgrade.LicenseType.ToUpper(CultureInfo.InvariantCulture) == "SERVER")
                         {
-                            // count is passed by value, so the steps reported inside
-                            // RefreshServerStatus do not advance this loop's counter.
+                            // RefreshServerStatus reports two steps from count, so the counter
+                            // moves past them.
                             this.RefreshServerStatus(machineObject, count, progressMessage);
+                            count += 2;
                         }
                     }
                     else
@@ -1363,12 +1362,16 @@ namespace LicenseManagerViewModel
                     // member of its batch is passed as the set to update.
                     var existingLicense = manageNode.LicenseCollection.Where(a => a.ComponentName.Equals(manageNode.ComponentName) && a.SerialNumber.Equals(manageNode.SerialNumber)).FirstOrDefault();
                     var collection = new ObservableCollection<LicenseNode>(manageNode.LicenseCollection.Where(a => !(a.SerialNumber.Equals(manageNode.SerialNumber))));
-                    errorData = upgradeLicenseModel.UpdateLicensesStatus(collection, existingLicense);
+                    var rowError = upgradeLicenseModel.UpdateLicensesStatus(collection, existingLicense);
+                    if (!string.IsNullOrEmpty(rowError))
+                    {
+                        errorData = string.IsNullOrEmpty(errorData) ? rowError : errorData + Environment.NewLine + rowError;
+                    }
                 }
             }
 
-            // Success or failure here is decided from errorData as it stands after the loop. On
-            // failure, both the model's text and a summary line go into errorMessages.
+            // errorData collects the model's text of every row that failed, so the pass fails when
+            // any row did. On failure, both that text and a summary line go into errorMessages.
             if (string.IsNullOrEmpty(errorData))
             {
                 progressMessage = "Upgrade for uninstalled licenses is completed.";

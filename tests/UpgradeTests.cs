@@ -70,7 +70,7 @@ namespace LicenseManager.Tests
                 batch.TreeRefreshEventHandler += (s, e) => events.Add("refresh " + s);
                 batch.ManageBatchUpgradeLicenses();
                 Assert.Equal(
-                    new[] { "3 Upgrade for unassigned linceses is started.", "1 Upgrade for uninstalled licenses is started.", "2 Upgrade for uninstalled licenses is completed.", "complete ", "refresh ", "complete " },
+                    new[] { "3 Upgrade for unassigned linceses is started.", "1 Upgrade for uninstalled licenses is started.", "2 Upgrade for uninstalled licenses is completed.", "complete ", "refresh " },
                     events);
                 Assert.Equal(string.Empty, batch.ErrorMessages.ToString());
                 Assert.Equal("456-1", Active("456"));
@@ -80,8 +80,77 @@ namespace LicenseManager.Tests
                 ManageDataModel.WriteLicenses(ManageDataModel.ReadLicenses().Where(a => a.SerialNumber != "456-1"));
                 events.Clear();
                 batch.ManageBatchUpgradeLicenses();
-                Assert.Equal("2 Upgrade for uninstalled licenses is failed.|complete ERROR", string.Join("|", events.Skip(2).Take(2)));
+                Assert.Equal("2 Upgrade for uninstalled licenses is failed.|complete ERROR|refresh ", string.Join("|", events.Skip(2)));
                 Assert.Contains("456-1 is not in the inventory.", batch.ErrorMessages.ToString());
+            }
+        }
+
+        [Fact]
+        public void BatchUpgradeReportsAViewThatFailsOnAProgressValueAsAFailure()
+        {
+            using (var data = new TestData())
+            {
+                Installed(data, Path.Combine(data.Root, "this.lic"), "Local");
+                var batch = new BatchUpgradeViewModel();
+                batch.PopulateUpgradesCollection();
+                var events = new List<string>();
+
+                // A view that touches its controls from the upgrade's thread.
+                batch.UpgradeProcessValue += (s, e) => { throw new InvalidOperationException("The calling thread cannot access this object."); };
+                batch.UpgradeProcessComplete += (s, e) => events.Add("complete " + (e == null ? null : e.LicenseUpgradeMessage));
+                batch.TreeRefreshEventHandler += (s, e) => events.Add("refresh " + s);
+                batch.ManageBatchUpgradeLicenses();
+                Assert.Equal(new[] { "complete ERROR", "refresh " }, events);
+                Assert.Contains("The calling thread cannot access this object.", batch.ErrorMessages.ToString());
+            }
+        }
+
+        [Fact]
+        public void BatchUpgradeKeepsTheFailureOfAnEarlierUninstalledBatch()
+        {
+            using (var data = new TestData())
+            {
+                Installed(data, Path.Combine(data.Root, "this.lic"), "Local");
+                ManageDataModel.WriteLicenses(ManageDataModel.ReadLicenses().Concat(new[] { Level(data, "789-0", true), Level(data, "789-1", false) }));
+                var batch = new BatchUpgradeViewModel();
+                batch.PopulateUpgradesCollection();
+                Assert.Equal("456-1 Start|789-1 Start", string.Join("|", batch.UpgradeNonAssignedLicenseCollection.Select(Row)));
+
+                // The first queued level has left the inventory meanwhile; the second upgrades.
+                ManageDataModel.WriteLicenses(ManageDataModel.ReadLicenses().Where(a => a.SerialNumber != "456-1"));
+                var completed = new List<string>();
+                batch.UpgradeProcessComplete += (s, e) => completed.Add(e == null ? null : e.LicenseUpgradeMessage);
+                batch.ManageBatchUpgradeLicenses();
+                Assert.Equal(new[] { "ERROR" }, completed);
+                Assert.Contains("456-1 is not in the inventory.", batch.ErrorMessages.ToString());
+                Assert.Contains("Upgrade for uninstalled licenses is failed.", batch.ErrorMessages.ToString());
+                Assert.Equal("789-1", Active("789"));
+            }
+        }
+
+        [Fact]
+        public void BatchUpgradeKeepsBatchesWhoseSerialNumbersOverlapApart()
+        {
+            using (var data = new TestData())
+            {
+                string file = Path.Combine(data.Root, "this.lic");
+                Machine machine = Installed(data, file, "Local");
+
+                // 1234-0 is installed on this PC too, before 123-0 in the inventory; batch 23 is not installed.
+                LicenseNode other = Level(data, "1234-0", true, LicenseManagerUtility.FetchTheMachineName(machine));
+                ManageDataModel.WriteLicenses(new[] { other }.Concat(ManageDataModel.ReadLicenses()).Concat(new[] { Level(data, "23-0", true), Level(data, "23-1", false) }));
+                File.WriteAllText(file, LicenseFile.Format(LicenseFile.Read(file).Concat(new[] { other })));
+                var batch = new BatchUpgradeViewModel();
+                batch.PopulateUpgradesCollection();
+                Assert.Equal("456-1 Start|23-1 Start", string.Join("|", batch.UpgradeNonAssignedLicenseCollection.Select(Row)));
+                ManageUpgrades installed = batch.UpgradeAssignedLicenseCollection.Single();
+                Assert.Equal("123-2 Start: 123-2 123-1 123-0", Row(installed) + ": " + string.Join(" ", installed.LicenseCollection.Select(a => a.SerialNumber)));
+
+                batch.ManageBatchUpgradeLicenses();
+                Assert.Equal(string.Empty, batch.ErrorMessages.ToString());
+                Assert.Equal("123-2 777 1234-0", string.Join(" ", LicenseFile.Read(file).Select(a => a.SerialNumber)));
+                Assert.Equal("123-2 777 1234-0", Order(machine));
+                Assert.Equal("456-1 23-1", Active("456") + " " + Active("23"));
             }
         }
 
@@ -200,6 +269,18 @@ namespace LicenseManager.Tests
             }
 
             return machine;
+        }
+
+        /// <summary>
+        /// A level of a batch of Local "Client" licenses, installed on the given machines.
+        /// </summary>
+        private static LicenseNode Level(TestData data, string serialNumber, bool active, params string[] machines)
+        {
+            LicenseNode license = LicenseFile.Parse(TestData.LicenseBlock(serialNumber, "Client")).Single();
+            license.LicenseFilePathInInventory = Path.Combine(data.Root, "Inventory", "Unassigned", serialNumber + ".lic");
+            license.IsActive = active;
+            license.MachinesList = machines.ToList();
+            return license;
         }
 
         /// <summary>
