@@ -881,6 +881,7 @@ namespace LicenseManagerViewModel
             filesList.Add(Path.Combine(this.licenseManagerDataPath, "Machines.xml"));
             filesList.Add(Path.Combine(this.licenseManagerDataPath, "Comment.xml"));
             filesList.Add(Path.Combine(this.licenseManagerDataPath, "LicenseComponents.xml"));
+            filesList.Add(Path.Combine(this.licenseManagerDataPath, "MachineLicenses.xml"));
             filesList.Add(Path.Combine(this.licenseManagerDataPath, "LicenseGroups.xml"));
             filesList.Add(Path.Combine(this.licenseManagerDataPath, "LicenseServerConfiguration.xml"));
             filesList.Add(Path.Combine(this.licenseManagerDataPath, "LicenseNotifier.xml"));

@@ -515,11 +515,11 @@ namespace LicenseManagerViewModel
                     {
                         this.FillExpiredAndNotExpiredCollection();
                         // Starts the selection on the last non-expired license, at index
-                        // notExpired count minus one. For example, three non-expired and two
-                        // expired licenses select index 2. This writes the field and bypasses the
-                        // setter, so the button states are refreshed explicitly once the lists are
-                        // built.
-                        this.selectedInstalledLicense = this.installedLicenseList.ToList()[this.notExpiredLicenseList.ToList().Count - 1];
+                        // notExpired count minus one, or on the first license when all have
+                        // expired. For example, three non-expired and two expired licenses select
+                        // index 2. This writes the field and bypasses the setter, so the button
+                        // states are refreshed explicitly once the lists are built.
+                        this.selectedInstalledLicense = this.installedLicenseList.ToList()[Math.Max(this.notExpiredLicenseList.ToList().Count - 1, 0)];
                         this.PopulateFeatureDetails();
                         this.PopulateHeaderText(sender);
                         this.EnableMoveUpDownButton();
@@ -541,9 +541,9 @@ namespace LicenseManagerViewModel
         /// </summary>
         public void ClearAllTheValues()
         {
-            this.InstalledLicenseList.ToList().Clear();
-            this.ActiveFeaturesList.ToList().Clear();
-            this.NonActiveFeaturesList.ToList().Clear();
+            this.InstalledLicenseList = new List<LicenseNode>();
+            this.ActiveFeaturesList = new List<Feature>();
+            this.NonActiveFeaturesList = new List<Feature>();
         }
 
         /// <summary>

@@ -123,12 +123,11 @@ namespace LicenseManagerViewModel
                     if (selectedMachineInstalledLicenses != null
                         && selectedMachineInstalledLicenses.ToList().Count > 0)
                     {
-                        // Features.Capacity is never negative for a List, so if Features is that
-                        // type, any assigned licence with a non-null Features list counts as
-                        // installed.
+                        // Any assigned licence on the node that carries installed features counts
+                        // as installed.
                         ObservableCollection<LicenseNode> licenses =
                             new ObservableCollection<LicenseNode>(from license in selectedMachineInstalledLicenses
-                                                                  where ((license.Features != null) && (license.Features.Capacity >= 0))
+                                                                  where ((license.Features != null) && (license.Features.Count > 0))
                                                                   select license);
                         if (licenses != null
                             && licenses.ToList().Count > 0)
@@ -207,8 +206,7 @@ namespace LicenseManagerViewModel
             if (nodes != null && nodes.ToList().Count > 0 && machineObject != null)
             {
                 // Non-watchdog types match any licence of any type listing the machine. Only the
-                // watchdog case also filters on licence type, and it assumes MachinesList is
-                // non-null.
+                // watchdog case also filters on licence type.
                 if (nodeType != MachineOrLicenseType.Watchdog)
                 {
                     result = new ObservableCollection<LicenseNode>(from license in nodes
@@ -220,6 +218,7 @@ namespace LicenseManagerViewModel
                 {
                     result = new ObservableCollection<LicenseNode>(from license in nodes
                                                                    where ((license.LicenseType == MachineOrLicenseType.Watchdog)
+                                                                   && (license.MachinesList != null)
                                                                    && license.MachinesList.Contains(machineObject.MachineName))
                                                                    select license);
                 }

@@ -314,7 +314,7 @@ namespace LicenseManagerViewModel
                         }
                         else
                         {
-                            FetchGroupWiseGroups(groupName, item.ParentGroupName);
+                            isParentGroup = this.FetchGroupWiseGroups(groupName, item.GroupName);
                         }
                     }
                     else

@@ -222,9 +222,7 @@ namespace LicenseManagerViewModel
                 using (var licenseModel = new LicenseModel())
                 {
                     IList<LicenseNode> licenseNodes = licenseModel.FetchLicense(item.LicenseType, serialNumber);
-                    // This throws if any fetched node has a null MachinesList, because Count() is
-                    // called without a null check.
-                    var installedPrimaryLicense = licenseNodes.Where(a => a.MachinesList.Count() > 0).FirstOrDefault();
+                    var installedPrimaryLicense = licenseNodes.Where(a => a.MachinesList != null && a.MachinesList.Count() > 0).FirstOrDefault();
 
                     // If any upgrade level of the license is assigned, the whole family is kept.
                     // Nothing is deleted unless all levels are unassigned.
@@ -334,10 +332,12 @@ namespace LicenseManagerViewModel
                     LicenseNode existingLicense = licenseDataModel.FetchLicenseByLicensePath(installLicense.LicenseFilePathInInventory);
                     if (existingLicense == null)
                     {
-                        // This replaces installLicense with the result of the lookup, which may be
-                        // null. The MachinesList check below would then throw.
-                        installLicense = licenseDataModel.FetchLicense(installLicense.LicenseType, installLicense.SerialNumber);
+                        // The lookup by type and serial number is used only when the path gives
+                        // nothing; with no stored copy the given license is kept.
+                        existingLicense = licenseDataModel.FetchLicense(installLicense.LicenseType, installLicense.SerialNumber);
                     }
+
+                    installLicense = existingLicense ?? installLicense;
                 }
             }
 
@@ -558,15 +558,17 @@ namespace LicenseManagerViewModel
                 this.FetchTheSelectedValuesForUnInstall();
                 if (this.selectedLicenseToInstall != null && this.selectedMachineToInstall != null)
                 {
-                    // For a remote machine only the stored data is updated. The second assignment
-                    // overwrites the first result, so only the machine update's result is
-                    // reported.
+                    // For a remote machine only the stored data is updated. The machine is
+                    // updated only when the license update succeeded, so its error is reported.
                     if (this.selectedMachineToInstall.RemoteMachine)
                     {
                         using (LicenseModel licenseModel = new LicenseModel())
                         {
                             result = licenseModel.UpdateLicenseDataModel(this.selectedMachineToInstall, this.selectedLicenseToInstall, false);
-                            result = licenseModel.UpdateMachineDataModel(selectedMachineToInstall);
+                            if (string.IsNullOrEmpty(result))
+                            {
+                                result = licenseModel.UpdateMachineDataModel(selectedMachineToInstall);
+                            }
                         }
                     }
                     else
@@ -642,7 +644,7 @@ namespace LicenseManagerViewModel
                         LicenseServerModel licenseServerModel = new LicenseServerModel();
                         licenseServerModel.UpdateLicenseServerConfigOnUninstallSingleLicense(this.selectedMachineToInstall, this.selectedLicenseToInstall);
 
-                        this.StopService(result);
+                        this.StopService(ref result);
                     }
 
                     break;
@@ -668,10 +670,10 @@ namespace LicenseManagerViewModel
         /// Stop the availed license service.
         /// </summary>
         /// <param name="result">Result of the previous transaction</param>
-        private void StopService(string result)
+        private void StopService(ref string result)
         {
-            // The service is stopped only when the machine has no licenses left. result is a value
-            // parameter, so the outcome set below never reaches the caller.
+            // The service is stopped only when the machine has no licenses left. The outcome set
+            // below reaches the caller through result.
             if (string.IsNullOrEmpty(result))
             {
                 bool serviceStop = true;

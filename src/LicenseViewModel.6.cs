@@ -121,7 +121,10 @@ namespace LicenseManagerViewModel
 
             ObservableCollection<LicenseNode> licenseCollectionList;
             // Stays empty when the serial name is empty or nothing matches, which clears the grid.
+            // SelectedLicenseNodeList then refers to the same collection that is displayed, which
+            // the delete command iterates.
             var newCollection = new ObservableCollection<LicenseNode>();
+            SelectedLicenseNodeList = newCollection;
 
             //To extract the serial name if text contains serial name and license count information - like 1-WSBIN-7J4 (0)
             var serialName =
@@ -147,9 +150,6 @@ namespace LicenseManagerViewModel
                     {
                         //Loaded selected item into License Collection
                         newCollection.Add(item);
-                        // SelectedLicenseNodeList then refers to the same collection that is
-                        // displayed, which the delete command iterates.
-                        SelectedLicenseNodeList = newCollection;
                         // True stores the match as the unassigned selection, false as the assigned
                         // selection.
                         if (status)

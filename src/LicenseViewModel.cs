@@ -588,17 +588,16 @@ namespace LicenseManagerViewModel
                 var licenseNodes = LicenseViewModel.FetchAllNonAssignedLicenses(machineObject.NodeType);
 
                 // Keeps licenses that either carry no features or belong to the TEAMCENTERENG
-                // component with a serial number lacking "TC"; any such license makes the
-                // verification below fail.
+                // component with a serial number lacking "TC"; these are the licenses present to
+                // install.
                 var noFeatureLicenseNodes =
                     new ObservableCollection<LicenseNode>(
                         licenseNodes.Where(
                             nodeItem => nodeItem.FeaturesList == null || nodeItem.FeaturesList.Count == 0 ||
                                         (nodeItem.ComponentName.Contains(LicenseMessages.TEAMCENTERENG) && !nodeItem.SerialNumber.Contains("TC"))));
 
-                // True only when no license matched the filter above, so an empty candidate list
-                // also returns true.
-                return noFeatureLicenseNodes.Count() == 0;
+                // True when at least one license matched the filter above.
+                return noFeatureLicenseNodes.Count() > 0;
             }
 
             return false;

@@ -412,11 +412,15 @@ namespace LicenseManagerViewModel
         {
             using (ServerLicenseOptionsModel resetServerLicenseOptionsModel = new ServerLicenseOptionsModel())
             {
-                // Only feature options are rebuilt from the model. For other types the list stays
-                // as it is, but the flag is still cleared and the event still raised.
+                // Feature and Simsci options are rebuilt from the model. For other types the list
+                // stays as it is, but the flag is still cleared and the event still raised.
                 if (this.selectedLicenseToInstall.LicenseType.Equals(MachineOrLicenseType.Feature))
                 {
                     this.ServerLicenseOptionsDetails = resetServerLicenseOptionsModel.CreateServerLicenseOptions(this.selectedMachineToInstall.MachineName, this.selectedLicenseToInstall);
+                }
+                else if (this.selectedLicenseToInstall.LicenseType.Equals(MachineOrLicenseType.Simsci))
+                {
+                    this.SimsciLicenseProductNodeDetails = resetServerLicenseOptionsModel.CreateServerLicenseProductNodeDetails(this.selectedMachineToInstall.MachineName, this.selectedMachineToInstall.ServiceName, this.selectedLicenseToInstall);
                 }
             }
 

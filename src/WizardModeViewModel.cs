@@ -708,7 +708,8 @@ namespace LicenseManagerViewModel
                 {
                     XDocument doc = XDocument.Load(reader);
                     // A missing WizardConfig element or attribute surfaces as a
-                    // NullReferenceException, which is caught below.
+                    // NullReferenceException, a malformed file as an XmlException and a Type that
+                    // is no boolean as a FormatException, which are caught below.
                     this.wizardViewType = Convert.ToBoolean(doc.Root.Element("WizardConfig").Attribute("Type").Value, CultureInfo.InvariantCulture);
                     // Fields are assigned directly, so no PropertyChanged is raised. IsChecked
                     // starts from the stored Type and is the value written back by
@@ -724,6 +725,14 @@ namespace LicenseManagerViewModel
             catch (NullReferenceException nullRefexception)
             {
                 ElleLix.Diagnostics.LicenseManagerLogger2.LogError(nullRefexception.Message + nullRefexception.StackTrace);
+            }
+            catch (XmlException xmlException)
+            {
+                ElleLix.Diagnostics.LicenseManagerLogger2.LogError(xmlException.Message + xmlException.StackTrace);
+            }
+            catch (FormatException formatException)
+            {
+                ElleLix.Diagnostics.LicenseManagerLogger2.LogError(formatException.Message + formatException.StackTrace);
             }
             finally
             {

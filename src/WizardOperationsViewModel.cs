@@ -56,6 +56,7 @@ namespace LicenseManagerViewModel
       private DelegateCommand leaveActiveLicenseCommand;
       private DelegateCommand upgradeComponentCommand;
       private WizardModeEventArgs wizardEvents;
+      private WizardOperationType completedOperation;
       private ObservableCollection<LicenseNode> usedLicenses;
       private Machine selectedMachine;
 
@@ -527,7 +528,9 @@ namespace LicenseManagerViewModel
          }
 
          // The operation and the leave-active flag are reset after every run. A repeated call does
-         // nothing until a command sets a new operation.
+         // nothing until a command sets a new operation; the completion page reads the operation
+         // that ran from completedOperation.
+         completedOperation = wizardEvents.ProgressOperation;
          wizardEvents.ProgressOperation = WizardOperationType.None;
          isLeaveActiveLicense = false;
       }
@@ -757,7 +760,7 @@ namespace LicenseManagerViewModel
          {
             // After a removal, the user goes back to the base selection and the error text is
             // kept. Otherwise the errors are cleared before more licences are processed.
-            if (wizardEvents.ProgressOperation.Equals(WizardOperationType.Remove))
+            if (completedOperation.Equals(WizardOperationType.Remove))
             {
                this.LaunchWizardBasedOnAvilabilityOfLicenses();
             }

@@ -3,7 +3,9 @@ namespace LicenseManager.Tests
     using System;
     using System.Collections.Generic;
     using System.IO;
+    using System.IO.IsolatedStorage;
     using System.Linq;
+    using System.Reflection;
     using LicenseManagerEntity;
     using LicenseManagerModel;
     using LicenseManagerViewModel;
@@ -147,6 +149,26 @@ namespace LicenseManager.Tests
         }
 
         [Fact]
+        public void ValidatingTheDataFilesMakesEachOfThemWritable()
+        {
+            using (TestData data = new TestData())
+            {
+                string dataPath = Path.Combine(data.Root, "Data");
+                string machineLicenses = Path.Combine(dataPath, "MachineLicenses.xml");
+                File.WriteAllText(machineLicenses, "<MachineLicenses />");
+                File.SetAttributes(machineLicenses, FileAttributes.ReadOnly);
+                ConfigurationModeViewModel configuration = TestData.WithoutConstructor<ConfigurationModeViewModel>();
+                typeof(ConfigurationModeViewModel).GetField("licenseManagerDataPath", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(configuration, dataPath);
+
+                // The step of the mode switches after the service.
+                typeof(ConfigurationModeViewModel).GetMethod("ValidateDataFilesForLicenseManager", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(configuration, null);
+
+                Assert.Equal(9, Directory.GetFiles(dataPath, "*.xml").Length);
+                Assert.All(Directory.GetFiles(dataPath), file => Assert.False(File.GetAttributes(file).HasFlag(FileAttributes.ReadOnly)));
+            }
+        }
+
+        [Fact]
         public void WizardPreferencesAreKeptAndAdvancedModeClosesTheWizard()
         {
             WizardModeViewModel wizard = new WizardModeViewModel();
@@ -163,6 +185,17 @@ namespace LicenseManager.Tests
                 again.SingleNodeWizardModeEventHandler += (s, e) => sender = s;
                 again.AdvancedModeCommand.Execute(null);
                 Assert.Equal("Close", sender);
+
+                // A truncated file, or a Type that is no boolean, leaves the defaults and the wizard starts.
+                foreach (string broken in new[] { "<LicenseManager><WizardConfig", "<LicenseManager><WizardConfig Type=\"maybe\" Mode=\"Multiple\" /></LicenseManager>" })
+                {
+                    using (StreamWriter writer = new StreamWriter(new IsolatedStorageFileStream("LicenseManagerConfiguration.xml", FileMode.Create, wizard.StorageFile)))
+                    {
+                        writer.Write(broken);
+                    }
+
+                    Assert.Equal("Single", new WizardModeViewModel().WizardModeType);
+                }
             }
             finally
             {

@@ -87,13 +87,17 @@ namespace LicenseManager.Tests
                 Assert.Equal("100-1", Serials(LicenseViewModel.FetchNonAssignedLicenseForSerialNumber("100", Local)));
                 Assert.Equal(5, LicenseViewModel.FetchAllLicenses().Count);
                 Assert.Equal("100-0", Serials(LicenseViewModel.FetchLicenseForMachine(Host1, Local)));
-                Assert.True(LicenseViewModel.VerifyServerLicensePresentToInstall(Host1Server));
+                Assert.False(LicenseViewModel.VerifyServerLicensePresentToInstall(Host1Server));
                 Assert.False(LicenseViewModel.IsServerLicensesAvailableInInventoryForSelectedMachine(Host1Server));
 
                 // By service version: only the group's licenses of that server version, the bound ones unassigned, the ANY ones always.
                 Assert.Equal("400-0", Serials(LicenseViewModel.FetchAllNonAssignedGroupLicenses("Lab", Server, "v11.1")));
                 Assert.Equal("300-0", Serials(LicenseViewModel.FetchAllNonAssignedGroupLicenses("Default Group", Server, "v11.1")));
                 Assert.Equal(string.Empty, Serials(LicenseViewModel.FetchAllNonAssignedGroupLicenses("Lab", Server, "v12")));
+
+                // An unassigned server license without features is one present to install.
+                ManageDataModel.WriteLicenses(ManageDataModel.ReadLicenses().Concat(new[] { new LicenseNode { SerialNumber = "500-0", ComponentName = "500-0_ANY_v11.1", LicenseType = Server, GroupName = "Lab", LicenseFilePathInInventory = "500-0.lic" } }));
+                Assert.True(LicenseViewModel.VerifyServerLicensePresentToInstall(Host1Server));
             }
         }
 
@@ -172,6 +176,7 @@ namespace LicenseManager.Tests
                 view.AddLicenseGroupCommand.Execute(null);
                 Assert.Equal("Tools,Bench", Tree("Lab"));
                 Assert.Equal(string.Empty, view.LicenseGroupName);
+                Assert.False(view.FetchGroupWiseGroups("Bench", "Lab"));
 
                 // Move every level of serial 100 into "Tools", rename "Tools" to "Kit".
                 Assert.Equal(string.Empty, LicenseViewModel.UpdateGroupNameInComponent(new[] { "100-1" }, Local, "Tools"));

@@ -35,6 +35,13 @@ namespace LicenseManager.Tests
 
                 Assert.Equal(new[] { "D1.lic" }, Directory.GetFiles(folder).Select(Path.GetFileName));
                 Assert.Equal(new[] { System.Environment.MachineName }, ManageDataModel.PurchaseLicenses.Single().MachinesList);
+
+                // The same license once more, as read from its file: its stored copy is installed already.
+                string inventoryPath = ManageDataModel.PurchaseLicenses.Single().LicenseFilePathInInventory;
+                LicenseNode copy = LicenseFile.Read(inventoryPath)[0];
+                copy.LicenseFilePathInInventory = inventoryPath;
+                typeof(LicenseViewModel).GetMethod("InstallLicenseForSingleNode", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { copy, MachineOrLicenseType.MachineLicense });
+                Assert.Equal("Install license failed. License already installed.", typeof(LicenseViewModel).GetField("installationResultInSingleNode", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view));
             }
         }
 

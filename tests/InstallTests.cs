@@ -248,7 +248,11 @@ namespace LicenseManager.Tests
                 Select(Stored("100-0"), remote);
                 view.UninstallSingleLicenseCommand.Execute(null);
                 Assert.Empty(ManageDataModel.AssignedLicenses);
-                Assert.Equal(new[] { string.Empty, string.Empty, "UninstallLicense Failed. License(s) are not available for selected machine", string.Empty }, messages);
+
+                // A license that has left the inventory meanwhile: the store's refusal is reported.
+                Select(new LicenseNode { ComponentName = "Gone", SerialNumber = "900-0" }, remote);
+                view.UninstallSingleLicenseCommand.Execute(null);
+                Assert.Equal(new[] { string.Empty, string.Empty, "UninstallLicense Failed. License(s) are not available for selected machine", string.Empty, "Update license failed. License 'Gone' is not available in the inventory." }, messages);
             }
         }
 
@@ -296,6 +300,20 @@ namespace LicenseManager.Tests
 
                 Select(null, new Machine { MachineName = Host, LicenseFilePath = Path.Combine(data.Root, "none.lic") });
                 Assert.Equal("ReOrderLicense Failed. Unable to access the license file.", order.PopulateLicenseData("ReOrder"));
+
+                // A file of expired licenses only: the first is selected and none can move.
+                string expiredOnly = Path.Combine(data.Root, "expired.lic");
+                File.WriteAllText(expiredOnly, File.ReadAllText(expired.LicenseFilePathInInventory));
+                Select(null, new Machine { MachineName = Host, LicenseFilePath = expiredOnly });
+                Assert.Equal(string.Empty, order.PopulateLicenseData("ReOrder"));
+                Assert.Equal("E1", order.SelectedInstalledLicense.SerialNumber);
+                Assert.False(order.CanMoveUpButtonEnable || order.CanMoveDownButtonEnable);
+
+                // The model clears the detail views, loaded or not.
+                order.ClearAllTheValues();
+                Assert.Empty(order.InstalledLicenseList);
+                Assert.Empty(order.ActiveFeaturesList);
+                new LicenseOrderViewModel().ClearAllTheValues();
             }
         }
 
