@@ -513,7 +513,7 @@ namespace LicenseManagerViewModel
                 var requiredInformation = ManageDataModel.PurchaseLicenses.Where(
                     a =>
                     this.selectedLicenseToInstall.LicenseType.Equals(a.LicenseType)
-                    && ((a.SerialNumber.Contains(this.selectedLicenseToInstall.SerialNumber.Split('-')[0] + "-"))
+                    && ((a.SerialNumber.StartsWith(this.selectedLicenseToInstall.SerialNumber.Split('-')[0] + "-", StringComparison.Ordinal))
                     || a.SerialNumber.Equals(this.selectedLicenseToInstall.SerialNumber.Split('-')[0])));
                 ObservableCollection<LicenseNode> commonLicense =
                     new ObservableCollection<LicenseNode>(requiredInformation);

@@ -193,7 +193,7 @@ namespace LicenseManagerViewModel
                 if (upgradeLicenseCollections != null && upgradeLicenseCollections.ToList().Count > 0)
                 {
                     //// Get Upgrade License Collection
-                    ObservableCollection<LicenseNode> licenseCollection = new ObservableCollection<LicenseNode>((upgradeLicenseCollections.Where(a => a.LicenseType.Equals(licenseObject.LicenseType) && (a.SerialNumber.Contains(licenseObject.SerialNumber.Split('-')[0] + "-") || a.SerialNumber.Equals(licenseObject.SerialNumber.Split('-')[0])))));
+                    ObservableCollection<LicenseNode> licenseCollection = new ObservableCollection<LicenseNode>((upgradeLicenseCollections.Where(a => a.LicenseType.Equals(licenseObject.LicenseType) && (a.SerialNumber.StartsWith(licenseObject.SerialNumber.Split('-')[0] + "-", StringComparison.Ordinal) || a.SerialNumber.Equals(licenseObject.SerialNumber.Split('-')[0])))));
 
                     if (licenseCollection != null)
                     {

@@ -694,11 +694,11 @@ namespace LicenseManagerViewModel
                serialNumberValue = serialNumberValue.Split('-')[0];
             }
 
-            // Matching uses Contains on the serial prefix. With skipped serial "X100-2", prefix
-            // "X100" matches an imported "X100-1" of the same type. The skipped licence replaces
+            // Matching compares the serial prefix exactly. With skipped serial "X100-2", prefix
+            // "X100" matches an imported "X100-1" of the same type, not "AX100-1". The skipped licence replaces
             // it only when its UpgradeIndex is strictly higher, for example 2 over 1. With an
             // equal or lower index, the skipped licence is not added at all.
-            LicenseNode itemExist = importedLicenses.Where(a => a.SerialNumber.Contains(serialNumberValue) && a.LicenseType.Equals(licenseItem.LicenseType)).FirstOrDefault();
+            LicenseNode itemExist = importedLicenses.Where(a => a.SerialNumber.Split('-')[0].Equals(serialNumberValue) && a.LicenseType.Equals(licenseItem.LicenseType)).FirstOrDefault();
             if (null != itemExist)
             {
                if (licenseItem.UpgradeIndex > itemExist.UpgradeIndex)
@@ -1786,10 +1786,10 @@ namespace LicenseManagerViewModel
             serialNumber = serialNumber.Split('-')[0].Trim();
          }
 
-         // The serial prefix, for example "X100" from "X100-3", is matched by Contains against
+         // The serial prefix, for example "X100" from "X100-3", is compared with the prefix of
          // assigned licences of the same type, and only the first match is used. When nothing
          // matches, the method changes no page and adds no message.
-         IEnumerable<LicenseNode> currentLicense = CurrentLicenses.Where(a => a.SerialNumber.Contains(serialNumber) && a.LicenseType.Equals(selectedLicenseToInstall.LicenseType));
+         IEnumerable<LicenseNode> currentLicense = CurrentLicenses.Where(a => a.SerialNumber.Split('-')[0].Trim().Equals(serialNumber) && a.LicenseType.Equals(selectedLicenseToInstall.LicenseType));
          if (currentLicense != null && currentLicense.ToList().Count > 0)
          {
             // The upgrade proceeds only when the new UpgradeIndex is strictly greater, for example

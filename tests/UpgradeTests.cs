@@ -129,17 +129,28 @@ namespace LicenseManager.Tests
         }
 
         [Fact]
-        public void BatchUpgradeKeepsBatchesWhoseSerialNumbersOverlapApart()
+        public void UpgradesKeepBatchesWhoseSerialNumbersOverlapApart()
         {
             using (var data = new TestData())
             {
                 string file = Path.Combine(data.Root, "this.lic");
                 Machine machine = Installed(data, file, "Local");
 
-                // 1234-0 is installed on this PC too, before 123-0 in the inventory; batch 23 is not installed.
-                LicenseNode other = Level(data, "1234-0", true, LicenseManagerUtility.FetchTheMachineName(machine));
+                // 1123-0 is installed on this PC too, before 123-0 in the inventory; batch 23 is not installed.
+                LicenseNode other = Level(data, "1123-0", true, LicenseManagerUtility.FetchTheMachineName(machine));
                 ManageDataModel.WriteLicenses(new[] { other }.Concat(ManageDataModel.ReadLicenses()).Concat(new[] { Level(data, "23-0", true), Level(data, "23-1", false) }));
                 File.WriteAllText(file, LicenseFile.Format(LicenseFile.Read(file).Concat(new[] { other })));
+
+                // The single upgrade offers batch 123's levels; the wizard upgrades 123-0 to 123-1.
+                Select(machine, "123-0");
+                var single = new ManageUpgradeViewModel();
+                single.FetchUpgradeLicenseLists();
+                Assert.Equal("123-2 123-1 123-0", string.Join(" ", single.UpgradeLicenseCollection.Select(a => a.SerialNumber)));
+                var wizard = new WizardOperationsViewModel { SelectedMachine = machine, CurrentLicenses = new[] { Stored("1123-0"), Stored("123-0") }, NewLicenses = new[] { Stored("123-1") } };
+                wizard.WizardLaunchEventHandler += (s, e) => { };
+                wizard.UpgradeComponentCommand.Execute();
+                Assert.Equal("123-1 777 1123-0", string.Join(" ", LicenseFile.Read(file).Select(a => a.SerialNumber)));
+
                 var batch = new BatchUpgradeViewModel();
                 batch.PopulateUpgradesCollection();
                 Assert.Equal("456-1 Start|23-1 Start", string.Join("|", batch.UpgradeNonAssignedLicenseCollection.Select(Row)));
@@ -148,8 +159,8 @@ namespace LicenseManager.Tests
 
                 batch.ManageBatchUpgradeLicenses();
                 Assert.Equal(string.Empty, batch.ErrorMessages.ToString());
-                Assert.Equal("123-2 777 1234-0", string.Join(" ", LicenseFile.Read(file).Select(a => a.SerialNumber)));
-                Assert.Equal("123-2 777 1234-0", Order(machine));
+                Assert.Equal("123-2 777 1123-0", string.Join(" ", LicenseFile.Read(file).Select(a => a.SerialNumber)));
+                Assert.Equal("123-2 777 1123-0", Order(machine));
                 Assert.Equal("456-1 23-1", Active("456") + " " + Active("23"));
             }
         }
