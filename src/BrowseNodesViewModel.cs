@@ -281,8 +281,8 @@ namespace LicenseManagerViewModel
             if (this.populateDomainSystemWorker != null
                 && this.populateDomainSystemWorker.IsBusy)
             {
-                // CancelAsync only raises CancellationPending. DoWork polls that flag through the
-                // field.
+                // CancelAsync only raises CancellationPending. DoWork polls that flag through its
+                // sender, which stays set after AbortWorker nulls the field.
                 this.populateDomainSystemWorker.CancelAsync();
             }
 
@@ -417,7 +417,7 @@ namespace LicenseManagerViewModel
                 {
                     // On cancellation the partly built list is dropped and the previous
                     // MachineListForDomain stays.
-                    if (this.populateDomainSystemWorker != null && this.populateDomainSystemWorker.CancellationPending)
+                    if (((BackgroundWorker)sender).CancellationPending)
                     {
                         machineListTemp.Clear();
                         return;

@@ -140,8 +140,15 @@ namespace LicenseManagerViewModel
             return exportErrorMessage;
         }
 
-        public static void CreateCsvFromClipboard(string fullFilePath, bool toOpen)
+        /// <summary>
+        /// Writes the clipboard's tab-separated text to a CSV file.
+        /// </summary>
+        /// <param name="fullFilePath">The fullpath of the file.</param>
+        /// <param name="toOpen">Whether the file is opened after the export.</param>
+        /// <returns>The error message; empty when the file is written.</returns>
+        public static string CreateCsvFromClipboard(string fullFilePath, bool toOpen)
         {
+            string exportErrorMessage = string.Empty;
             StreamWriter strmWriter = null;
             try
             {
@@ -150,12 +157,15 @@ namespace LicenseManagerViewModel
                 strmWriter = new StreamWriter(fullFilePath);
 
                 string clipboardString = Clipboard.GetText();
-                // A tab-separated field that contains a comma is wrapped in quotes. The opening
-                // quote goes after the tab before the comma, and the closing quote before the tab
-                // after it. Example: the parts "A\tB" and "C\tD" become "A\t\"B" and "C\"\tD". A
-                // part with no tab gets no quote.
+                // A field that contains a comma is wrapped in quotes, and its own quotes are
+                // doubled. A field ends at a tab or a line break, or at the start or end of the
+                // text. The opening quote goes after the field's start before the comma, and the
+                // closing quote before the field's end after it. Example: the parts "A\tB" and
+                // "C\tD" become "A\t\"B" and "C\"\tD". A part with no tab or line break lies
+                // inside the field.
                 if (clipboardString.Contains(","))
                 {
+                    char[] fieldEnds = { '\t', '\r', '\n' };
                     string[] splitted = clipboardString.Split(',');
 
                     for (int i = 0; i < splitted.Length; i++)
@@ -165,12 +175,9 @@ namespace LicenseManagerViewModel
                         if (i == 0)
                         {
                             string c = splitted[i];
-                            int j = c.LastIndexOf("\t", StringComparison.Ordinal);
-                            if ((j != -1))
-                            {
-                                c = c.Insert(j + 1, "\"");
-                                splitted[i] = c;
-                            }
+                            int j = c.LastIndexOfAny(fieldEnds);
+                            c = c.Substring(0, j + 1) + "\"" + c.Substring(j + 1).Replace("\"", "\"\"");
+                            splitted[i] = c;
 
 
 
@@ -179,17 +186,22 @@ namespace LicenseManagerViewModel
                         {
 
                             string c = splitted[i];
-                            int j = c.IndexOf("\t", StringComparison.Ordinal);
+                            int j = c.IndexOfAny(fieldEnds);
                             if ((j != -1))
                             {
-                                c = c.Insert(j, "\"");
+                                c = c.Substring(0, j).Replace("\"", "\"\"") + "\"" + c.Substring(j);
+                                splitted[i] = c;
+                            }
+                            else
+                            {
+                                c = c.Replace("\"", "\"\"") + (i == splitted.Length - 1 ? "\"" : string.Empty);
                                 splitted[i] = c;
                             }
 
-                            j = c.LastIndexOf("\t", StringComparison.Ordinal);
+                            j = c.LastIndexOfAny(fieldEnds);
                             if ((j != -1) && (i < splitted.Length - 1))
                             {
-                                c = c.Insert(j + 1, "\"");
+                                c = c.Substring(0, j + 1) + "\"" + c.Substring(j + 1).Replace("\"", "\"\"");
                                 splitted[i] = c;
                             }
 
@@ -210,6 +222,12 @@ namespace LicenseManagerViewModel
             catch (IOException ioException)
             {
                 LicenseManagerLogger2.LogTrace("ExportService: CreateCsvFromClipboard()" + ioException.Message + ioException.StackTrace);
+                exportErrorMessage = ioException.Message;
+            }
+            catch (UnauthorizedAccessException accessException)
+            {
+                LicenseManagerLogger2.LogTrace("ExportService: CreateCsvFromClipboard()" + accessException.Message + accessException.StackTrace);
+                exportErrorMessage = accessException.Message;
             }
             finally
             {
@@ -217,13 +235,14 @@ namespace LicenseManagerViewModel
                 {
                     strmWriter.Close();
                 }
-                // Process.Start opens the file with the application registered for its extension.
-                // It runs even after an IOException.
-                if (toOpen)
+                // Process.Start opens the file with the application registered for its extension,
+                // only when the export succeeded.
+                if (toOpen && string.IsNullOrEmpty(exportErrorMessage))
                 {
                     Process.Start(fullFilePath);
                 }
             }
+            return exportErrorMessage;
         }
 
 

@@ -121,7 +121,8 @@ namespace LicenseManagerViewModel
         /// </summary>
         private void BuildLegendItems()
         {
-            // The order here is the legend's display order.
+            // The order here is the legend's display order. The list is built anew on each call.
+            legendItemList.Clear();
             legendItemList.Add(new KeyValuePair<string, string>("Site.png", "Site"));
             legendItemList.Add(new KeyValuePair<string, string>("System.png", "System"));
             legendItemList.Add(new KeyValuePair<string, string>("Physical-Machine-licenses-installed-online.png",

@@ -334,17 +334,16 @@ namespace LicenseManagerViewModel
             }
             set
             {
-                // Raised only on a real change, and under the name NodeExpanded. A listener has to
-                // match that string.
+                // Raised only on a real change.
                 if (value != this.isExpanded)
                 {
                     this.isExpanded = value;
-                    this.OnPropertyChanged("NodeExpanded");
+                    this.OnPropertyChanged("IsExpanded");
                 }
 
                 // This is outside the change check, so setting true again still walks up to the
                 // root. Setting false never collapses a parent. Only ParentItem links are
-                // followed, and nodes built here start with a null parent.
+                // followed; LoadChildItem sets them on every child, and top-level nodes have none.
                 if (this.isExpanded && this.parentItem != null)
                 {
                     this.parentItem.IsExpanded = true;
@@ -363,11 +362,11 @@ namespace LicenseManagerViewModel
             }
             set
             {
-                // Selection does not reach the parent. The notification name is NodeSelected.
+                // Selection does not reach the parent.
                 if (value != this.isSelected)
                 {
                     this.isSelected = value;
-                    this.OnPropertyChanged("NodeSelected");
+                    this.OnPropertyChanged("IsSelected");
                 }
             }
         }
@@ -495,6 +494,7 @@ namespace LicenseManagerViewModel
                     }
                     // The child is attached before its own children load. The recursive call fills
                     // this attached instance in place, so its return value is not needed.
+                    machineitem.ParentItem = treeViewModelItem;
                     treeViewModelItem.SubNodes.Add(machineitem);
                     --subCount;
 

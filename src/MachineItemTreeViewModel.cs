@@ -315,17 +315,16 @@ namespace LicenseManagerViewModel
             }
             set
             {
-                // Raised only on a real change, and under the name NodeExpanded. A listener has to
-                // match that string.
+                // Raised only on a real change.
                 if (value != this.isExpanded)
                 {
                     this.isExpanded = value;
-                    this.OnPropertyChanged("NodeExpanded");
+                    this.OnPropertyChanged("IsExpanded");
                 }
 
                 // This is outside the change check, so setting true again still climbs to the
-                // root. Setting false never collapses a parent. Nodes built here start with a null
-                // ParentItem, so for them the climb stops at once.
+                // root. Setting false never collapses a parent. LoadChildItem sets the ParentItem
+                // of every child; a top-level node has none, so the climb stops there.
                 if (this.isExpanded && this.parentItem != null)
                 {
                     this.parentItem.IsExpanded = true;
@@ -344,11 +343,11 @@ namespace LicenseManagerViewModel
             }
             set
             {
-                // Selection does not reach the parent. The notification name is NodeSelected.
+                // Selection does not reach the parent.
                 if (value != this.isSelected)
                 {
                     this.isSelected = value;
-                    this.OnPropertyChanged("NodeSelected");
+                    this.OnPropertyChanged("IsSelected");
                 }
             }
         }
@@ -470,6 +469,7 @@ namespace LicenseManagerViewModel
 
                     // The child is attached before its own children load. The recursion fills this
                     // attached instance in place, so its return value is not needed.
+                    machineitem.ParentItem = treeViewModelItem;
                     treeViewModelItem.SubNodes.Add(machineitem);
                     --subCount;
 

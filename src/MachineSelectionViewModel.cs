@@ -182,9 +182,8 @@ namespace LicenseManagerViewModel
 
             set
             {
-                // No PropertyChanged is raised here, so bindings do not see changes to
-                // VisibilityStatus.
                 this.visibilityStatus = value;
+                this.OnPropertyChanged("VisibilityStatus");
             }
         }
 

@@ -92,8 +92,8 @@ namespace LicenseManagerViewModel
         }
 
         /// <summary>
-        /// Only this constructor and the next set a parent. ParentItem is what lets IsExpanded
-        /// spread upward.
+        /// This constructor and the next set a parent; LoadChildItem sets it through ParentItem.
+        /// ParentItem is what lets IsExpanded spread upward.
         /// </summary>
         public PurchaseItemTreeViewModel(string itemName, PurchaseItemTreeViewModel parentItem, string imageSource, string description, MachineOrLicenseType itemType, TreeViewItemNodeType level, Brush itemColor)
         {
@@ -246,9 +246,7 @@ namespace LicenseManagerViewModel
                 if (value != this.isExpanded)
                 {
                     this.isExpanded = value;
-                    // Raised under the name "NodeExpanded", not "IsExpanded", so listeners must
-                    // watch that name.
-                    this.OnPropertyChanged("NodeExpanded");
+                    this.OnPropertyChanged("IsExpanded");
                 }
 
                 // Expanding a node also expands its ancestors. This runs even when the value did
@@ -272,8 +270,7 @@ namespace LicenseManagerViewModel
                 if (value != this.isSelected)
                 {
                     this.isSelected = value;
-                    // Raised under the name "NodeSelected", not "IsSelected".
-                    this.OnPropertyChanged("NodeSelected");
+                    this.OnPropertyChanged("IsSelected");
                 }
             }
         }
@@ -330,8 +327,8 @@ namespace LicenseManagerViewModel
 
         /// <summary>
         /// Walks the given items in order: with subCount 3, actualSubItems - subCount yields
-        /// indices 0, 1 and 2. Children are loaded depth first, and nodes created here get no
-        /// parent.
+        /// indices 0, 1 and 2. Children are loaded depth first, each with treeViewModelItem as
+        /// its parent.
         /// </summary>
         private PurchaseItemTreeViewModel LoadChildItem(PurchaseItemTreeViewModel treeViewModelItem, IList<TreeViewItem> treeViewItemList, int subCount)
         {
@@ -353,6 +350,7 @@ namespace LicenseManagerViewModel
                         subTreeViewModelItem = new PurchaseItemTreeViewModel(subTreeViewItemTemp.ItemValue, subTreeViewItemTemp.ImagePath, subTreeViewItemTemp.Description, subTreeViewItemTemp.ItemType, subTreeViewItemTemp.ItemLevelType, Brushes.Red, isSelected);
                     }
 
+                    subTreeViewModelItem.ParentItem = treeViewModelItem;
                     treeViewModelItem.SubNodes.Add(subTreeViewModelItem);
                     subCount--;
                     // The node was already added to its parent above, so children loaded here
@@ -374,10 +372,10 @@ namespace LicenseManagerViewModel
 
             if (listofLicenseAdded != null)
             {
-                // A node counts as added when its text contains the licence serial and its type
-                // equals the licence type. Serial "AB12" also matches text "AB123". Only the first
-                // match's IsAdded is used; no list or no match gives false.
-                var licenseNodeObject = from lna in listofLicenseAdded where (tempItem.ItemValue.Contains(lna.SerialNumber)) && tempItem.ItemType == lna.LicenseType select lna;
+                // A node counts as added when the serial of its text, as in "AB12 (0)", is the
+                // licence serial and its type equals the licence type; "AB123 (0)" does not match
+                // AB12. Only the first match's IsAdded is used; no list or no match gives false.
+                var licenseNodeObject = from lna in listofLicenseAdded where (LicenseManagerUtility.FetchTheSerialNumberValue(tempItem.ItemValue) == lna.SerialNumber) && tempItem.ItemType == lna.LicenseType select lna;
                 LicenseNode licenseObject = licenseNodeObject.FirstOrDefault();
                 if (licenseObject != null)
                 {

@@ -421,8 +421,6 @@ namespace LicenseManagerViewModel
                         {
                             this.RaiseEventHandler(masterNode, this.regEntry);
                         }
-
-                        this.IsWaiting = false;
                     }
                     catch (System.Net.Sockets.SocketException sockEx)
                     {
@@ -432,6 +430,11 @@ namespace LicenseManagerViewModel
                     catch (UnauthorizedAccessException unAuth)
                     {
                         LicenseManagerLogger2.LogInfo(unAuth.Message);
+                    }
+                    finally
+                    {
+                        // Every path, an early return or a caught error too, ends the wait.
+                        this.IsWaiting = false;
                     }
                 }
         }
@@ -523,8 +526,8 @@ namespace LicenseManagerViewModel
         {
             try
             {
-                // RunWorkerAsync returns at once, so the finally below resets the wait cursor as
-                // soon as the worker has started.
+                // RunWorkerAsync returns at once; the wait cursor stays until the run completes,
+                // and is reset at once only when the worker fails to start.
                 Mouse.OverrideCursor = Cursors.Wait;
 
                 // A new worker is built for each search; the field is nulled again in AbortWorker
@@ -540,9 +543,6 @@ namespace LicenseManagerViewModel
             catch (InvalidOperationException invalidOpEx)
             {
                 LicenseManagerLogger2.LogInfo(invalidOpEx.Message);
-            }
-            finally
-            {
                 Mouse.OverrideCursor = null;
             }
         }
@@ -577,12 +577,12 @@ namespace LicenseManagerViewModel
         }
 
         /// <summary>
-        /// Enables Search button.
+        /// Enables Search button while no search is running.
         /// </summary>
         /// <returns>True to enable search button.</returns>
         private bool SearchMasterNodesCanExecute()
         {
-            return true;
+            return this.doSearchWorkerThread == null || !this.doSearchWorkerThread.IsBusy;
         }
 
         /// <summary>

@@ -293,18 +293,17 @@ namespace LicenseManagerViewModel
             }
             set
             {
-                // Raised only on a real change, and under the name NodeExpanded rather than the
-                // property name. A listener has to match that string.
+                // Raised only on a real change.
                 if (value != this.isExpanded)
                 {
                     this.isExpanded = value;
-                    this.OnPropertyChanged("NodeExpanded");
+                    this.OnPropertyChanged("IsExpanded");
                 }
 
                 // This sits outside the change check, so setting true again still walks up to the
                 // root. Setting false never collapses a parent. The walk follows only ParentItem
-                // links, and nodes built by PopulateCollection and LoadChildItem start with a null
-                // parent.
+                // links, which LoadChildItem sets on every child; nodes built by PopulateCollection
+                // have no parent.
                 if (this.isExpanded && this.parentItem != null)
                 {
                     this.parentItem.IsExpanded = true;
@@ -323,12 +322,11 @@ namespace LicenseManagerViewModel
             }
             set
             {
-                // Unlike IsExpanded, selection does not reach the parent. Listeners are told under
-                // the name NodeSelected.
+                // Unlike IsExpanded, selection does not reach the parent.
                 if (value != this.isSelected)
                 {
                     this.isSelected = value;
-                    this.OnPropertyChanged("NodeSelected");
+                    this.OnPropertyChanged("IsSelected");
                 }
             }
         }
@@ -456,6 +454,7 @@ namespace LicenseManagerViewModel
                     // The child is attached before its own children load. The recursion adds
                     // grandchildren to this already attached instance, so the reference it returns
                     // adds nothing. Depth follows the data, one call per level.
+                    unassignedlicenseitem.ParentItem = treeViewModelItem;
                     treeViewModelItem.SubNodes.Add(unassignedlicenseitem);
                     --subCount;
 

@@ -36,8 +36,8 @@ namespace LicenseManagerViewModel
         private string imagePath;
         private string serverImagePath;
         /// <summary>
-        /// Set only through the constructor or ParentItem. Nodes built by PopulateCollection and
-        /// LoadChildItem get none, so IsExpanded on them opens no ancestors.
+        /// Set through the constructor or ParentItem. LoadChildItem sets it on every child, so
+        /// IsExpanded on a child opens its ancestors; top-level nodes have none.
         /// </summary>
         private UsageItemTreeViewModel parentItem;
         private IEnumerable<Machine> machineItemsView;
@@ -293,7 +293,7 @@ namespace LicenseManagerViewModel
                 if (value != this.isExpanded)
                 {
                     this.isExpanded = value;
-                    this.OnPropertyChanged("NodeExpanded");
+                    this.OnPropertyChanged("IsExpanded");
                 }
 
                 // Opening a node opens every ancestor reachable through ParentItem, even when the
@@ -320,7 +320,7 @@ namespace LicenseManagerViewModel
                 if (value != this.isSelected)
                 {
                     this.isSelected = value;
-                    this.OnPropertyChanged("NodeSelected");
+                    this.OnPropertyChanged("IsSelected");
                 }
             }
         }
@@ -406,6 +406,7 @@ namespace LicenseManagerViewModel
 
                     // Added before its own children load. Since it is the same object, its
                     // children still end up under it.
+                    subitem.ParentItem = treeViewModelItem;
                     treeViewModelItem.SubNodes.Add(subitem);
                     subCount = subCount - 1;
                     if (item.SubNodes.Count > 0)

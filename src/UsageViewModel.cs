@@ -1146,9 +1146,10 @@ namespace LicenseManagerViewModel
         protected virtual void Dispose(bool disposing)
         {
             // Only the current worker is disposed. Workers replaced earlier were disposed when
-            // they were replaced.
+            // they were replaced. The tree selection handler is detached from the static event.
             if (disposing)
             {
+                TreeViewModel.UsageTreeSelectionChangedHandler -= new EventHandler(TreeViewModel_UsageTreeSelectionChangedHandler);
                 if (this.backGroundWorkerForUsageData != null)
                 {
                     this.backGroundWorkerForUsageData.Dispose();
@@ -1170,6 +1171,7 @@ namespace LicenseManagerViewModel
         {
             CancellationTokenSource tokenSource = null;
             LicenseDataModel licenseDataModelObject = new LicenseDataModel();
+            string error = string.Empty;
             try
             {
                 tokenSource = new CancellationTokenSource();
@@ -1179,16 +1181,18 @@ namespace LicenseManagerViewModel
                 {
                     // Polls until either cancellation is requested or the fetch task has ended.
                     // The task is created only on the first pass. A task that ended by throwing
-                    // also counts as completed here, and Result is then left unset.
+                    // also counts as completed here; Result is then left unset and the exception
+                    // is the error.
                     while (true)
                     {
                         if (task == null)
                         {
                             // Result is assigned inside the task. The fetch's error text comes
-                            // back through the ref into the shared usageDataError field, and the
+                            // back through the ref into this run's own variable, which goes to
+                            // the usageDataError field only when the run was not cancelled. The
                             // completion handler reads that field. A non-empty value there is
                             // treated as a failed fetch.
-                            task = Task.Factory.StartNew<object>(() => e.Result = licenseDataModelObject.FetchLicenseServerUsage2(e.Argument as LicenseNode, "ElleLix License Server", ref this.usageDataError), cancellationToken);
+                            task = Task.Factory.StartNew<object>(() => e.Result = licenseDataModelObject.FetchLicenseServerUsage2(e.Argument as LicenseNode, "ElleLix License Server", ref error), cancellationToken);
                         }
 
                         if ((sender as BackgroundWorker).CancellationPending)
@@ -1197,13 +1201,14 @@ namespace LicenseManagerViewModel
                             // Cancelling the token only keeps a task that has not yet started from
                             // running. The token is not passed into FetchLicenseServerUsage2, so a
                             // fetch that is already running goes on. It can still write Result and
-                            // usageDataError after DoWork has returned.
+                            // its own error variable after DoWork has returned.
                             tokenSource.Cancel();
                             break;
                         }
 
                         if (task != null && task.IsCompleted)
                         {
+                            this.usageDataError = task.IsFaulted ? task.Exception.GetBaseException().Message : error;
                             break;
                         }
                     }

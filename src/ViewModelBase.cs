@@ -5,6 +5,7 @@ namespace LicenseManagerViewModel
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Diagnostics.CodeAnalysis;
+    using System.Globalization;
     using System.Linq;
     using System.Reflection;
     using ElleLix.Diagnostics;
@@ -98,17 +99,18 @@ namespace LicenseManagerViewModel
                         // 0 keeps 0, the one at 1 becomes 2 and sets lockState, the one at 2
                         // becomes 3, and the moved column becomes 1 before the loop stops. The
                         // result is 0,2,3,1. Moving right from 1 to 3, the moved column becomes 3
-                        // and the column found at 3 takes index 1.
+                        // and the columns found at 2 and 3 shift left to 1 and 2.
                         foreach (GridColumn itemD in sortedList)
                         {
                             origIndex = this.PrimaryColumnList.IndexOf(itemD);
                             if (destinationIndex.Equals(itemD.OrderIndex))
                             {
                                 // stopLock is set only after the moved column has been passed,
-                                // which is the case when it moves right.
+                                // which is the case when it moves right. The occupant then shifts
+                                // one place left.
                                 if (stopLock)
                                 {
-                                    this.PrimaryColumnList[origIndex].OrderIndex = sourceIndex;
+                                    this.PrimaryColumnList[origIndex].OrderIndex = itemD.OrderIndex - 1;
                                 }
                                 else
                                 {
@@ -143,7 +145,9 @@ namespace LicenseManagerViewModel
                                 }
                                 else
                                 {
-                                    this.PrimaryColumnList[origIndex].OrderIndex = itemD.OrderIndex;
+                                    // Moving right, the columns between the source and the
+                                    // destination (stopLock) shift one place left.
+                                    this.PrimaryColumnList[origIndex].OrderIndex = stopLock ? itemD.OrderIndex - 1 : itemD.OrderIndex;
                                 }
                             }
                         }
@@ -233,11 +237,13 @@ namespace LicenseManagerViewModel
         /// <returns>The value of the attribute property as a string.</returns>
         public object GetAttributeValue(Type objectType, string propertyName, Type attributeType, string attributePropertyName)
         {
+            // Each call starts empty, so a call that finds nothing never returns the value found
+            // by an earlier call.
+            this.attributeName = string.Empty;
+
             // 1. If objType is not defined, then return actual value.
             if ((attributeType == null) || (objectType == null))
             {
-                // attributeName is a field, so the value stored by an earlier call is returned
-                // here, or string.Empty if none has been found yet.
                 return attributeName;
             }
 
@@ -268,9 +274,9 @@ namespace LicenseManagerViewModel
                             // 5. If the current property is readable and matches the property name, then get the attribute property value.
                             if ((valueProperty.CanRead) && (String.Compare(valueProperty.Name, attributePropertyName, StringComparison.OrdinalIgnoreCase) == 0))
                             {
-                                // The result is stored in the field, so later calls that find
-                                // nothing return this value.
-                                attributeName = valueProperty.GetValue(displayAttribute, null).ToString();
+                                // A property that is not set on the attribute gives an empty
+                                // result.
+                                attributeName = Convert.ToString(valueProperty.GetValue(displayAttribute, null), CultureInfo.InvariantCulture);
                                 break;
                             }
                         }

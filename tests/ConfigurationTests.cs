@@ -202,5 +202,19 @@ namespace LicenseManager.Tests
                 wizard.StorageFile.DeleteFile("LicenseManagerConfiguration.xml");
             }
         }
+
+        [Fact]
+        public void ThisPCIsRefusedAsItsOwnMasterAndTheWaitEnds()
+        {
+            SelectMasterNodeViewModel selectMaster = new SelectMasterNodeViewModel();
+            object error = null;
+            selectMaster.ConfigurationModelErrorEventHandler += (s, e) => error = s;
+            selectMaster.SelectedMasterNode = System.Net.Dns.GetHostName();
+
+            selectMaster.LostFocusCommand.Execute(null);
+
+            Assert.Equal("masternode", error);
+            Assert.False(selectMaster.IsWaiting);
+        }
     }
 }

@@ -1,5 +1,6 @@
 namespace LicenseManager.Tests
 {
+    using System.ComponentModel;
     using System.Linq;
     using LicenseManagerViewModel;
     using Xunit;
@@ -38,6 +39,11 @@ namespace LicenseManager.Tests
 
             layout.FillGridColumnData("A", true, 1, Grid, View);
             Assert.Equal("D,A,B,C", Order(layout));
+
+            // A move right past several columns shifts them left, as the grid shows them.
+            layout.FillGridColumnData("D", true, 3, Grid, View);
+            Assert.Equal("A,B,C,D", Order(layout));
+            Assert.Equal("0,1,2,3", string.Join(",", layout.PrimaryColumnList.Where(a => a.ViewName == View).OrderBy(a => a.OrderIndex).Select(a => a.OrderIndex)));
             Assert.Equal(5, layout.PrimaryColumnList.Count);
             Assert.Equal(0, layout.PrimaryColumnList.Single(a => a.ViewName == "UsageView").OrderIndex);
         }
@@ -57,6 +63,25 @@ namespace LicenseManager.Tests
             // An unknown header changes nothing.
             layout.UpdateColumnList("Z", Grid, View, false);
             Assert.True(layout.PrimaryColumnList.Single(a => a.Name == "A" && a.ViewName == View).Visibility);
+        }
+
+        [Fact]
+        public void AttributeValueIsThatOfTheAskedPropertyAlone()
+        {
+            ViewModelBase layout = new ViewModelBase();
+            Assert.Equal("Machine Name", layout.GetAttributeValue(typeof(IComponentUsageViewColumns), "MachineNameVisibility", typeof(DisplayNameAttribute), "DisplayName"));
+
+            // A property without the attribute, or an attribute property that is not set, gives nothing.
+            Assert.Equal(string.Empty, layout.GetAttributeValue(typeof(Captions), "Plain", typeof(DisplayNameAttribute), "DisplayName"));
+            Assert.Equal(string.Empty, layout.GetAttributeValue(typeof(Captions), "Unnamed", typeof(DisplayNameAttribute), "DisplayName"));
+        }
+
+        private class Captions
+        {
+            public bool Plain { get; set; }
+
+            [DisplayName(null)]
+            public bool Unnamed { get; set; }
         }
     }
 }
