@@ -50,14 +50,14 @@ namespace LicenseManagerExample
             // The purchase view. Its constructor follows the trees, whose WPF brushes Mono can't
             // load, so it is created without it; the view subscribes its events.
             LicenseViewModel purchase = (LicenseViewModel)FormatterServices.GetUninitializedObject(typeof(LicenseViewModel));
-            purchase.fu += (sender, e) => Console.WriteLine(string.IsNullOrEmpty((string)sender) ? "Done." : (string)sender);
-            purchase.fx += (sender, e) => Console.WriteLine(sender);
+            purchase.OperationResultEventHandler += (sender, e) => Console.WriteLine(string.IsNullOrEmpty((string)sender) ? "Done." : (string)sender);
+            purchase.ShowMessageForImportOnSingleNodeEventHandler += (sender, e) => Console.WriteLine(sender);
             List<string> imported = new List<string>();
-            purchase.gc += (sender, e) => { Console.WriteLine("Imported " + e.ComponentName + " " + e.SerialNumber); imported.Add(e.SerialNumber); };
-            purchase.gd += (sender, e) => { };
-            purchase.ge += (sender, e) => { };
-            purchase.gf += (sender, e) => { };
-            purchase.gh += (sender, e) => Console.WriteLine(sender);
+            purchase.LicenseImported += (sender, e) => { Console.WriteLine("Imported " + e.ComponentName + " " + e.SerialNumber); imported.Add(e.SerialNumber); };
+            purchase.ImportProgressStart += (sender, e) => { };
+            purchase.ImportUpdateProgressValue += (sender, e) => { };
+            purchase.ImportProgressComplete += (sender, e) => { };
+            purchase.ImportCountResultEventHandler += (sender, e) => Console.WriteLine(sender);
             purchase.CreateNonAssignedLicenseObjects();
 
             // Install it on this machine, as the purchase tab's assign-to-node does.

@@ -57,8 +57,8 @@ namespace LicenseManager.Tests
             LicenseViewModel view = TestData.WithoutConstructor<LicenseViewModel>();
             view.SelectedGroupVisibleType = visibleType;
             typeof(LicenseViewModel).GetField("selectedGroupName", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(view, selectedGroup);
-            view.fu += (sender, e) => messages.Add((string)sender);
-            view.fw += (sender, e) => view.Result = true;
+            view.OperationResultEventHandler += (sender, e) => messages.Add((string)sender);
+            view.ConfirmDialogEventHandler += (sender, e) => view.Result = true;
             return view;
         }
 

@@ -26,10 +26,10 @@ namespace LicenseManager.Tests
                 DataFile.Save(ManageDataModel.ConfigurationFile, new XDocument(new XElement("Configuration", new XElement("ConfigurationMode", "DirectInstallFromFolder"))));
                 Extract(NewImport(), data.WriteLicense("d.lic", "D1", "Client"));
                 LicenseViewModel view = TestData.WithoutConstructor<LicenseViewModel>();
-                view.gc += (s, e) => { };
-                view.gd += (s, e) => { };
-                view.ge += (s, e) => { };
-                view.gf += (s, e) => { };
+                view.LicenseImported += (s, e) => { };
+                view.ImportProgressStart += (s, e) => { };
+                view.ImportUpdateProgressValue += (s, e) => { };
+                view.ImportProgressComplete += (s, e) => { };
 
                 view.CreateNonAssignedLicenseObjects();
 
@@ -76,18 +76,18 @@ namespace LicenseManager.Tests
                 var log = new List<string>();
                 var messages = new List<string>();
                 LicenseViewModel view = TestData.WithoutConstructor<LicenseViewModel>();
-                view.gc += (s, e) => log.Add("gc");
-                view.gd += (s, e) => log.Add("gd" + e.MaxValue);
-                view.ge += (s, e) => log.Add("ge" + e.CurrentValue);
-                view.gf += (s, e) => log.Add("gf");
-                view.gg += (s, e) => log.Add("gg");
-                view.gh += (s, e) => { log.Add("gh"); messages.Add((string)s); };
-                view.fx += (s, e) => { log.Add("fx"); messages.Add((string)s); };
-                view.fu += (s, e) => log.Add("fu" + s);
+                view.LicenseImported += (s, e) => log.Add("imported");
+                view.ImportProgressStart += (s, e) => log.Add("start" + e.MaxValue);
+                view.ImportUpdateProgressValue += (s, e) => log.Add("progress" + e.CurrentValue);
+                view.ImportProgressComplete += (s, e) => log.Add("close");
+                view.TreeRefreshEventHandler += (s, e) => log.Add("refresh");
+                view.ImportCountResultEventHandler += (s, e) => { log.Add("count"); messages.Add((string)s); };
+                view.ShowMessageForImportOnSingleNodeEventHandler += (s, e) => { log.Add("message"); messages.Add((string)s); };
+                view.OperationResultEventHandler += (s, e) => log.Add("result" + s);
 
                 view.CreateNonAssignedLicenseObjects();
 
-                Assert.Equal("fx gd3 gc ge1 gc ge2 gc fx ge3 gf gh fu gg", string.Join(" ", log));
+                Assert.Equal("message start3 imported progress1 imported progress2 imported message progress3 close count result refresh", string.Join(" ", log));
                 Assert.Equal("License file 'notes.txt' is corrupt or has an invalid format.", messages[0]);
                 Assert.EndsWith("license 'Runtime' with serial number - B1 is expired. ", messages[1]);
                 Assert.StartsWith("3 of 3 license(s) imported.", messages[2]);

@@ -54,7 +54,7 @@ namespace LicenseManager.Tests
                 Assert.Equal(0, LicenseViewModel.FetchFolderBasedInstallProceedResult(pc, Stock(data, "200-0", "Client")));
                 LicenseViewModel view = TestData.WithoutConstructor<LicenseViewModel>();
                 List<object> offered = new List<object>();
-                view.fy += (sender, e) => offered.Add(sender);
+                view.AppendOrOverwriteDialogEventHandler += (sender, e) => offered.Add(sender);
                 Assert.Equal(string.Empty, view.InstallLicensesInfolderConfiguredMode(pc, local));
                 Assert.Equal(new object[] { false }, offered);
 
@@ -74,7 +74,7 @@ namespace LicenseManager.Tests
                 LicenseNode license = Stock(data, "100-0", "Runtime");
                 LicenseViewModel view = Select(license, null);
                 List<string> messages = new List<string>();
-                view.fu += (sender, e) => messages.Add((string)sender);
+                view.OperationResultEventHandler += (sender, e) => messages.Add((string)sender);
                 Machine[] refused =
                 {
                     new Machine { MachineName = Host, ConnectionState = false },
@@ -128,7 +128,7 @@ namespace LicenseManager.Tests
                 LicenseNode duplicate = Stock(data, "300-0", "Runtime");
                 InstallLicenseModel.InstallLicenseFileBasedOnMachineType(pc, first, first.LicenseFilePathInInventory, LicenseInstallType.INSTALL_ACTION, true);
 
-                // AppendLicenseCommand appends only when no feature would be duplicated; else fv.
+                // AppendLicenseCommand appends only when no feature would be duplicated; else DuplicateFeaturesEventHandler.
                 Assert.False(LicenseOrderViewModel.ValidateForDuplicateFeatures(pc, second));
                 Assert.True(LicenseOrderViewModel.ValidateForDuplicateFeatures(pc, duplicate));
                 Assert.Equal(string.Empty, InstallLicenseModel.InstallNonServerLicenseFiles(pc, second, second.LicenseFilePathInInventory, LicenseInstallType.UPDATE_ACTION, true));
@@ -150,7 +150,7 @@ namespace LicenseManager.Tests
                 InstallLicenseModel.InstallLicenseFileBasedOnMachineType(server, served, served.LicenseFilePathInInventory, LicenseInstallType.INSTALL_ACTION, true);
                 LicenseViewModel view = Select(Stock(data, "S2", "S2_ANY_v11.1", "Server"), ManageDataModel.MachinesCollection[1]);
                 List<string> messages = new List<string>();
-                view.fu += (sender, e) => messages.Add((string)sender);
+                view.OperationResultEventHandler += (sender, e) => messages.Add((string)sender);
                 view.AppendLicenseCommand.Execute(null);
                 Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Ixvoto\LicenseManagerTestProduct").Close();
                 try
@@ -227,7 +227,7 @@ namespace LicenseManager.Tests
 
                 LicenseViewModel view = Select(Stored("100-0"), pc);
                 List<string> messages = new List<string>();
-                view.fu += (sender, e) => messages.Add((string)sender);
+                view.OperationResultEventHandler += (sender, e) => messages.Add((string)sender);
                 view.UninstallSingleLicenseCommand.Execute(null);
                 Assert.Empty(Directory.GetFiles(pc.LicenseFilePath));
 

@@ -208,7 +208,7 @@ namespace LicenseManager.Tests
                 LicenseViewModel.WizardInstall = true;
                 var purchase = TestData.WithoutConstructor<LicenseViewModel>();
                 var results = new List<object>();
-                purchase.fu += (s, e) => results.Add(s);
+                purchase.OperationResultEventHandler += (s, e) => results.Add(s);
                 try
                 {
                     purchase.AppendLicenseCommand.Execute(null);

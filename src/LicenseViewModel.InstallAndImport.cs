@@ -554,9 +554,9 @@ namespace LicenseManagerViewModel
                 LicenseModelViewEventArgs licenseViewModelEventArgs = new LicenseModelViewEventArgs();
                 licenseViewModelEventArgs.ComponentName = e.ComponentName;
                 licenseViewModelEventArgs.SerialNumber = e.SerialNumber;
-                // The event is raised through gc without a null check, so it assumes a handler is
+                // The event is raised through LicenseImported without a null check, so it assumes a handler is
                 // attached.
-                this.gc(null, licenseViewModelEventArgs);
+                this.LicenseImported(null, licenseViewModelEventArgs);
             }
         }
 
@@ -571,7 +571,7 @@ namespace LicenseManagerViewModel
             {
                 LicenseModelViewEventArgs licenseViewModelEventArgs = new LicenseModelViewEventArgs();
                 licenseViewModelEventArgs.MaxValue = e.MaxValue;
-                this.gd(null, licenseViewModelEventArgs);
+                this.ImportProgressStart(null, licenseViewModelEventArgs);
             }
         }
 
@@ -587,7 +587,7 @@ namespace LicenseManagerViewModel
                 LicenseModelViewEventArgs licenseViewModelEventArgs = new LicenseModelViewEventArgs();
                 licenseViewModelEventArgs.CurrentValue = e.CurrentValue;
                 licenseViewModelEventArgs.SerialNumber = e.SerialNumber;
-                this.ge(null, licenseViewModelEventArgs);
+                this.ImportUpdateProgressValue(null, licenseViewModelEventArgs);
             }
         }
 
@@ -598,9 +598,9 @@ namespace LicenseManagerViewModel
         /// <param name="e">event arguments input parameter.</param>
         public void CloseProgressImportData(object sender, LicenseModelEventArgs e)
         {
-            // Closing the progress carries no arguments. Like gc, gd and ge, it is invoked without
+            // Closing the progress carries no arguments. Like LicenseImported, ImportProgressStart and ImportUpdateProgressValue, it is invoked without
             // a null check.
-            this.gf(null, null);
+            this.ImportProgressComplete(null, null);
         }
 
         /// <summary>
@@ -610,9 +610,9 @@ namespace LicenseManagerViewModel
         /// <param name="e">event arguments input parameter.</param>
         public void LicenseModelShowMessageForImportOnSingleNodeEventHandler(object sender, EventArgs e)
         {
-            if (this.fx != null)
+            if (this.ShowMessageForImportOnSingleNodeEventHandler != null)
             {
-                this.fx(sender, null);
+                this.ShowMessageForImportOnSingleNodeEventHandler(sender, null);
             }
         }
 
@@ -623,9 +623,9 @@ namespace LicenseManagerViewModel
         /// <param name="e">event arguments input parameter.</param>
         public void LicenseModelImportCountResultEventHandler(object sender, EventArgs e)
         {
-            if (this.gh != null)
+            if (this.ImportCountResultEventHandler != null)
             {
-                this.gh(sender, e);
+                this.ImportCountResultEventHandler(sender, e);
             }
         }
 
@@ -652,9 +652,9 @@ namespace LicenseManagerViewModel
             {
                 if (!IsInstallStartedForSingleNode)
                 {
-                    if (this.fx != null)
+                    if (this.ShowMessageForImportOnSingleNodeEventHandler != null)
                     {
-                        this.fx("Install License Failed. License already exist.", null);
+                        this.ShowMessageForImportOnSingleNodeEventHandler("Install License Failed. License already exist.", null);
                     }
                 }
 
@@ -693,7 +693,7 @@ namespace LicenseManagerViewModel
                     }
 
                     // An append result of 0 installs straight away. A result of 1 or 2 asks the
-                    // user through fy, with true or false, and leaves the result empty. Any other
+                    // user through AppendOrOverwriteDialogEventHandler, with true or false, and leaves the result empty. Any other
                     // value does nothing.
                     if (appendResult == 0)
                     {
@@ -702,16 +702,16 @@ namespace LicenseManagerViewModel
                     }
                     else if (appendResult == 1)
                     {
-                        if (this.fy != null)
+                        if (this.AppendOrOverwriteDialogEventHandler != null)
                         {
-                            this.fy(true, null);
+                            this.AppendOrOverwriteDialogEventHandler(true, null);
                         }
                     }
                     else if (appendResult == 2)
                     {
-                        if (this.fy != null)
+                        if (this.AppendOrOverwriteDialogEventHandler != null)
                         {
-                            this.fy(false, null);
+                            this.AppendOrOverwriteDialogEventHandler(false, null);
                         }
                     }
                 }
@@ -738,15 +738,15 @@ namespace LicenseManagerViewModel
             this.selectedLicenseToInstall = licenseObject;
             SelectedLicense = licenseObject;
             SelectedNonAssignedLicense = licenseObject;
-            // The folder results map as follows: 1 asks through fy(false), 0 installs, and 2
+            // The folder results map as follows: 1 asks through AppendOrOverwriteDialogEventHandler(false), 0 installs, and 2
             // reports that the licence already exists, again only outside a single-node install.
             int proceedResult = FetchFolderBasedInstallProceedResult(machineObject, licenseObject);
             {
                 if (proceedResult == 1)
                 {
-                    if (this.fy != null)
+                    if (this.AppendOrOverwriteDialogEventHandler != null)
                     {
-                        this.fy(false, null);
+                        this.AppendOrOverwriteDialogEventHandler(false, null);
                     }
                 }
                 else if (proceedResult == 0)
@@ -758,9 +758,9 @@ namespace LicenseManagerViewModel
                 {
                     if (!IsInstallStartedForSingleNode)
                     {
-                        if (this.fx != null)
+                        if (this.ShowMessageForImportOnSingleNodeEventHandler != null)
                         {
-                            this.fx("Install License Failed. License already exist.", null);
+                            this.ShowMessageForImportOnSingleNodeEventHandler("Install License Failed. License already exist.", null);
                         }
                     }
                 }
@@ -833,34 +833,34 @@ namespace LicenseManagerViewModel
                 finally
                 {
                     // The finally block always clears the single-node flag and shows the expiry
-                    // notice. When fu is attached, any install result is sent first, followed by
-                    // an empty-string notification. gg then always signals completion.
+                    // notice. When OperationResultEventHandler is attached, any install result is sent first, followed by
+                    // an empty-string notification. TreeRefreshEventHandler then always signals completion.
                     IsInstallStartedForSingleNode = false;
                     licenseModel.StartImportProgressEvent -= this.StartProgressImportData;
                     licenseModel.UpdateImportProgressEvent -= this.UpdateProgressImportData;
                     licenseModel.CloseImportProgressEvent -= this.CloseProgressImportData;
                     if (this.isContainsExpired)
                     {
-                        if (this.fx != null)
+                        if (this.ShowMessageForImportOnSingleNodeEventHandler != null)
                         {
-                            this.fx(
+                            this.ShowMessageForImportOnSingleNodeEventHandler(
                             "Expired licenses are not installed and moved to Uninstalled Licenses node.", null);
                         }
                     }
 
-                    if (this.fu != null)
+                    if (this.OperationResultEventHandler != null)
                     {
                         if (!string.IsNullOrEmpty(this.installationResultInSingleNode))
                         {
-                            this.fu(this.installationResultInSingleNode, null);
+                            this.OperationResultEventHandler(this.installationResultInSingleNode, null);
                         }
 
-                        this.fu(string.Empty, null);
+                        this.OperationResultEventHandler(string.Empty, null);
                     }
 
-                    if (this.gg != null)
+                    if (this.TreeRefreshEventHandler != null)
                     {
-                        this.gg(null, null);
+                        this.TreeRefreshEventHandler(null, null);
                     }
                 }
             }
@@ -896,9 +896,9 @@ namespace LicenseManagerViewModel
             }
             finally
             {
-                if (this.fu != null)
+                if (this.OperationResultEventHandler != null)
                 {
-                    this.fu(result, null);
+                    this.OperationResultEventHandler(result, null);
                 }
 
                 this.IsWaiting = false;

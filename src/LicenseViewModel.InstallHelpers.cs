@@ -356,7 +356,7 @@ namespace LicenseManagerViewModel
             LicenseViewModel.SelectedLicense = installLicense;
             LicenseViewModel.SelectedNonAssignedLicense = installLicense;
             // An upgrade install, or a machine with no licenses yet, installs directly. Otherwise
-            // the config dialog is raised through fy so the user can choose.
+            // the config dialog is raised through AppendOrOverwriteDialogEventHandler so the user can choose.
             if (IsUpgradeLicenseInstalled(installLicense) || !IsLicensesInstalled(machine, nodeType))
             {
                 // A false value marks a fresh install rather than an append.
@@ -401,12 +401,12 @@ namespace LicenseManagerViewModel
             {
                 // The reread and the UI notice happen only outside the single-node flow. The
                 // single-node flow reports through installationResultInSingleNode instead.
-                if (!IsInstallStartedForSingleNode && this.fu != null)
+                if (!IsInstallStartedForSingleNode && this.OperationResultEventHandler != null)
                 {
                     this.DoReread();
 
                     // Notify the view model for install process.
-                    this.fu(result, null);
+                    this.OperationResultEventHandler(result, null);
                 }
             }
 
@@ -421,12 +421,12 @@ namespace LicenseManagerViewModel
         private bool ConfigDialogHandling(bool isLicenseInstalled)
         {
             // This marks the operation as an append into an existing license file, which the
-            // dialog shown through fy relies on.
+            // dialog shown through AppendOrOverwriteDialogEventHandler relies on.
             InstallType = true;
 
-            if (this.fy != null)
+            if (this.AppendOrOverwriteDialogEventHandler != null)
             {
-                this.fy(true, null);
+                this.AppendOrOverwriteDialogEventHandler(true, null);
             }
 
             // The method always returns true, whatever value is passed in.
@@ -540,14 +540,14 @@ namespace LicenseManagerViewModel
         /// </summary>
         private void UninstallSingleLicenseFromMachine()
         {
-            // A pending edit in the server config grid is cleared and gi is notified before the
+            // A pending edit in the server config grid is cleared and LicenseServerConfigGridCellValueChangedEventHandler is notified before the
             // uninstall reads the selections.
             if (MachineViewModel.LicenseServerConfigGridCellValueChanged)
             {
                 MachineViewModel.LicenseServerConfigGridCellValueChanged = false;
-                if (this.gi != null)
+                if (this.LicenseServerConfigGridCellValueChangedEventHandler != null)
                 {
-                    this.gi(string.Empty, null);
+                    this.LicenseServerConfigGridCellValueChangedEventHandler(string.Empty, null);
                 }
             }
 
@@ -604,9 +604,9 @@ namespace LicenseManagerViewModel
                 this.IsWaiting = false;
 
                 // Notify the view model
-                if (this.fu != null)
+                if (this.OperationResultEventHandler != null)
                 {
-                    this.fu(result, null);
+                    this.OperationResultEventHandler(result, null);
                 }
             }
         }
@@ -707,13 +707,13 @@ namespace LicenseManagerViewModel
         private void DoReread()
         {
             // Machine nodes are skipped, and only server-type nodes get the source-file update
-            // through fz.
+            // through RereadEventHandler.
             if (this.selectedMachineToInstall != null && !this.selectedMachineToInstall.NodeType.Equals(MachineOrLicenseType.MachineNode))
             {
                 // Notify machine node for update the source file
-                if (this.fz != null)
+                if (this.RereadEventHandler != null)
                 {
-                    this.fz(this.selectedMachineToInstall, null);
+                    this.RereadEventHandler(this.selectedMachineToInstall, null);
                 }
             }
         }
@@ -727,9 +727,9 @@ namespace LicenseManagerViewModel
             // If the selected license is namedUser or Server license, notify the model to update the details.
             if (licenseObject != null && (licenseObject.LicenseType.Equals(MachineOrLicenseType.ServerLicense) || (licenseObject.LicenseType.Equals(MachineOrLicenseType.NamedUserLicense)) && LicenseServerModel.LicenseComponentNamedUserOrDevice(licenseObject)))
             {
-                if (this.ga != null)
+                if (this.ServerLicenseOptionsEventHandler != null)
                 {
-                    this.ga(null, null);
+                    this.ServerLicenseOptionsEventHandler(null, null);
                 }
             }
         }
@@ -784,12 +784,12 @@ namespace LicenseManagerViewModel
             finally
             {
                 this.IsWaiting = false;
-                // Outside single-node mode the result goes to the UI through fu. Inside it, or
-                // when fu is null, the result is stored for the caller.
-                if (!IsInstallStartedForSingleNode && (this.fu != null))
+                // Outside single-node mode the result goes to the UI through OperationResultEventHandler. Inside it, or
+                // when OperationResultEventHandler is null, the result is stored for the caller.
+                if (!IsInstallStartedForSingleNode && (this.OperationResultEventHandler != null))
                 {
                     // Notify the view model
-                    this.fu(result, null);
+                    this.OperationResultEventHandler(result, null);
                 }
                 else
                 {
@@ -952,13 +952,13 @@ namespace LicenseManagerViewModel
             if (installType.Equals(LicenseInstallType.UPDATE_ACTION))
             {
                 // A local append that would duplicate features is not installed. The view is
-                // notified through fv instead, and result stays empty.
+                // notified through DuplicateFeaturesEventHandler instead, and result stays empty.
                 if (!machineObject.RemoteMachine && LicenseOrderViewModel.ValidateForDuplicateFeatures(machineObject, licenseObject))
                 {
                     // Notify the view model
-                    if (this.fv != null)
+                    if (this.DuplicateFeaturesEventHandler != null)
                     {
-                        this.fv(installType, null);
+                        this.DuplicateFeaturesEventHandler(installType, null);
                     }
                 }
                 else

@@ -76,54 +76,54 @@ namespace LicenseManagerViewModel
         /// </summary>
         public event PropertyChangedEventHandler PropertyChanged
         {
-            add { this.gb += value; }
-            remove { this.gb -= value; }
+            add { this.propertyChanged += value; }
+            remove { this.propertyChanged -= value; }
         }
 
         /// <summary>Backs PropertyChanged.</summary>
-        private event PropertyChangedEventHandler gb;
+        private event PropertyChangedEventHandler propertyChanged;
 
         /// <summary>Shows the result of an operation (the sender is the message; empty means success).</summary>
-        public event EventHandler fu;
+        public event EventHandler OperationResultEventHandler;
 
         /// <summary>Reports duplicate features on append (the sender is the LicenseInstallType).</summary>
-        public event EventHandler fv;
+        public event EventHandler DuplicateFeaturesEventHandler;
 
         /// <summary>Asks for a confirmation (the sender is the question); the view sets Result.</summary>
-        public event EventHandler fw;
+        public event EventHandler ConfirmDialogEventHandler;
 
         /// <summary>Shows a message of the single-node import (the sender is the message).</summary>
-        public event EventHandler fx;
+        public event EventHandler ShowMessageForImportOnSingleNodeEventHandler;
 
         /// <summary>Opens the append/overwrite dialog (the sender is true when append is offered).</summary>
-        public event EventHandler fy;
+        public event EventHandler AppendOrOverwriteDialogEventHandler;
 
         /// <summary>Asks for a reread of the server's license file (the sender is the machine).</summary>
-        public event EventHandler fz;
+        public event EventHandler RereadEventHandler;
 
         /// <summary>Opens the server license options after an install.</summary>
-        public event EventHandler ga;
+        public event EventHandler ServerLicenseOptionsEventHandler;
 
         /// <summary>Reports one imported license.</summary>
-        public event EventHandler<LicenseModelViewEventArgs> gc;
+        public event EventHandler<LicenseModelViewEventArgs> LicenseImported;
 
         /// <summary>Starts the import progress.</summary>
-        public event EventHandler<LicenseModelViewEventArgs> gd;
+        public event EventHandler<LicenseModelViewEventArgs> ImportProgressStart;
 
         /// <summary>Updates the import progress.</summary>
-        public event EventHandler<LicenseModelViewEventArgs> ge;
+        public event EventHandler<LicenseModelViewEventArgs> ImportUpdateProgressValue;
 
         /// <summary>Closes the import progress.</summary>
-        public event EventHandler gf;
+        public event EventHandler ImportProgressComplete;
 
         /// <summary>Asks for a refresh of the trees and grids after an operation.</summary>
-        public event EventHandler gg;
+        public event EventHandler TreeRefreshEventHandler;
 
         /// <summary>Forwards the import count result of the model.</summary>
-        public event EventHandler gh;
+        public event EventHandler ImportCountResultEventHandler;
 
         /// <summary>Commits or clears a pending edit of the license-server configuration grid.</summary>
-        public event EventHandler gi;
+        public event EventHandler LicenseServerConfigGridCellValueChangedEventHandler;
 
         #endregion
 
@@ -186,7 +186,7 @@ namespace LicenseManagerViewModel
             set { this.isWaiting = value; this.OnPropertyChanged("IsWaiting"); }
         }
 
-        /// <summary>Gets or sets the answer to the last confirmation (fw).</summary>
+        /// <summary>Gets or sets the answer to the last confirmation (ConfirmDialogEventHandler).</summary>
         public bool Result { get; set; }
 
         /// <summary>Gets or sets the name of the group to add.</summary>

@@ -111,12 +111,12 @@ namespace LicenseManagerViewModel
             {
                 IsWaiting = false;
 
-                // Outside single-node mode the result goes to fu when it is set. In single-node
-                // mode, or when fu is null, the result is kept in installationResultInSingleNode
+                // Outside single-node mode the result goes to OperationResultEventHandler when it is set. In single-node
+                // mode, or when OperationResultEventHandler is null, the result is kept in installationResultInSingleNode
                 // instead.
-                if (!IsInstallStartedForSingleNode && fu != null)
+                if (!IsInstallStartedForSingleNode && OperationResultEventHandler != null)
                 {
-                    fu(result, null);
+                    OperationResultEventHandler(result, null);
                 }
                 else
                 {
@@ -130,7 +130,7 @@ namespace LicenseManagerViewModel
 
         /// <summary>
         /// Adds a child group under selectedGroupName, but only when the selected group is
-        /// editable. The outcome text is always passed to fu when it is set.
+        /// editable. The outcome text is always passed to OperationResultEventHandler when it is set.
         /// </summary>
         private void AddLicenseGroup()
         {
@@ -169,9 +169,9 @@ namespace LicenseManagerViewModel
                 // is always empty afterwards.
                 LicenseGroupName = string.Empty;
                 IsWaiting = false;
-                if (fu != null)
+                if (OperationResultEventHandler != null)
                 {
-                    fu(result, null);
+                    OperationResultEventHandler(result, null);
                 }
             }
         }
@@ -188,8 +188,8 @@ namespace LicenseManagerViewModel
             {
                 if (SelectedGroupVisibleType.Equals(LicenseGroupVisibleType.Editable))
                 {
-                    if (fw != null)
-                        fw("Are you sure you want to delete the group?", new EventArgs());
+                    if (ConfirmDialogEventHandler != null)
+                        ConfirmDialogEventHandler("Are you sure you want to delete the group?", new EventArgs());
 
 
                     // Deletion goes ahead only when Result is true after the confirmation prompt
@@ -222,9 +222,9 @@ namespace LicenseManagerViewModel
             finally
             {
                 IsWaiting = false;
-                if (fu != null)
+                if (OperationResultEventHandler != null)
                 {
-                    fu(result, null);
+                    OperationResultEventHandler(result, null);
                 }
             }
         }

@@ -27,11 +27,11 @@ namespace LicenseManagerViewModel
         /// </summary>
         public void RemoveLicenseFromMachine()
         {
-            // Runs the gi callback ahead of the uninstall only when a license-server configuration
+            // Runs the LicenseServerConfigGridCellValueChangedEventHandler callback ahead of the uninstall only when a license-server configuration
             // cell has changed, so it always happens before the selection is fetched.
-            if (MachineViewModel.LicenseServerConfigGridCellValueChanged && gi != null)
+            if (MachineViewModel.LicenseServerConfigGridCellValueChanged && LicenseServerConfigGridCellValueChangedEventHandler != null)
             {
-                gi(string.Empty, null);
+                LicenseServerConfigGridCellValueChangedEventHandler(string.Empty, null);
             }
 
             string resultString = string.Empty;
@@ -86,11 +86,11 @@ namespace LicenseManagerViewModel
             finally
             {
                 this.IsWaiting = false;
-                // fu always receives the result, even when it is empty. An empty string means
+                // OperationResultEventHandler always receives the result, even when it is empty. An empty string means
                 // success to the caller.
-                if (fu != null)
+                if (OperationResultEventHandler != null)
                 {
-                    fu(resultString, null);
+                    OperationResultEventHandler(resultString, null);
                 }
             }
         }
@@ -212,11 +212,11 @@ namespace LicenseManagerViewModel
             }
             finally
             {
-                // The result is reported through fu whether it succeeded or failed, then also
+                // The result is reported through OperationResultEventHandler whether it succeeded or failed, then also
                 // returned.
-                if (fu != null)
+                if (OperationResultEventHandler != null)
                 {
-                    fu(updatedFlag, null);
+                    OperationResultEventHandler(updatedFlag, null);
                 }
             }
 
@@ -371,11 +371,11 @@ namespace LicenseManagerViewModel
             finally
             {
                 this.IsWaiting = false;
-                // fu always receives the result, and an empty string means the rename went through
+                // OperationResultEventHandler always receives the result, and an empty string means the rename went through
                 // or was skipped.
-                if (fu != null)
+                if (OperationResultEventHandler != null)
                 {
-                    fu(resultString, null);
+                    OperationResultEventHandler(resultString, null);
                 }
             }
 
@@ -398,7 +398,7 @@ namespace LicenseManagerViewModel
                 this.FetchTheSelectedValuesForInstall();
 
                 // Missing license or machine returns with an empty result, so no message reaches
-                // fu and the failure is only logged.
+                // OperationResultEventHandler and the failure is only logged.
                 if (!LicenseManagerUtility.CheckNotNull(this.selectedLicenseToInstall, this.selectedMachineToInstall))
                 {
                     LicenseManagerLogger2.LogInfo("InstallLicenseOnSelectedMachine failed. Inputs are Empty");
@@ -453,11 +453,11 @@ namespace LicenseManagerViewModel
             finally
             {
                 this.IsWaiting = false;
-                // Unlike uninstall, fu is only called when there is a message, so a silent early
+                // Unlike uninstall, OperationResultEventHandler is only called when there is a message, so a silent early
                 // return shows nothing to the user.
-                if (!string.IsNullOrEmpty(resultString) && fu != null)
+                if (!string.IsNullOrEmpty(resultString) && OperationResultEventHandler != null)
                 {
-                    fu(resultString, null);
+                    OperationResultEventHandler(resultString, null);
                 }
             }
         }

@@ -342,9 +342,9 @@ namespace LicenseManagerViewModel
         /// <param name="propertyName">Name of changed proeprty</param>
         private void OnPropertyChanged(string propertyName)
         {
-            if (gb != null)
+            if (propertyChanged != null)
             {
-                gb(this, new PropertyChangedEventArgs(propertyName));
+                propertyChanged(this, new PropertyChangedEventArgs(propertyName));
             }
         }
 
@@ -381,12 +381,12 @@ namespace LicenseManagerViewModel
                     selectedCount = SelectedLicenseNodeList.ToList().Count;
 
                     //Prompt the confirmation dialog box
-                    if (fw != null)
+                    if (ConfirmDialogEventHandler != null)
                     {
-                        fw("Are you sure you want to delete the selected license(s)?", new EventArgs());
+                        ConfirmDialogEventHandler("Are you sure you want to delete the selected license(s)?", new EventArgs());
                     }
 
-                    // Result is read right after the prompt; if fw is null, Result keeps whatever
+                    // Result is read right after the prompt; if ConfirmDialogEventHandler is null, Result keeps whatever
                     // value it already had.
                     if (Result)
                     {
@@ -404,16 +404,16 @@ namespace LicenseManagerViewModel
                                 deletedCount++;
 
                                 //License Successfully deleted message
-                                fw(message, null);
+                                ConfirmDialogEventHandler(message, null);
                             }
                         }
 
                         // Counts differ whenever any item gave an empty message, e.g. 3 selected
                         // and 2 messages; this also holds when every deletion failed.
-                        if ((fu != null) && (!deletedCount.Equals(selectedCount)))
+                        if ((OperationResultEventHandler != null) && (!deletedCount.Equals(selectedCount)))
                         {
                             //License deletion failed message.
-                            fu(string.Empty, null);
+                            OperationResultEventHandler(string.Empty, null);
                         }
                     }
                 }
@@ -428,9 +428,9 @@ namespace LicenseManagerViewModel
             finally
             {
                 // Runs on success, cancel and exception alike, so the cursor is always restored.
-                if (gg != null)
+                if (TreeRefreshEventHandler != null)
                 {
-                    gg(null, null);
+                    TreeRefreshEventHandler(null, null);
                 }
 
                 // Setting null removes the override so the normal cursor returns.
