@@ -100,24 +100,24 @@ namespace LicenseManagerViewModel
                         // becomes 3, and the moved column becomes 1 before the loop stops. The
                         // result is 0,2,3,1. Moving right from 1 to 3, the moved column becomes 3
                         // and the columns found at 2 and 3 shift left to 1 and 2.
-                        foreach (GridColumn itemD in sortedList)
+                        foreach (GridColumn column in sortedList)
                         {
-                            origIndex = this.PrimaryColumnList.IndexOf(itemD);
-                            if (destinationIndex.Equals(itemD.OrderIndex))
+                            origIndex = this.PrimaryColumnList.IndexOf(column);
+                            if (destinationIndex.Equals(column.OrderIndex))
                             {
                                 // stopLock is set only after the moved column has been passed,
                                 // which is the case when it moves right. The occupant then shifts
                                 // one place left.
                                 if (stopLock)
                                 {
-                                    this.PrimaryColumnList[origIndex].OrderIndex = itemD.OrderIndex - 1;
+                                    this.PrimaryColumnList[origIndex].OrderIndex = column.OrderIndex - 1;
                                 }
                                 else
                                 {
                                     // Reached when the destination comes before the source. The
                                     // occupant shifts one place right, and every later column up
                                     // to the source also shifts (lockState).
-                                    this.PrimaryColumnList[origIndex].OrderIndex = itemD.OrderIndex + 1;
+                                    this.PrimaryColumnList[origIndex].OrderIndex = column.OrderIndex + 1;
                                     lockState = true;
                                 }
 
@@ -127,7 +127,7 @@ namespace LicenseManagerViewModel
                                     break;
                                 }
                             }
-                            else if (itemD.OrderIndex.Equals(sourceIndex))
+                            else if (column.OrderIndex.Equals(sourceIndex))
                             {
                                 stopLock = true;
                                 this.PrimaryColumnList[origIndex].OrderIndex = destinationIndex;
@@ -141,13 +141,13 @@ namespace LicenseManagerViewModel
                             {
                                 if (lockState)
                                 {
-                                    this.PrimaryColumnList[origIndex].OrderIndex = itemD.OrderIndex + 1;
+                                    this.PrimaryColumnList[origIndex].OrderIndex = column.OrderIndex + 1;
                                 }
                                 else
                                 {
                                     // Moving right, the columns between the source and the
                                     // destination (stopLock) shift one place left.
-                                    this.PrimaryColumnList[origIndex].OrderIndex = stopLock ? itemD.OrderIndex - 1 : itemD.OrderIndex;
+                                    this.PrimaryColumnList[origIndex].OrderIndex = stopLock ? column.OrderIndex - 1 : column.OrderIndex;
                                 }
                             }
                         }
