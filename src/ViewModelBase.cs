@@ -56,8 +56,8 @@ namespace LicenseManagerViewModel
         {
             GridColumn item;
             int sourceIndex;
-            bool lockState;
-            bool stopLock;
+            bool shiftingRight;
+            bool sourcePassed;
             List<GridColumn> sortedList;
             int origIndex;
 
@@ -88,15 +88,15 @@ namespace LicenseManagerViewModel
                     sourceIndex = item.OrderIndex;
                     if (destinationIndex != sourceIndex)
                     {
-                        lockState = false;
-                        stopLock = false;
+                        shiftingRight = false;
+                        sourcePassed = false;
                         // Only columns of the same grid and view are renumbered. The list is
                         // sorted once, before any index changes, so the loop visits columns in
                         // their old order. The entries are the same objects held in
                         // PrimaryColumnList, so the writes below change both lists.
                         sortedList = this.PrimaryColumnList.Where(a => a.GridName.Equals(gridColumn.GridName) && a.ViewName.Equals(gridColumn.ViewName)).OrderBy(a => a.OrderIndex).ToList();
                         // Example, moving left from 3 to 1 with columns at 0,1,2,3: the column at
-                        // 0 keeps 0, the one at 1 becomes 2 and sets lockState, the one at 2
+                        // 0 keeps 0, the one at 1 becomes 2 and sets shiftingRight, the one at 2
                         // becomes 3, and the moved column becomes 1 before the loop stops. The
                         // result is 0,2,3,1. Moving right from 1 to 3, the moved column becomes 3
                         // and the columns found at 2 and 3 shift left to 1 and 2.
@@ -105,10 +105,10 @@ namespace LicenseManagerViewModel
                             origIndex = this.PrimaryColumnList.IndexOf(column);
                             if (destinationIndex.Equals(column.OrderIndex))
                             {
-                                // stopLock is set only after the moved column has been passed,
+                                // sourcePassed is set only after the moved column has been passed,
                                 // which is the case when it moves right. The occupant then shifts
                                 // one place left.
-                                if (stopLock)
+                                if (sourcePassed)
                                 {
                                     this.PrimaryColumnList[origIndex].OrderIndex = column.OrderIndex - 1;
                                 }
@@ -116,9 +116,9 @@ namespace LicenseManagerViewModel
                                 {
                                     // Reached when the destination comes before the source. The
                                     // occupant shifts one place right, and every later column up
-                                    // to the source also shifts (lockState).
+                                    // to the source also shifts (shiftingRight).
                                     this.PrimaryColumnList[origIndex].OrderIndex = column.OrderIndex + 1;
-                                    lockState = true;
+                                    shiftingRight = true;
                                 }
 
                                 // Moving right, no column after the destination needs a new index.
@@ -129,7 +129,7 @@ namespace LicenseManagerViewModel
                             }
                             else if (column.OrderIndex.Equals(sourceIndex))
                             {
-                                stopLock = true;
+                                sourcePassed = true;
                                 this.PrimaryColumnList[origIndex].OrderIndex = destinationIndex;
                                 // Moving left, the columns after the source keep their indexes.
                                 if (destinationIndex < sourceIndex)
@@ -139,15 +139,15 @@ namespace LicenseManagerViewModel
                             }
                             else
                             {
-                                if (lockState)
+                                if (shiftingRight)
                                 {
                                     this.PrimaryColumnList[origIndex].OrderIndex = column.OrderIndex + 1;
                                 }
                                 else
                                 {
                                     // Moving right, the columns between the source and the
-                                    // destination (stopLock) shift one place left.
-                                    this.PrimaryColumnList[origIndex].OrderIndex = stopLock ? column.OrderIndex - 1 : column.OrderIndex;
+                                    // destination (sourcePassed) shift one place left.
+                                    this.PrimaryColumnList[origIndex].OrderIndex = sourcePassed ? column.OrderIndex - 1 : column.OrderIndex;
                                 }
                             }
                         }
