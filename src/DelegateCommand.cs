@@ -144,7 +144,7 @@ namespace LicenseManagerViewModel
             // Every constructor chains here, so executeMethod is never null after construction.
             if (executeMethod == null)
             {
-                throw new System.ArgumentNullException("executeMethod");
+                throw new ArgumentNullException("executeMethod");
             }
 
             this.executeMethod = executeMethod;
@@ -326,7 +326,7 @@ namespace LicenseManagerViewModel
             // Every constructor chains here, so executeMethod is never null after construction.
             if (executeMethod == null)
             {
-                throw new System.ArgumentNullException("executeMethod");
+                throw new ArgumentNullException("executeMethod");
             }
 
             this.executeMethod = executeMethod;
