@@ -24,8 +24,8 @@ namespace LicenseManagerViewModel
         /// <param name="callback">Callback</param>
         /// <returns>Return mci value</returns>
         [DllImport("winmm.dll", EntryPoint = "mciSendStringA")]
-        [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Globalization", "CA2101:SpecifyMarshalingForPInvokeStringArguments", MessageId = "0", Justification = "Used during Imprt licenses from CD")]
-        [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Globalization", "CA2101:SpecifyMarshalingForPInvokeStringArguments", MessageId = "1", Justification = "Used during Imprt licenses from CD")]
+        [SuppressMessage("Microsoft.Globalization", "CA2101:SpecifyMarshalingForPInvokeStringArguments", MessageId = "0", Justification = "Used during Imprt licenses from CD")]
+        [SuppressMessage("Microsoft.Globalization", "CA2101:SpecifyMarshalingForPInvokeStringArguments", MessageId = "1", Justification = "Used during Imprt licenses from CD")]
         internal static extern int MciSendString(string inputCommand, string inputReturnValue, int inputReturnLength, int callback);
     }
 }
