@@ -48,12 +48,12 @@ namespace LicenseManagerViewModel
             int count = 0;
             try
             {
-                using (FileStream fsFileStandStream = File.OpenRead(source))
+                using (FileStream archiveStream = File.OpenRead(source))
                 {
                     // This code page setting is static in SharpZipLib, so it applies to every
                     // later ZipInputStream in the process, not only this one.
                     ZipConstants.DefaultCodePage = 850;
-                    zipFile = new ZipInputStream(fsFileStandStream);
+                    zipFile = new ZipInputStream(archiveStream);
 
                     // crate the target directory
                     if (!Directory.Exists(destination))
@@ -118,7 +118,7 @@ namespace LicenseManagerViewModel
                     }
                 }
             }
-            catch (System.IO.FileNotFoundException fex)
+            catch (FileNotFoundException fex)
             {
                 LicenseManagerLogger2.LogError("ImportLicenseViewModel::ExtractAll():" + fex.Message + fex.StackTrace);
             }
@@ -239,7 +239,7 @@ namespace LicenseManagerViewModel
         [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes", Scope = "assembly", Justification = "Suppress eht EOF of Zip file")]
         public void ExtractLicenseFiles(string zipFilePath, string selectedFolder)
         {
-            string sourceFileDirectory = string.Empty;
+            string destinationFileDirectory = string.Empty;
             string destinationFileName = string.Empty;
 
             try
@@ -258,7 +258,7 @@ namespace LicenseManagerViewModel
                     // check Purchased Directory Availability
                     VerfiyAvilabilytOfPurchaseDirectory(purchasedLicensesDirectory);
 
-                    ExtractLicenseFiles(zipFilePath, selectedFolder, ref sourceFileDirectory, ref destinationFileName, purchasedLicensesDirectory);
+                    ExtractLicenseFiles(zipFilePath, selectedFolder, ref destinationFileDirectory, ref destinationFileName, purchasedLicensesDirectory);
                 }
                 else
                 {
@@ -274,10 +274,10 @@ namespace LicenseManagerViewModel
             {
                 // Files copied from a disc keep their read-only attribute. Clearing it lets later
                 // recursive deletes of the import folder succeed. It runs only when a plain file
-                // was copied, because only that path sets sourceFileDirectory.
-                if (!string.IsNullOrEmpty(sourceFileDirectory))
+                // was copied, because only that path sets destinationFileDirectory.
+                if (!string.IsNullOrEmpty(destinationFileDirectory))
                 {
-                    var files = Directory.GetFiles(sourceFileDirectory);
+                    var files = Directory.GetFiles(destinationFileDirectory);
                     foreach (string file in files)
                     {
                         var isFileReadOnly = (File.GetAttributes(file) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly;
@@ -320,7 +320,7 @@ namespace LicenseManagerViewModel
         #region Method DecompressAndWriteFile
         private static void DecompressAndWriteFile(string destination, ZipInputStream source)
         {
-            FileStream fdFileStandStream = null;
+            FileStream outputStream = null;
             try
             {
                 string directoryName = Path.GetDirectoryName(destination);
@@ -335,16 +335,16 @@ namespace LicenseManagerViewModel
 
                 // specify the file in source
                 // create a write access file stream
-                fdFileStandStream = File.Create(destination);
-                byte[] bytData = new byte[2048];
+                outputStream = File.Create(destination);
+                byte[] buffer = new byte[2048];
                 // Read returns 0 at the end of the current zip entry, not the end of the whole
                 // archive.
                 while (true)
                 {
-                    int size = source.Read(bytData, 0, bytData.Length);
+                    int size = source.Read(buffer, 0, buffer.Length);
                     if (size > 0)
                     {
-                        fdFileStandStream.Write(bytData, 0, size);
+                        outputStream.Write(buffer, 0, size);
                     }
                     else
                     {
@@ -362,9 +362,9 @@ namespace LicenseManagerViewModel
             finally
             {
                 // close the write file
-                if (fdFileStandStream != null)
+                if (outputStream != null)
                 {
-                    fdFileStandStream.Close();
+                    outputStream.Close();
                 }
             }
         }
