@@ -343,12 +343,11 @@ namespace LicenseManagerViewModel
                 if (!string.IsNullOrEmpty(this.SelectedMasterNode))
                 {
                     string masterNode = this.SelectedMasterNode;
-                    IPAddress outValue = null;
-                    string hostValue = string.Empty;
+                    IPAddress ipAddress = null;
                     try
                     {
                         this.IsWaiting = true;
-                        if (!IPAddress.TryParse(masterNode, out outValue))
+                        if (!IPAddress.TryParse(masterNode, out ipAddress))
                         {
                             // The result is discarded; the lookup only throws a SocketException
                             // for a name that does not resolve, which the catch below reports as
@@ -360,12 +359,11 @@ namespace LicenseManagerViewModel
                             // An IP address is reverse-resolved and only the first label of the
                             // host name is kept, so "srv01.corp.local" becomes "srv01" and can be
                             // compared with the short local host name below.
-                            hostValue = Dns.GetHostEntry(masterNode).HostName.Split('.')[0].ToString();
-                            masterNode = hostValue;
+                            masterNode = Dns.GetHostEntry(masterNode).HostName.Split('.')[0];
                         }
 
                         // valiadation has been done for master is cannot be entered as ::1, 127.0.0.1 or local host name.
-                        if (masterNode.ToString().ToUpper(CultureInfo.InvariantCulture).Equals(Dns.GetHostName().ToUpper(CultureInfo.InvariantCulture)))
+                        if (masterNode.ToUpper(CultureInfo.InvariantCulture).Equals(Dns.GetHostName().ToUpper(CultureInfo.InvariantCulture)))
                         {
                             this.RaiseConfigModeErrorEvent("masternode");
                             return;
@@ -651,11 +649,9 @@ namespace LicenseManagerViewModel
             {
                 //// empty list might be occur in scenario like shutdown the machine then come the wizard page again.
 
-                var obj = new DiscoveryMasterModel();
-                obj.FetchNetworkComputers();
-                // The cast requires NetworkComputers to be a List<string>; any other type throws
-                // InvalidCastException.
-                List<string> computers = (List<string>)obj.NetworkComputers;
+                var discoveryModel = new DiscoveryMasterModel();
+                discoveryModel.FetchNetworkComputers();
+                List<string> computers = discoveryModel.NetworkComputers;
 
                 // The total is set before the first progress report, so the counts 1 to
                 // TotalMachineList can be scaled by the view.
@@ -684,7 +680,7 @@ namespace LicenseManagerViewModel
                     try
                     {
                         // get the regmachinename value for the machine.
-                        this.regEntry = obj.ValidateMachineByRegistryReading(targetMachine);
+                        this.regEntry = discoveryModel.ValidateMachineByRegistryReading(targetMachine);
 
                         // option for all the available machines.
                         if (this.regEntry.Equals("Master"))
