@@ -183,17 +183,17 @@ namespace LicenseManagerViewModel
                 // Drops the old selection; a default is chosen again once the candidates are
                 // loaded.
                 selectedComponentForUpgrade = null;
-                List<LicenseNode> upgradeLicenseCollections = new List<LicenseNode>();
+                List<LicenseNode> allLicenses = new List<LicenseNode>();
                 using (LicenseDataModel licenseDataManager = new LicenseDataModel())
                 {
                     // Fetch All license nodes in the system.
-                    upgradeLicenseCollections = licenseDataManager.FetchAllLicenseNodes().ToList();
+                    allLicenses = licenseDataManager.FetchAllLicenseNodes().ToList();
                 }
 
-                if (upgradeLicenseCollections != null && upgradeLicenseCollections.ToList().Count > 0)
+                if (allLicenses != null && allLicenses.ToList().Count > 0)
                 {
                     //// Get Upgrade License Collection
-                    ObservableCollection<LicenseNode> licenseCollection = new ObservableCollection<LicenseNode>((upgradeLicenseCollections.Where(a => a.LicenseType.Equals(licenseObject.LicenseType) && (a.SerialNumber.StartsWith(licenseObject.SerialNumber.Split('-')[0] + "-", StringComparison.Ordinal) || a.SerialNumber.Equals(licenseObject.SerialNumber.Split('-')[0])))));
+                    ObservableCollection<LicenseNode> licenseCollection = new ObservableCollection<LicenseNode>(allLicenses.Where(a => a.LicenseType.Equals(licenseObject.LicenseType) && (a.SerialNumber.StartsWith(licenseObject.SerialNumber.Split('-')[0] + "-", StringComparison.Ordinal) || a.SerialNumber.Equals(licenseObject.SerialNumber.Split('-')[0]))));
 
                     if (licenseCollection != null)
                     {
@@ -229,26 +229,26 @@ namespace LicenseManagerViewModel
         public void ManageUpgradeLicense()
         {
             Machine machine = null;
-            LicenseNode selectedSerialNumber = null;
+            LicenseNode selectedLicense = null;
             if (LicenseViewModel.SelectedTabItem.ToUpper(CultureInfo.InvariantCulture).Equals("SYSTEM"))
             {
-                selectedSerialNumber = MachineViewModel.ManageLicenseFromSystem;
+                selectedLicense = MachineViewModel.ManageLicenseFromSystem;
                 machine = MachineViewModel.SelectedMachine;
             }
             else
             {
-                selectedSerialNumber = LicenseViewModel.SelectedLicense;
+                selectedLicense = LicenseViewModel.SelectedLicense;
                 if (LicenseViewModel.ManageMachineFromPurchase != null)
                 {
                     machine = LicenseViewModel.ManageMachineFromPurchase;
                 }
             }
 
-            if (selectedSerialNumber == null)
+            if (selectedLicense == null)
             {
                 return;
             }
-            else if (this.selectedComponentForUpgrade.SerialNumber.Equals(selectedSerialNumber.SerialNumber))
+            else if (this.selectedComponentForUpgrade.SerialNumber.Equals(selectedLicense.SerialNumber))
             {
                 LicenseManagerLogger2.LogInfo("Manage upgrade license failed. Selected license and Managed license both are same.");
                 return;
@@ -259,14 +259,14 @@ namespace LicenseManagerViewModel
                 bool isLicenseAssigned = false;
                 IsWaiting = true;
 
-                using (UpgradeLicenseModel upgradeTreeViewModelManager = new UpgradeLicenseModel())
+                using (UpgradeLicenseModel upgradeModel = new UpgradeLicenseModel())
                 {
                     // The assigned-licence path needs both a licence with at least one machine and
                     // a machine from the current tab.
-                    if (selectedSerialNumber.MachinesList != null && selectedSerialNumber.MachinesList.ToList().Count > 0 && machine != null)
+                    if (selectedLicense.MachinesList != null && selectedLicense.MachinesList.ToList().Count > 0 && machine != null)
                     {
                         isLicenseAssigned = true;
-                        result = upgradeTreeViewModelManager.ManageUpgradeForAssignedLicense(machine, selectedSerialNumber, this.selectedComponentForUpgrade);
+                        result = upgradeModel.ManageUpgradeForAssignedLicense(machine, selectedLicense, this.selectedComponentForUpgrade);
                     }
 
                     // An empty result means success. The active-status update runs when the
@@ -275,7 +275,7 @@ namespace LicenseManagerViewModel
                     // case.
                     if (string.IsNullOrEmpty(result) && (!isLicenseAssigned || !ManageDataModel.LicenseConfigurationType.ToUpper(CultureInfo.InvariantCulture).Equals("TRUE")))
                     {
-                        result = upgradeTreeViewModelManager.UpdateLicenseActiveStatus(selectedSerialNumber, this.selectedComponentForUpgrade);
+                        result = upgradeModel.UpdateLicenseActiveStatus(selectedLicense, this.selectedComponentForUpgrade);
                     }
                 }
 
@@ -283,7 +283,7 @@ namespace LicenseManagerViewModel
                 // outcome is logged as failed.
                 if (string.IsNullOrEmpty(result) && this.TreeRefreshEventHandler != null)
                 {
-                    LicenseManagerLogger2.LogInfo(selectedSerialNumber.ComponentName + "-" + selectedSerialNumber.SerialNumber + " is successfully managed by " + this.selectedComponentForUpgrade.ComponentName + "-" + this.selectedComponentForUpgrade.SerialNumber);
+                    LicenseManagerLogger2.LogInfo(selectedLicense.ComponentName + "-" + selectedLicense.SerialNumber + " is successfully managed by " + this.selectedComponentForUpgrade.ComponentName + "-" + this.selectedComponentForUpgrade.SerialNumber);
                     IsWaiting = false;
                     // The reread is raised before the tree refresh.
                     this.PerformReadOperationForServer(isLicenseAssigned, machine);
@@ -292,7 +292,7 @@ namespace LicenseManagerViewModel
                 }
                 else
                 {
-                    LicenseManagerLogger2.LogInfo(selectedSerialNumber.ComponentName + "-" + selectedSerialNumber.SerialNumber + " manage with " + this.selectedComponentForUpgrade.ComponentName + "-" + this.selectedComponentForUpgrade.SerialNumber + " Failed.");
+                    LicenseManagerLogger2.LogInfo(selectedLicense.ComponentName + "-" + selectedLicense.SerialNumber + " manage with " + this.selectedComponentForUpgrade.ComponentName + "-" + this.selectedComponentForUpgrade.SerialNumber + " Failed.");
                 }
             }
         }
@@ -330,13 +330,13 @@ namespace LicenseManagerViewModel
         /// <summary>
         /// This method is used to call reread operation, if server license is upgraded
         /// </summary>
-        /// <param name="rereadEvent">holds true or false</param>
+        /// <param name="isLicenseAssigned">holds true or false</param>
         /// <param name="selectedMachine">holds machine object</param>
-        private void PerformReadOperationForServer(bool rereadEvent, Machine selectedMachine)
+        private void PerformReadOperationForServer(bool isLicenseAssigned, Machine selectedMachine)
         {
             // A reread only follows when the licence was assigned to a machine, the new licence is
             // a server licence, and a machine is known.
-            if (this.RereadEventHandler != null && rereadEvent != false && (SelectedComponentForUpgrade.LicenseType).Equals(MachineOrLicenseType.ServerLicense) && selectedMachine != null)
+            if (this.RereadEventHandler != null && isLicenseAssigned && SelectedComponentForUpgrade.LicenseType.Equals(MachineOrLicenseType.ServerLicense) && selectedMachine != null)
             {
                 this.RereadEventHandler(selectedMachine, null);
             }
