@@ -395,17 +395,17 @@ namespace LicenseManagerViewModel
         /// <returns>null if machinenode does not exists in machinenode collection</returns>
         private static Machine VerifyMachineInTempCollection(ObservableCollection<Machine> tempCollection, string machineName)
         {
-            ObservableCollection<Machine> machineCollectionFromWizardMode;
+            ObservableCollection<Machine> matchingMachines;
 
             // Null or empty input and an empty collection all yield null. Otherwise the first
             // exact match is returned.
             if (tempCollection != null && tempCollection.Count > 0 && !string.IsNullOrEmpty(machineName))
             {
-                machineCollectionFromWizardMode = new ObservableCollection<Machine>(tempCollection.Where(a => a.MachineName.Equals(machineName)));
+                matchingMachines = new ObservableCollection<Machine>(tempCollection.Where(a => a.MachineName.Equals(machineName)));
 
-                if (machineCollectionFromWizardMode != null && machineCollectionFromWizardMode.Count > 0)
+                if (matchingMachines != null && matchingMachines.Count > 0)
                 {
-                    return machineCollectionFromWizardMode[0];
+                    return matchingMachines[0];
                 }
                 else
                 {
@@ -475,7 +475,7 @@ namespace LicenseManagerViewModel
                 this.BackButtonImagePath = "/Images/Back Button.png";
                 this.VisibilityStatus = Visibility.Hidden;
                 // The target wizard is passed as the sender, and the args are null.
-                this.WizardLaunchEventHandler((AllWizard.ImportWizard), null);             
+                this.WizardLaunchEventHandler(AllWizard.ImportWizard, null);             
             }
         }
 
@@ -498,7 +498,7 @@ namespace LicenseManagerViewModel
             // Returning to machine selection happens only if at least one recent machine exists.
             if (this.wizardMachines != null && this.wizardMachines.ToList().Count > 0 && this.WizardLaunchEventHandler != null)
             {
-                this.WizardLaunchEventHandler((AllWizard.MachineSelectionWizard), null);
+                this.WizardLaunchEventHandler(AllWizard.MachineSelectionWizard, null);
             }
         }
     }
