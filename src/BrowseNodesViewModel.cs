@@ -322,18 +322,18 @@ namespace LicenseManagerViewModel
             }
 
             // Matching is a case-insensitive prefix test, and the list order is kept.
-            ObservableCollection<Machine> tempCollection = new ObservableCollection<Machine>
+            ObservableCollection<Machine> matchingMachines = new ObservableCollection<Machine>
                 (this.MachineListForDomain.Where(machine => machine.MachineName.StartsWith(machineStartingLetter, StringComparison.OrdinalIgnoreCase)));
 
             // If nothing matches, the current selection stays unchanged.
-            if (tempCollection == null || tempCollection.Count == 0)
+            if (matchingMachines == null || matchingMachines.Count == 0)
             {
                 return;
             }
 
             // The first match in list order is selected, and going through the property turns OK
             // on.
-            this.SelectedMachineByDomain = tempCollection.FirstOrDefault();
+            this.SelectedMachineByDomain = matchingMachines.FirstOrDefault();
           
         }
 
