@@ -18,7 +18,7 @@ namespace LicenseManagerViewModel
     public class ImportLicenseViewModel
     {
         private const string ComponentIdentityName = "LicenseManagerViewModel";
-        private IEnumerable<string> filefromCD;
+        private IEnumerable<string> filesFromCD;
         private bool isValidImport = true;
         public ImportLicenseViewModel()
         {
@@ -140,7 +140,7 @@ namespace LicenseManagerViewModel
             // the result.
             foreach (DriveInfo drive in DriveInfo.GetDrives().Where(d => d.DriveType == DriveType.CDRom))
             {
-                string cdDirectoryPath = drive.Name.ToString();
+                string cdDirectoryPath = drive.Name;
 
                 if (drive.IsReady)
                 {
@@ -151,16 +151,16 @@ namespace LicenseManagerViewModel
                         // Extracts every match and sets isValidImport to false when more than one
                         // licence file results. This happens before any path is returned.
                         SingleLicenseValidation(cdDirectoryPath, allFiles);
-                        foreach (string files in allFiles)
+                        foreach (string file in allFiles)
                         {
                             // One match gives that file's full path. Several matches give the
                             // folder of the first one and mark the import invalid.
                             if (allFiles.Count() == 1)
                             {
-                                selectedFilePath = files.ToString();
+                                selectedFilePath = file;
                                 return selectedFilePath;
                             }
-                            selectedFilePath = Directory.GetParent(files).ToString();
+                            selectedFilePath = Directory.GetParent(file).ToString();
 
                             using (LicenseModel licenseModel = new LicenseModel())
                             {
@@ -185,20 +185,20 @@ namespace LicenseManagerViewModel
             bool isCDDirectoryFound = false;
             foreach (DriveInfo drive in DriveInfo.GetDrives().Where(d => d.DriveType == DriveType.CDRom))
             {
-                string cdDirectoryPath = drive.Name.ToString();
+                string cdDirectoryPath = drive.Name;
 
                 if (drive.IsReady)
                 {
-                    filefromCD = Directory.GetFiles(cdDirectoryPath, "*.*", SearchOption.AllDirectories).Where(s => s.EndsWith(".zip", StringComparison.Ordinal) || s.EndsWith(".lic", StringComparison.Ordinal) || s.EndsWith(".LIC", StringComparison.Ordinal));
+                    filesFromCD = Directory.GetFiles(cdDirectoryPath, "*.*", SearchOption.AllDirectories).Where(s => s.EndsWith(".zip", StringComparison.Ordinal) || s.EndsWith(".lic", StringComparison.Ordinal) || s.EndsWith(".LIC", StringComparison.Ordinal));
                     using (LicenseModel licModel = new LicenseModel())
                     {
-                        if (filefromCD.Count() > 0)
+                        if (filesFromCD.Count() > 0)
                         {
-                            foreach (string files in filefromCD)
+                            foreach (string file in filesFromCD)
                             {
                                 // Every match is extracted into ImportPath before the extracted
                                 // licence files are counted.
-                                ExtractLicenseFiles(files, cdDirectoryPath);
+                                ExtractLicenseFiles(file, cdDirectoryPath);
                             }
 
                             var selectedValidFiles = Directory.GetFiles(this.ImportPath, "*.*", SearchOption.AllDirectories).Where(s => s.EndsWith(".lic", StringComparison.Ordinal) || s.EndsWith(".LIC", StringComparison.Ordinal));
@@ -445,11 +445,11 @@ namespace LicenseManagerViewModel
         #endregion
 
         #region Method SingleLicenseValidation
-        private void SingleLicenseValidation(string strCdDirectoryPath, IEnumerable<string> allFiles)
+        private void SingleLicenseValidation(string cdDirectoryPath, IEnumerable<string> allFiles)
         {
             using (LicenseModel licModel = new LicenseModel())
             {
-                foreach (string files in allFiles)
+                foreach (string file in allFiles)
                 {
                     // The import folder is cleared before each file. Only the last file's
                     // extracted output is left for the count below.
@@ -457,12 +457,12 @@ namespace LicenseManagerViewModel
                     {
                         Directory.Delete(this.ImportPath, true);
                     }
-                    ExtractLicenseFiles(files, strCdDirectoryPath);                   
+                    ExtractLicenseFiles(file, cdDirectoryPath);                   
                 }
-                var extractedetaileFiles = Directory.GetFiles(this.ImportPath, "*.*", SearchOption.AllDirectories).Where(s => s.EndsWith(".lic", StringComparison.Ordinal) || s.EndsWith(".LIC", StringComparison.Ordinal));                
+                var extractedLicenseFiles = Directory.GetFiles(this.ImportPath, "*.*", SearchOption.AllDirectories).Where(s => s.EndsWith(".lic", StringComparison.Ordinal) || s.EndsWith(".LIC", StringComparison.Ordinal));                
                 // More than one licence file marks the import invalid and discards everything
                 // extracted.
-                if (extractedetaileFiles.Count() > 1)
+                if (extractedLicenseFiles.Count() > 1)
                 {
                     isValidImport = false;
                     if (Directory.Exists(this.ImportPath))
