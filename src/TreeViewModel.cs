@@ -17,7 +17,7 @@ namespace LicenseManagerViewModel
     public class TreeViewModel : INotifyPropertyChanged
     {
         #region Member Variables
-        private TreeViewModel parentUnassignedPurchasetvm;
+        private TreeViewModel unassignedPurchaseRoot;
         private TreeViewModel parentNode;
         /// <summary>
         /// Exactly one of the five node references here is set, by whichever constructor ran. The
@@ -764,11 +764,11 @@ namespace LicenseManagerViewModel
                         TreeViewModel.SelectedItem = this;
                         // The selection event goes out first, then the highlight is cleared. For
                         // non-purchase nodes the lookup sets nothing, so
-                        // parentUnassignedPurchasetvm keeps its earlier value.
+                        // unassignedPurchaseRoot keeps its earlier value.
                         this.FindRootUnassignedPurchaseNode(this);
-                        if (this.parentUnassignedPurchasetvm != null)
+                        if (this.unassignedPurchaseRoot != null)
                         {
-                            this.ChangeBackground(this.parentUnassignedPurchasetvm);
+                            this.ChangeBackground(this.unassignedPurchaseRoot);
                         }
                     }
                 }
@@ -790,26 +790,26 @@ namespace LicenseManagerViewModel
         /// <summary>
         /// Changing the backgorund color of unassigned purchased node.
         /// </summary>
-        /// <param name="tvin">TreeViewItem</param>
-        private void ChangeBackground(TreeViewModel tvin)
+        /// <param name="node">TreeViewItem</param>
+        private void ChangeBackground(TreeViewModel node)
         {
             // Every descendant visited must be a purchase node, because purchaseNode is read
             // without a null check. Recursion passes through grouping levels and stops at
             // PurchaseFile or UnAssignedPurchasedFile nodes; their own children are not visited.
-            foreach (TreeViewModel tvm in tvin.childNodes)
+            foreach (TreeViewModel child in node.childNodes)
             {
-                if (tvm.purchaseNode.LevelType != TreeViewItemNodeType.PurchaseFile
-                    && tvm.purchaseNode.LevelType != TreeViewItemNodeType.UnAssignedPurchasedFile)
+                if (child.purchaseNode.LevelType != TreeViewItemNodeType.PurchaseFile
+                    && child.purchaseNode.LevelType != TreeViewItemNodeType.UnAssignedPurchasedFile)
                 {
-                    ChangeBackground(tvm);
+                    ChangeBackground(child);
                 }
                 else
                 {
                     // Brushes are compared by reference. The check skips the setter, and its
                     // PropertyChanged, for nodes already holding Brushes.White.
-                    if (tvm.TreeViewItemBackground != Brushes.White)
+                    if (child.TreeViewItemBackground != Brushes.White)
                     {
-                        tvm.TreeViewItemBackground = Brushes.White;
+                        child.TreeViewItemBackground = Brushes.White;
                     }
                 }
             }
@@ -831,7 +831,7 @@ namespace LicenseManagerViewModel
                 // arrived from one of the root's children.
                 if (treeviewModel.parentNode == null && isfromAssigned)
                 {
-                    this.parentUnassignedPurchasetvm = treeviewModel.childNodes[0];
+                    this.unassignedPurchaseRoot = treeviewModel.childNodes[0];
                 }
                 else
                 {
@@ -847,7 +847,7 @@ namespace LicenseManagerViewModel
                     }
                     else
                     {
-                        this.parentUnassignedPurchasetvm = treeviewModel;
+                        this.unassignedPurchaseRoot = treeviewModel;
                     }
                 }
             }
