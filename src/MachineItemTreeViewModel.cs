@@ -132,11 +132,11 @@ namespace LicenseManagerViewModel
                     #endregion
 
                 }
-                catch (NullReferenceException ne)
+                catch (NullReferenceException nullReferenceException)
                 {
                     // The error is logged and swallowed. The caller still gets an object, possibly
                     // with an empty tree and null machine lists.
-                    LicenseManagerLogger2.LogError(ne.Message + ne.StackTrace);
+                    LicenseManagerLogger2.LogError(nullReferenceException.Message + nullReferenceException.StackTrace);
                 }
                 catch (ArgumentNullException argNullException)
                 {

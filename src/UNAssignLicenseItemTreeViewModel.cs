@@ -103,7 +103,7 @@ namespace LicenseManagerViewModel
             // Builds this root's tree from the grouping and machine passed in. Only
             // NullReferenceException and ArgumentNullException are caught below. Any other
             // exception leaves the constructor.
-            LicenseTreeModel liceneModel = new LicenseTreeModel();
+            LicenseTreeModel licenseModel = new LicenseTreeModel();
             try
             {
                 #region Build TreeViewItems
@@ -112,7 +112,7 @@ namespace LicenseManagerViewModel
                 // throws NullReferenceException. That is caught below, and SubNodes keeps the
                 // empty collection from its field initializer.
                 treeViewItems =
-                    liceneModel.FetchNonAssignedTreeViewData(groupStatus, machineObject);
+                    licenseModel.FetchNonAssignedTreeViewData(groupStatus, machineObject);
                 
                 // SubNodes is replaced only if every item builds. If one item throws partway
                 // through, this assignment is skipped and the partly built collection is dropped.
@@ -133,11 +133,11 @@ namespace LicenseManagerViewModel
                 }
                 #endregion
             }
-            catch (NullReferenceException ne)
+            catch (NullReferenceException nullReferenceException)
             {
                 // The error is logged and swallowed. The caller still gets an object, which may
                 // hold an empty tree and null license lists.
-                LicenseManagerLogger2.LogError(ne.Message + ne.StackTrace);
+                LicenseManagerLogger2.LogError(nullReferenceException.Message + nullReferenceException.StackTrace);
             }
             catch (ArgumentNullException argNullException)
             {
