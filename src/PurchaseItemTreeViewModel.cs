@@ -302,22 +302,22 @@ namespace LicenseManagerViewModel
         {
             ObservableCollection<PurchaseItemTreeViewModel> ret = new ObservableCollection<PurchaseItemTreeViewModel>();
             int treeViewItemsCount = 0;
-            foreach (TreeViewItem tempTreeViewItemList in treeViewItems)
+            foreach (TreeViewItem viewItem in treeViewItems)
             {
                 PurchaseItemTreeViewModel treeViewItemModel = null;
                 // Any non-empty ItemColor gives red; its text is not otherwise used.
-                if (string.IsNullOrEmpty(tempTreeViewItemList.ItemColor))
+                if (string.IsNullOrEmpty(viewItem.ItemColor))
                 {
                     // Top-level nodes are never checked against the added list, so IsAdded stays
                     // false for them.
-                    treeViewItemModel = new PurchaseItemTreeViewModel(tempTreeViewItemList.ItemValue, tempTreeViewItemList.ImagePath, tempTreeViewItemList.Description, tempTreeViewItemList.ItemType, tempTreeViewItemList.ItemLevelType, Brushes.Black);
+                    treeViewItemModel = new PurchaseItemTreeViewModel(viewItem.ItemValue, viewItem.ImagePath, viewItem.Description, viewItem.ItemType, viewItem.ItemLevelType, Brushes.Black);
                 }
                 else
                 {
-                    treeViewItemModel = new PurchaseItemTreeViewModel(tempTreeViewItemList.ItemValue, tempTreeViewItemList.ImagePath, tempTreeViewItemList.Description, tempTreeViewItemList.ItemType, tempTreeViewItemList.ItemLevelType, Brushes.Red);
+                    treeViewItemModel = new PurchaseItemTreeViewModel(viewItem.ItemValue, viewItem.ImagePath, viewItem.Description, viewItem.ItemType, viewItem.ItemLevelType, Brushes.Red);
                 }
                 
-                treeViewItemModel = LoadChildItem(treeViewItemModel, tempTreeViewItemList.SubNodes, tempTreeViewItemList.SubNodes.Count);
+                treeViewItemModel = LoadChildItem(treeViewItemModel, viewItem.SubNodes, viewItem.SubNodes.Count);
                 ret.Add(treeViewItemModel);
                 treeViewItemsCount++;
             }
@@ -335,19 +335,19 @@ namespace LicenseManagerViewModel
             int actualSubItems = subCount;
             if (subCount > 0)
             {
-                TreeViewItem subTreeViewItemTemp = treeViewItemList[actualSubItems - subCount];
+                TreeViewItem subViewItem = treeViewItemList[actualSubItems - subCount];
                 while (subCount > 0)
                 {
-                    subTreeViewItemTemp = treeViewItemList[actualSubItems - subCount];
-                    bool isSelected = QueryAddedLicenseNodeObject(subTreeViewItemTemp);
+                    subViewItem = treeViewItemList[actualSubItems - subCount];
+                    bool isAdded = QueryAddedLicenseNodeObject(subViewItem);
                     PurchaseItemTreeViewModel subTreeViewModelItem = null;
-                    if (string.IsNullOrEmpty(subTreeViewItemTemp.ItemColor))
+                    if (string.IsNullOrEmpty(subViewItem.ItemColor))
                     {
-                        subTreeViewModelItem = new PurchaseItemTreeViewModel(subTreeViewItemTemp.ItemValue, subTreeViewItemTemp.ImagePath, subTreeViewItemTemp.Description, subTreeViewItemTemp.ItemType, subTreeViewItemTemp.ItemLevelType, Brushes.Black, isSelected);
+                        subTreeViewModelItem = new PurchaseItemTreeViewModel(subViewItem.ItemValue, subViewItem.ImagePath, subViewItem.Description, subViewItem.ItemType, subViewItem.ItemLevelType, Brushes.Black, isAdded);
                     }
                     else
                     {
-                        subTreeViewModelItem = new PurchaseItemTreeViewModel(subTreeViewItemTemp.ItemValue, subTreeViewItemTemp.ImagePath, subTreeViewItemTemp.Description, subTreeViewItemTemp.ItemType, subTreeViewItemTemp.ItemLevelType, Brushes.Red, isSelected);
+                        subTreeViewModelItem = new PurchaseItemTreeViewModel(subViewItem.ItemValue, subViewItem.ImagePath, subViewItem.Description, subViewItem.ItemType, subViewItem.ItemLevelType, Brushes.Red, isAdded);
                     }
 
                     subTreeViewModelItem.ParentItem = treeViewModelItem;
@@ -356,9 +356,9 @@ namespace LicenseManagerViewModel
                     // The node was already added to its parent above, so children loaded here
                     // attach to that same instance. The returned reference needs no further
                     // handling.
-                    if (subTreeViewItemTemp.SubNodes.Count > 0)
+                    if (subViewItem.SubNodes.Count > 0)
                     {
-                        subTreeViewModelItem = LoadChildItem(subTreeViewModelItem, subTreeViewItemTemp.SubNodes, subTreeViewItemTemp.SubNodes.Count);
+                        subTreeViewModelItem = LoadChildItem(subTreeViewModelItem, subViewItem.SubNodes, subViewItem.SubNodes.Count);
                     }
                 }
             }
@@ -366,24 +366,24 @@ namespace LicenseManagerViewModel
             return treeViewModelItem;
         }
 
-        private bool QueryAddedLicenseNodeObject(TreeViewItem tempItem)
+        private bool QueryAddedLicenseNodeObject(TreeViewItem viewItem)
         {
-            var isSelected = false;
+            var isAdded = false;
 
             if (listofLicenseAdded != null)
             {
                 // A node counts as added when the serial of its text, as in "AB12 (0)", is the
                 // licence serial and its type equals the licence type; "AB123 (0)" does not match
                 // AB12. Only the first match's IsAdded is used; no list or no match gives false.
-                var licenseNodeObject = from lna in listofLicenseAdded where (LicenseManagerUtility.FetchTheSerialNumberValue(tempItem.ItemValue) == lna.SerialNumber) && tempItem.ItemType == lna.LicenseType select lna;
+                var licenseNodeObject = from addedLicense in listofLicenseAdded where (LicenseManagerUtility.FetchTheSerialNumberValue(viewItem.ItemValue) == addedLicense.SerialNumber) && viewItem.ItemType == addedLicense.LicenseType select addedLicense;
                 LicenseNode licenseObject = licenseNodeObject.FirstOrDefault();
                 if (licenseObject != null)
                 {
-                    isSelected = licenseObject.IsAdded;
+                    isAdded = licenseObject.IsAdded;
                 }
             }
 
-            return isSelected;
+            return isAdded;
         }
 
         #endregion
