@@ -96,14 +96,14 @@ namespace LicenseManagerViewModel
         {
             // With an empty list the loop does not run and itemExist keeps its incoming value, so
             // the caller must start it at false.
-            foreach (LegendViewModel eachItem in (images))
+            foreach (LegendViewModel eachItem in images)
             {
                 // Match is by exact, case-sensitive file name.
                 if (eachItem.FileName.Equals(legendItem.Key))
                 {
                     // Each merged description goes on its own line, so one icon's tooltip lists
                     // every meaning it has.
-                    eachItem.Description += System.Environment.NewLine + legendItem.Value;
+                    eachItem.Description += Environment.NewLine + legendItem.Value;
                     itemExist = true;
                     break;
                 }
