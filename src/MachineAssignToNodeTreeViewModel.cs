@@ -409,7 +409,6 @@ namespace LicenseManagerViewModel
             ObservableCollection<MachineAssignToNodeTreeViewModel> collection = new
                 ObservableCollection<MachineAssignToNodeTreeViewModel>();
             MachineAssignToNodeTreeViewModel machineitem = null;
-            int licenseCount = 0;
             foreach (TreeViewItem viewItem in treeViewItems)
             {
                 // Any non-empty ItemColor gives red, whatever it says: "Green" maps to Brushes.Red
@@ -441,7 +440,6 @@ namespace LicenseManagerViewModel
                 machineitem = LoadChildItem(machineitem, viewItem.SubNodes, viewItem.SubNodes.Count);
 
                 collection.Add(machineitem);
-                ++licenseCount;
             }
             return collection;
         }

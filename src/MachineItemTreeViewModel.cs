@@ -382,7 +382,6 @@ namespace LicenseManagerViewModel
             ObservableCollection<MachineItemTreeViewModel> collection = new
                 ObservableCollection<MachineItemTreeViewModel>();
             MachineItemTreeViewModel machineitem = null;
-            int licenseCount = 0;
             foreach (TreeViewItem viewItem in treeViewItems)
             {
                 // Any non-empty ItemColor gives red, whatever its text. Null or "" gives black.
@@ -413,7 +412,6 @@ namespace LicenseManagerViewModel
                 machineitem = LoadChildItem(machineitem, viewItem.SubNodes, viewItem.SubNodes.Count);
 
                 collection.Add(machineitem);
-                ++licenseCount;
             }
             return collection;
         }

@@ -301,7 +301,6 @@ namespace LicenseManagerViewModel
         private ObservableCollection<PurchaseItemTreeViewModel> PopulateCollection()
         {
             ObservableCollection<PurchaseItemTreeViewModel> ret = new ObservableCollection<PurchaseItemTreeViewModel>();
-            int treeViewItemsCount = 0;
             foreach (TreeViewItem viewItem in treeViewItems)
             {
                 PurchaseItemTreeViewModel treeViewItemModel = null;
@@ -319,7 +318,6 @@ namespace LicenseManagerViewModel
                 
                 treeViewItemModel = LoadChildItem(treeViewItemModel, viewItem.SubNodes, viewItem.SubNodes.Count);
                 ret.Add(treeViewItemModel);
-                treeViewItemsCount++;
             }
 
             return ret;

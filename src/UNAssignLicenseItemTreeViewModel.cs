@@ -371,7 +371,6 @@ namespace LicenseManagerViewModel
             ObservableCollection<UNAssignLicenseItemTreeViewModel> collection = new
                 ObservableCollection<UNAssignLicenseItemTreeViewModel>();
             UNAssignLicenseItemTreeViewModel unassignedlicenseitem = null;
-            int licenseCount = 0;
             foreach (TreeViewItem viewItem in treeViewItems)
             {
                 // Any non-empty ItemColor gives red, whatever its text: "Green" and "Red" both map
@@ -401,7 +400,6 @@ namespace LicenseManagerViewModel
                 unassignedlicenseitem = LoadChildItem(unassignedlicenseitem, viewItem.SubNodes, viewItem.SubNodes.Count);
 
                 collection.Add(unassignedlicenseitem);
-                ++licenseCount;
             }
             return collection;
         }
