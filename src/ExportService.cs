@@ -61,18 +61,18 @@ namespace LicenseManagerViewModel
 
                 Workbook workBook = excelApp.Workbooks.Add(XlWBATemplate.xlWBATWorksheet);
                 Worksheet excelWorkSheet = (Worksheet)workBook.Worksheets.Add(Type.Missing, Type.Missing, Type.Missing, Type.Missing);
-                string workSheetName = "LicenseManager"; // To make it compatible with all version of Excel.
+                string sheetName = "LicenseManager"; // To make it compatible with all version of Excel.
                 // Excel limits sheet names to 31 characters, so longer names are cut to fit.
                 if (worksheetName.Length > 31)
                 {
-                    workSheetName = worksheetName.Substring(0, 31);
+                    sheetName = worksheetName.Substring(0, 31);
                 }
                 else
                 {
-                    workSheetName = worksheetName;
+                    sheetName = worksheetName;
                 }
 
-                excelWorkSheet.Name = workSheetName;
+                excelWorkSheet.Name = sheetName;
                 excelApp.SheetsInNewWorkbook = 1;
                 // Suppresses Excel prompts such as the overwrite confirmation in SaveAs when the
                 // file already exists.
@@ -149,12 +149,12 @@ namespace LicenseManagerViewModel
         public static string CreateCsvFromClipboard(string fullFilePath, bool toOpen)
         {
             string exportErrorMessage = string.Empty;
-            StreamWriter strmWriter = null;
+            StreamWriter streamWriter = null;
             try
             {
                 LicenseManagerLogger2.LogInfo("Export data to CSV operation is started.");
 
-                strmWriter = new StreamWriter(fullFilePath);
+                streamWriter = new StreamWriter(fullFilePath);
 
                 string clipboardString = Clipboard.GetText();
                 // A field that contains a comma is wrapped in quotes, and its own quotes are
@@ -215,7 +215,7 @@ namespace LicenseManagerViewModel
 
                 //replacing the tabs with comma
                 clipboardString = clipboardString.Replace("\t", ",");
-                strmWriter.Write(clipboardString);
+                streamWriter.Write(clipboardString);
                 LicenseManagerLogger2.LogInfo("Export data to " + fullFilePath + " file is completed.");
 
             }
@@ -231,9 +231,9 @@ namespace LicenseManagerViewModel
             }
             finally
             {
-                if (strmWriter != null)
+                if (streamWriter != null)
                 {
-                    strmWriter.Close();
+                    streamWriter.Close();
                 }
                 // Process.Start opens the file with the application registered for its extension,
                 // only when the export succeeded.
@@ -269,7 +269,7 @@ namespace LicenseManagerViewModel
                     case XlBordersIndex.xlEdgeRight:
                     case XlBordersIndex.xlInsideVertical:
                     case XlBordersIndex.xlInsideHorizontal:
-                        usedRange.Borders[(XlBordersIndex)border].LineStyle = (XlLineStyle)XlLineStyle.xlContinuous;
+                        usedRange.Borders[(XlBordersIndex)border].LineStyle = XlLineStyle.xlContinuous;
                         usedRange.Borders[(XlBordersIndex)border].ColorIndex = Constants.xlAutomatic;
                         usedRange.Borders[(XlBordersIndex)border].TintAndShade = 0;
                         usedRange.Borders[(XlBordersIndex)border].Weight = XlBorderWeight.xlThin;
@@ -303,45 +303,45 @@ namespace LicenseManagerViewModel
         }
         #endregion
 
-        private static int GetApplicationProcessId(Microsoft.Office.Interop.Excel._Application excelApp)
+        private static int GetApplicationProcessId(_Application excelApp)
         {
-            int iProcessId = -1; ;
-            Process[] procs = Process.GetProcesses();
-            for (int iPos = 0; iPos <= procs.GetUpperBound(0); iPos++)
+            int processId = -1;
+            Process[] processes = Process.GetProcesses();
+            for (int index = 0; index <= processes.GetUpperBound(0); index++)
             {
                 // Matches the process whose main window is the Excel instance's window.
-                if (procs[iPos].MainWindowHandle.ToString() == excelApp.Hwnd.ToString(CultureInfo.InvariantCulture))
+                if (processes[index].MainWindowHandle.ToString() == excelApp.Hwnd.ToString(CultureInfo.InvariantCulture))
                 {
-                    iProcessId = procs[iPos].Id;
+                    processId = processes[index].Id;
                     break;
                 }
             }
-            return iProcessId;
+            return processId;
         }
 
 
         private static void ForceExcelClose(int excelPid)
         {
-            Process[] procs = Process.GetProcesses();
-            Process Proc = null; 
+            Process[] processes = Process.GetProcesses();
+            Process excelProcess = null; 
 
-            for (int iPos = 0; iPos <= procs.GetUpperBound(0); iPos++)
+            for (int index = 0; index <= processes.GetUpperBound(0); index++)
             {
-                if (procs[iPos].Id == excelPid)
+                if (processes[index].Id == excelPid)
                 {
-                    Proc = procs[iPos];
+                    excelProcess = processes[index];
                     break;
                 }
             }
 
-            if (Proc != null)
+            if (excelProcess != null)
             {
                 // The name check stops the kill when the saved ID now belongs to another process.
-                if (Proc.ProcessName.ToUpper(CultureInfo.InvariantCulture) == "EXCEL")
+                if (excelProcess.ProcessName.ToUpper(CultureInfo.InvariantCulture) == "EXCEL")
                 {
-                    if (!Proc.HasExited)
+                    if (!excelProcess.HasExited)
                     {
-                        Proc.Kill();
+                        excelProcess.Kill();
                     }
                 } 
             }
