@@ -166,18 +166,18 @@ namespace LicenseManagerViewModel
                 if (clipboardString.Contains(","))
                 {
                     char[] fieldEnds = { '\t', '\r', '\n' };
-                    string[] splitted = clipboardString.Split(',');
+                    string[] parts = clipboardString.Split(',');
 
-                    for (int i = 0; i < splitted.Length; i++)
+                    for (int i = 0; i < parts.Length; i++)
                     {
 
 
                         if (i == 0)
                         {
-                            string c = splitted[i];
-                            int j = c.LastIndexOfAny(fieldEnds);
-                            c = c.Substring(0, j + 1) + "\"" + c.Substring(j + 1).Replace("\"", "\"\"");
-                            splitted[i] = c;
+                            string part = parts[i];
+                            int fieldEnd = part.LastIndexOfAny(fieldEnds);
+                            part = part.Substring(0, fieldEnd + 1) + "\"" + part.Substring(fieldEnd + 1).Replace("\"", "\"\"");
+                            parts[i] = part;
 
 
 
@@ -185,24 +185,24 @@ namespace LicenseManagerViewModel
                         else
                         {
 
-                            string c = splitted[i];
-                            int j = c.IndexOfAny(fieldEnds);
-                            if ((j != -1))
+                            string part = parts[i];
+                            int fieldEnd = part.IndexOfAny(fieldEnds);
+                            if (fieldEnd != -1)
                             {
-                                c = c.Substring(0, j).Replace("\"", "\"\"") + "\"" + c.Substring(j);
-                                splitted[i] = c;
+                                part = part.Substring(0, fieldEnd).Replace("\"", "\"\"") + "\"" + part.Substring(fieldEnd);
+                                parts[i] = part;
                             }
                             else
                             {
-                                c = c.Replace("\"", "\"\"") + (i == splitted.Length - 1 ? "\"" : string.Empty);
-                                splitted[i] = c;
+                                part = part.Replace("\"", "\"\"") + (i == parts.Length - 1 ? "\"" : string.Empty);
+                                parts[i] = part;
                             }
 
-                            j = c.LastIndexOfAny(fieldEnds);
-                            if ((j != -1) && (i < splitted.Length - 1))
+                            fieldEnd = part.LastIndexOfAny(fieldEnds);
+                            if ((fieldEnd != -1) && (i < parts.Length - 1))
                             {
-                                c = c.Substring(0, j + 1) + "\"" + c.Substring(j + 1).Replace("\"", "\"\"");
-                                splitted[i] = c;
+                                part = part.Substring(0, fieldEnd + 1) + "\"" + part.Substring(fieldEnd + 1).Replace("\"", "\"\"");
+                                parts[i] = part;
                             }
 
                         }
@@ -210,7 +210,7 @@ namespace LicenseManagerViewModel
                     }
                     // Splitting text that contains a comma always yields at least two parts, so
                     // GetClipboardText never returns its empty result here.
-                    clipboardString = GetClipboardText(splitted);
+                    clipboardString = GetClipboardText(parts);
                 }
 
                 //replacing the tabs with comma
@@ -279,21 +279,21 @@ namespace LicenseManagerViewModel
 
         }
 
-        private static string GetClipboardText(string[] splitted)
+        private static string GetClipboardText(string[] parts)
         {
             string clipBoardText = String.Empty;
-            if (splitted.Length > 1)
+            if (parts.Length > 1)
             {
                 int i = 0;
-                foreach (string c in splitted)
+                foreach (string part in parts)
                 {
                     if (i == 0)
                     {
-                        clipBoardText += c;
+                        clipBoardText += part;
                     }
                     else
                     {
-                        clipBoardText = clipBoardText + "," + c;
+                        clipBoardText = clipBoardText + "," + part;
                     }
                     i++;
                 }
