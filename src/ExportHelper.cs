@@ -88,7 +88,7 @@ namespace LicenseManagerViewModel
         {
             if (selectedDataGrid != null)
             {
-                Copydatatoclipboard();
+                CopyDataToClipboard();
             }
         }
 
@@ -114,7 +114,7 @@ namespace LicenseManagerViewModel
         {
             bool isValid = true;
             // This replaces whatever text the clipboard held before.
-            Copydatatoclipboard();
+            CopyDataToClipboard();
             if (!Clipboard.ContainsText())
             {
                 isValid = false;
@@ -125,7 +125,7 @@ namespace LicenseManagerViewModel
         /// <summary>
         /// Copies the selected data in Grid to clipboard
         /// </summary>
-        private static void Copydatatoclipboard()
+        private static void CopyDataToClipboard()
         {
             if (Clipboard.ContainsText())
             {
