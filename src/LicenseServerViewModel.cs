@@ -220,7 +220,7 @@ namespace LicenseManagerViewModel
 
             // Reset to null in the finally block, so the default cursor returns even when the
             // start call throws.
-            System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
+            Mouse.OverrideCursor = Cursors.Wait;
             try
             {
                 if (ControlsActiveStatus == true)
@@ -281,7 +281,7 @@ namespace LicenseManagerViewModel
                         this.TreeRefreshEventHandler(string.Empty, null);
                     }
                 }
-                System.Windows.Input.Mouse.OverrideCursor = null;
+                Mouse.OverrideCursor = null;
             }
         }
         /// <summary>
@@ -314,7 +314,7 @@ namespace LicenseManagerViewModel
                 }
             }
 
-            System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
+            Mouse.OverrideCursor = Cursors.Wait;
             try
             {
                 if (ControlsActiveStatus == true)
@@ -365,7 +365,7 @@ namespace LicenseManagerViewModel
                         this.TreeRefreshEventHandler(string.Empty, null);
                     }
                 }
-                System.Windows.Input.Mouse.OverrideCursor = null;
+                Mouse.OverrideCursor = null;
             }
         }
 
