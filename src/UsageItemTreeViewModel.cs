@@ -30,8 +30,8 @@ namespace LicenseManagerViewModel
         /// holds the number of subnodes
         /// </summary>
         private ObservableCollection<UsageItemTreeViewModel> subNodes = new ObservableCollection<UsageItemTreeViewModel>();
-        private TreeViewItemNodeType levelType = 0;
-        private MachineOrLicenseType nodeType = 0;
+        private TreeViewItemNodeType levelType = TreeViewItemNodeType.AllItems;
+        private MachineOrLicenseType nodeType = MachineOrLicenseType.Local;
         private bool remoteMachine;
         private string imagePath;
         private string serverImagePath;
@@ -346,7 +346,6 @@ namespace LicenseManagerViewModel
         {
             ObservableCollection<UsageItemTreeViewModel> collection = new ObservableCollection<UsageItemTreeViewModel>();
 
-            int loopCounter = 0;
             UsageItemTreeViewModel item;
 
             foreach (TreeViewItem modelItem in this.treeViewItems)
@@ -366,7 +365,6 @@ namespace LicenseManagerViewModel
                 // holds complete subtrees.
                 item = this.LoadChildItem(item, modelItem.SubNodes, modelItem.SubNodes.Count);
                 collection.Add(item);
-                loopCounter = loopCounter + 1;
             }
 
             return collection;
@@ -381,18 +379,18 @@ namespace LicenseManagerViewModel
         /// <returns>Usage item tree model</returns>
         private UsageItemTreeViewModel LoadChildItem(UsageItemTreeViewModel treeViewModelItem, IList<TreeViewItem> treeViewItemList, int subCount)
         {
-            // subCount counts down while loopVariable keeps the start, so loopVariable - subCount
+            // subCount counts down while childCount keeps the start, so childCount - subCount
             // walks indexes 0 to n-1 in order. For 3 children that gives 0, 1, 2. subCount must
             // not exceed the list length.
-            int loopVariable = subCount;
+            int childCount = subCount;
             TreeViewItem item = null;
             // A zero or negative count returns the item unchanged.
             if (subCount > 0)
             {
-                item = treeViewItemList[loopVariable - subCount];
+                item = treeViewItemList[childCount - subCount];
                 while (subCount > 0)
                 {
-                    item = treeViewItemList[loopVariable - subCount];
+                    item = treeViewItemList[childCount - subCount];
                     UsageItemTreeViewModel subitem;
 
                     if (string.IsNullOrEmpty(item.ItemColor))
