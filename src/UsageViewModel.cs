@@ -824,7 +824,7 @@ namespace LicenseManagerViewModel
         {
             // Returns a new collection, so callers can filter it without touching the model. It is
             // empty when nothing is loaded.
-            return LicenseManagerModel.ManageDataModel.MachinesCollection != null ? new ObservableCollection<Machine>(LicenseManagerModel.ManageDataModel.MachinesCollection) : new ObservableCollection<Machine>();
+            return ManageDataModel.MachinesCollection != null ? new ObservableCollection<Machine>(ManageDataModel.MachinesCollection) : new ObservableCollection<Machine>();
         }
 
         /// <summary>
@@ -834,7 +834,7 @@ namespace LicenseManagerViewModel
         /// <returns>Observable collection of machine nodes</returns>
         public static ObservableCollection<Machine> FetchMachineNodesWithMachineType(MachineOrLicenseType machineType)
         {
-            return LicenseManagerModel.ManageDataModel.MachinesCollection != null ? new ObservableCollection<Machine>(LicenseManagerModel.ManageDataModel.MachinesCollection.Where(a => a.NodeType.Equals(machineType))) : new ObservableCollection<Machine>();
+            return ManageDataModel.MachinesCollection != null ? new ObservableCollection<Machine>(ManageDataModel.MachinesCollection.Where(a => a.NodeType.Equals(machineType))) : new ObservableCollection<Machine>();
         }
 
         /// <summary>
@@ -847,7 +847,7 @@ namespace LicenseManagerViewModel
         {
             // Serial numbers are compared case-insensitively via invariant upper-casing.
             // AssignedLicenses and serialNumber must be non-null here.
-            return new ObservableCollection<LicenseNode>(LicenseManagerModel.ManageDataModel.AssignedLicenses.Where(a => a.SerialNumber.ToUpper(CultureInfo.InvariantCulture).Equals(serialNumber.ToUpper(CultureInfo.InvariantCulture)) && a.LicenseType.Equals(nodeType)));
+            return new ObservableCollection<LicenseNode>(ManageDataModel.AssignedLicenses.Where(a => a.SerialNumber.ToUpper(CultureInfo.InvariantCulture).Equals(serialNumber.ToUpper(CultureInfo.InvariantCulture)) && a.LicenseType.Equals(nodeType)));
         }
 
         /// <summary>
@@ -1685,7 +1685,7 @@ namespace LicenseManagerViewModel
                     // A licence belongs to a machine when three things hold: the machine's name is
                     // in MachinesList, LicenseType equals the machine's NodeType, and
                     // LicenseServerVersion contains ServiceVersion, ignoring case.
-                    var machineDetails = ManageDataModel.AssignedLicenses.Where(a => a.MachinesList.ToList().Contains(LicenseManagerModel.LicenseManagerUtility.FetchTheMachineName(item)) && a.LicenseType.Equals(item.NodeType) && a.LicenseServerVersion.ToUpper(CultureInfo.InvariantCulture).Contains(item.ServiceVersion.ToUpper(CultureInfo.InvariantCulture)));
+                    var machineDetails = ManageDataModel.AssignedLicenses.Where(a => a.MachinesList.ToList().Contains(LicenseManagerUtility.FetchTheMachineName(item)) && a.LicenseType.Equals(item.NodeType) && a.LicenseServerVersion.ToUpper(CultureInfo.InvariantCulture).Contains(item.ServiceVersion.ToUpper(CultureInfo.InvariantCulture)));
                     ObservableCollection<LicenseNode> machineResults = machineDetails != null ? new ObservableCollection<LicenseNode>(machineDetails) : null;
                     if (machineResults != null && machineResults.ToList().Count > 0)
                     {
@@ -1724,12 +1724,12 @@ namespace LicenseManagerViewModel
                 if (ManageDataModel.AssignedLicenses != null)
                 {
                     machineName = GetMachineName(machineName);
-                    string serialName = LicenseManagerModel.LicenseManagerUtility.FetchTheSerialNumberValue(currentSelectedItem.UsageTreeRootName);                    
+                    string serialName = LicenseManagerUtility.FetchTheSerialNumberValue(currentSelectedItem.UsageTreeRootName);                    
                     selectedSerialNumberFromUsage = serialName;
                     string componentName = currentSelectedItem.ParentNode.UsageTreeRootName;
                     if (componentName.Contains("("))
                     {
-                        componentName = LicenseManagerModel.LicenseManagerUtility.FetchTheComponentName(componentName);
+                        componentName = LicenseManagerUtility.FetchTheComponentName(componentName);
                     }
 
                     // Rows are matched on serial number, licence type and component name only. The
@@ -1815,7 +1815,7 @@ namespace LicenseManagerViewModel
                 string componentName = currentSelectedItem.UsageTreeRootName;
                 if (componentName.Contains("("))
                 {
-                    componentName = LicenseManagerModel.LicenseManagerUtility.FetchTheComponentName(componentName);
+                    componentName = LicenseManagerUtility.FetchTheComponentName(componentName);
                 }
 
                 var components = new ObservableCollection<LicenseNode>(ManageDataModel.AssignedLicenses.Where(a => a.ComponentName.Equals(componentName) && a.LicenseType.Equals(nodeType) && a.MachinesList.ToList().Contains(machineName)));
@@ -1872,7 +1872,7 @@ namespace LicenseManagerViewModel
             {
                 machineName = currentSelectedItem.ParentNode.ParentNode.UsageNode.TreeViewItemName;
                 componentName = currentSelectedItem.ParentNode.UsageNode.TreeViewItemName;
-                serialName = LicenseManagerModel.LicenseManagerUtility.FetchTheSerialNumberValue(currentSelectedItem.UsageNode.TreeViewItemName);
+                serialName = LicenseManagerUtility.FetchTheSerialNumberValue(currentSelectedItem.UsageNode.TreeViewItemName);
             }
 
             if (machineName.Contains("("))
@@ -2030,7 +2030,7 @@ namespace LicenseManagerViewModel
                 {
                     string serialNumber = string.Empty;
                     ObservableCollection<LicenseNode> licenseNode;
-                    serialNumber = LicenseManagerModel.LicenseManagerUtility.FetchTheSerialNumberValue(this.selectedSerialNumberFromUsage);
+                    serialNumber = LicenseManagerUtility.FetchTheSerialNumberValue(this.selectedSerialNumberFromUsage);
                     licenseNode = new ObservableCollection<LicenseNode>(ManageDataModel.AssignedLicenses.Where(a => a.SerialNumber.Equals(serialNumber) && a.LicenseType.Equals(MachineOrLicenseType.License)));
 
                     if (licenseNode != null && licenseNode.ToList().Count > 0)
