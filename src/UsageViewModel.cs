@@ -165,7 +165,7 @@ namespace LicenseManagerViewModel
         /// <summary>
         /// Visibility of Last acquired column
         /// </summary>
-        private bool lastacquiredVisibility;
+        private bool lastAcquiredVisibility;
 
         /// <summary>
         /// Visibility of Will Expire column
@@ -764,12 +764,12 @@ namespace LicenseManagerViewModel
         {
             get
             {
-                return this.lastacquiredVisibility;
+                return this.lastAcquiredVisibility;
             }
 
             set
             {
-                this.lastacquiredVisibility = value;
+                this.lastAcquiredVisibility = value;
                 OnPropertyChanged("LastAcquiredVisibility");
             }
         }
@@ -1231,7 +1231,7 @@ namespace LicenseManagerViewModel
         /// <param name="e">DoWorkEventArgs object</param>
         [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes", Scope = "assembly", Justification = "Test runner is failing")]
         [ExcludeFromCodeCoverage]
-        private void BackgroundWorker1_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        private void BGLicenseUsageDataRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             try
             {
@@ -1270,11 +1270,11 @@ namespace LicenseManagerViewModel
                     }
                 }
             }            
-            catch (ThreadAbortException th)
+            catch (ThreadAbortException abortException)
             {
                 // A caught ThreadAbortException is raised again automatically when this block
                 // ends.
-                LicenseManagerLogger2.LogError(th.Message + th.StackTrace);
+                LicenseManagerLogger2.LogError(abortException.Message + abortException.StackTrace);
             }
             catch (Exception exp)
             {
@@ -1658,7 +1658,7 @@ namespace LicenseManagerViewModel
             backGroundWorkerForUsageData = new BackgroundWorker();
             backGroundWorkerForUsageData.WorkerSupportsCancellation = true;
             backGroundWorkerForUsageData.DoWork += new DoWorkEventHandler(this.BGLicenseUsageDataDoWork);
-            backGroundWorkerForUsageData.RunWorkerCompleted += new RunWorkerCompletedEventHandler(BackgroundWorker1_RunWorkerCompleted);
+            backGroundWorkerForUsageData.RunWorkerCompleted += new RunWorkerCompletedEventHandler(BGLicenseUsageDataRunWorkerCompleted);
         }
 
         /// <summary>
@@ -1962,7 +1962,7 @@ namespace LicenseManagerViewModel
         /// <param name="machineName">The machine Name param</param>
         /// <param name="nodeType">The nodeType param</param>
         [ExcludeFromCodeCoverage]
-        private void PopulateUsageViewRealtedSerialNodeData(string serialNumber, string machineName, MachineOrLicenseType nodeType)
+        private void PopulateUsageViewRelatedSerialNodeData(string serialNumber, string machineName, MachineOrLicenseType nodeType)
         {
             // Cleared first and set again only if a fetch is actually started below.
             this.isSerialNumberSelected = false;
@@ -2037,7 +2037,7 @@ namespace LicenseManagerViewModel
                     {
                         // For License licences, the machine comes from the first model node with
                         // that serial.
-                        this.PopulateUsageViewRealtedSerialNodeData(serialNumber, licenseNode[0].MachineName, MachineOrLicenseType.License);
+                        this.PopulateUsageViewRelatedSerialNodeData(serialNumber, licenseNode[0].MachineName, MachineOrLicenseType.License);
                     }
                     else
                     {                        
@@ -2047,7 +2047,7 @@ namespace LicenseManagerViewModel
                             // Server licences have no machine taken from the model here. The name
                             // saved from the serial-number selection is used, in the "HOST(svc)"
                             // form.
-                            this.PopulateUsageViewRealtedSerialNodeData(serialNumber, this.selectedMachineFromUsage, MachineOrLicenseType.Server);
+                            this.PopulateUsageViewRelatedSerialNodeData(serialNumber, this.selectedMachineFromUsage, MachineOrLicenseType.Server);
                         }
                     }
                 }
