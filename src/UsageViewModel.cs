@@ -853,36 +853,36 @@ namespace LicenseManagerViewModel
         /// <summary>
         /// Method to fetch component nodes from license view
         /// </summary>
-        /// <param name="licenseNodes">Selected component node</param>
+        /// <param name="licenseNode">Selected component node</param>
         /// <returns>Observable collection of features</returns>
-        public static IEnumerable<LicenseUsageInfo> FetchLicenseUsageInfoObject(LicenseNode licenseNodes)
+        public static IEnumerable<LicenseUsageInfo> FetchLicenseUsageInfoObject(LicenseNode licenseNode)
         {
-            List<LicenseUsageInfo> licenseUsageInfoObj = new List<LicenseUsageInfo>();
-            if (licenseNodes != null)
+            List<LicenseUsageInfo> licenseUsageInfoList = new List<LicenseUsageInfo>();
+            if (licenseNode != null)
             {
                 LicenseUsageInfo licenseUsageInfo = null;
-                foreach (Feature features in licenseNodes.FeaturesList)
+                foreach (Feature feature in licenseNode.FeaturesList)
                 {
                     // One row per feature. Only FeatureName, LicenseType and ExpiryDate come from
                     // the node, and every other field gets the same fixed text for every row. A
                     // null node gives an empty list.
                     licenseUsageInfo = new LicenseUsageInfo();
                     licenseUsageInfo.StatusType = "OK";
-                    licenseUsageInfo.FeatureName = features.FeatureName;
-                    licenseUsageInfo.LicenseType = licenseNodes.LicenseType;
+                    licenseUsageInfo.FeatureName = feature.FeatureName;
+                    licenseUsageInfo.LicenseType = licenseNode.LicenseType;
                     licenseUsageInfo.RemainingLicense = "5000";
                     licenseUsageInfo.LastLicenseUsed = "11/19/1999";
-                    licenseUsageInfo.ExpiryDate = licenseNodes.ExpiryDate;
+                    licenseUsageInfo.ExpiryDate = licenseNode.ExpiryDate;
                     licenseUsageInfo.LicenseSpare = "#SPARE";
                     licenseUsageInfo.InUseCount = "12";
                     licenseUsageInfo.Licensed = "Yes";
                     licenseUsageInfo.MinCount = "12";
                     licenseUsageInfo.MaxCount = "500";
-                    licenseUsageInfoObj.Add(licenseUsageInfo);
+                    licenseUsageInfoList.Add(licenseUsageInfo);
                 }
             }
 
-            return licenseUsageInfoObj;
+            return licenseUsageInfoList;
         }
 
         /// <summary>
@@ -1576,8 +1576,8 @@ namespace LicenseManagerViewModel
                 // Rows differing from the selection by component name or serial number are
                 // scanned. Only the first one still showing "Fetching..." is reset to a single
                 // space.
-                ObservableCollection<LicenseNode> component = new ObservableCollection<LicenseNode>(this.usageViewLicenseList.Where(a => (!a.ComponentName.Equals(selectedComponent.ComponentName) || !a.SerialNumber.Equals(selectedComponent.SerialNumber))));
-                foreach (LicenseNode license in component)
+                ObservableCollection<LicenseNode> otherComponents = new ObservableCollection<LicenseNode>(this.usageViewLicenseList.Where(a => (!a.ComponentName.Equals(selectedComponent.ComponentName) || !a.SerialNumber.Equals(selectedComponent.SerialNumber))));
+                foreach (LicenseNode license in otherComponents)
                 {
                     if (!string.IsNullOrEmpty(license.InUse) && license.InUse.Equals(InUseDataFetch))
                     {
@@ -2029,20 +2029,20 @@ namespace LicenseManagerViewModel
                 if (!string.IsNullOrEmpty(this.selectedSerialNumberFromUsage))
                 {
                     string serialNumber = string.Empty;
-                    ObservableCollection<LicenseNode> licenseNode;
+                    ObservableCollection<LicenseNode> licenseNodes;
                     serialNumber = LicenseManagerUtility.FetchTheSerialNumberValue(this.selectedSerialNumberFromUsage);
-                    licenseNode = new ObservableCollection<LicenseNode>(ManageDataModel.AssignedLicenses.Where(a => a.SerialNumber.Equals(serialNumber) && a.LicenseType.Equals(MachineOrLicenseType.License)));
+                    licenseNodes = new ObservableCollection<LicenseNode>(ManageDataModel.AssignedLicenses.Where(a => a.SerialNumber.Equals(serialNumber) && a.LicenseType.Equals(MachineOrLicenseType.License)));
 
-                    if (licenseNode != null && licenseNode.ToList().Count > 0)
+                    if (licenseNodes != null && licenseNodes.ToList().Count > 0)
                     {
                         // For License licences, the machine comes from the first model node with
                         // that serial.
-                        this.PopulateUsageViewRelatedSerialNodeData(serialNumber, licenseNode[0].MachineName, MachineOrLicenseType.License);
+                        this.PopulateUsageViewRelatedSerialNodeData(serialNumber, licenseNodes[0].MachineName, MachineOrLicenseType.License);
                     }
                     else
                     {                        
-                        licenseNode = new ObservableCollection<LicenseNode>(ManageDataModel.AssignedLicenses.Where(a => a.SerialNumber.Equals(serialNumber) && a.LicenseType.Equals(MachineOrLicenseType.Server) && a.LicenseServerVersion.Contains("11.8")));
-                        if (licenseNode != null && licenseNode.ToList().Count > 0)
+                        licenseNodes = new ObservableCollection<LicenseNode>(ManageDataModel.AssignedLicenses.Where(a => a.SerialNumber.Equals(serialNumber) && a.LicenseType.Equals(MachineOrLicenseType.Server) && a.LicenseServerVersion.Contains("11.8")));
+                        if (licenseNodes != null && licenseNodes.ToList().Count > 0)
                         {
                             // Server licences have no machine taken from the model here. The name
                             // saved from the serial-number selection is used, in the "HOST(svc)"
@@ -2068,11 +2068,11 @@ namespace LicenseManagerViewModel
         /// <summary>
         /// Method to Get the Component Item Visibility of the Column and Grid View Name
         /// </summary>
-        /// <param name="visibility">Visibility of the name</param>
+        /// <param name="propertyName">Visibility of the name</param>
         /// <returns> visibility of the Grid Column </returns>
-        private bool GetComponentItemVisibility(string visibility)
+        private bool GetComponentItemVisibility(string propertyName)
         {
-            var item = true;
+            var isVisible = true;
             try
             {
                 // The property name is turned into its DisplayName attribute, which must equal the
@@ -2081,11 +2081,11 @@ namespace LicenseManagerViewModel
                 // NullReferenceException is caught and the column also stays visible.
                 if (this.PrimaryColumnList.Where(a => a.ViewName.Equals("UsageView")).Count() > 0)
                 {
-                    item = this.PrimaryColumnList.Where(a => a.Name.Equals(this.GetAttributeValue(typeof(IComponentUsageViewColumns), visibility, typeof(DisplayNameAttribute), "DisplayName").ToString()) && a.GridName.Equals("Component Grid") && a.ViewName.Equals("UsageView")).FirstOrDefault().Visibility;
+                    isVisible = this.PrimaryColumnList.Where(a => a.Name.Equals(this.GetAttributeValue(typeof(IComponentUsageViewColumns), propertyName, typeof(DisplayNameAttribute), "DisplayName").ToString()) && a.GridName.Equals("Component Grid") && a.ViewName.Equals("UsageView")).FirstOrDefault().Visibility;
                 }
                 else if (persistedColumnList.Where(a => a.ViewName.Equals("UsageView")).Count() > 0)
                 {
-                    item = this.persistedColumnList.Where(a => a.Name.Equals(this.GetAttributeValue(typeof(IComponentUsageViewColumns), visibility, typeof(DisplayNameAttribute), "DisplayName").ToString()) && a.GridName.Equals("Component Grid") && a.ViewName.Equals("UsageView")).FirstOrDefault().Visibility;
+                    isVisible = this.persistedColumnList.Where(a => a.Name.Equals(this.GetAttributeValue(typeof(IComponentUsageViewColumns), propertyName, typeof(DisplayNameAttribute), "DisplayName").ToString()) && a.GridName.Equals("Component Grid") && a.ViewName.Equals("UsageView")).FirstOrDefault().Visibility;
                 }
             }
             catch (NullReferenceException exp)
@@ -2093,28 +2093,28 @@ namespace LicenseManagerViewModel
                 LicenseManagerLogger2.LogInfo(exp.Message);
             }
 
-            return item;
+            return isVisible;
         }
 
         /// <summary>
         /// Method to get Server Component Item Visibility.
         /// </summary>
-        /// <param name="visibility">Visibility</param>
+        /// <param name="propertyName">Visibility</param>
         /// <returns>Server Component Item Visibility</returns>
-        private bool GetServerComponentItemVisibility(string visibility)
+        private bool GetServerComponentItemVisibility(string propertyName)
         {
-            var item = true;
+            var isVisible = true;
             try
             {
                 // Same lookup against IServerLicenseUsageViewColumns and the "License Component
                 // Grid". A column missing from the chosen list stays visible.
                 if (this.PrimaryColumnList.Where(a => a.ViewName.Equals("UsageView")).Count() > 0)
                 {
-                    item = this.PrimaryColumnList.Where(a => a.Name.Equals(this.GetAttributeValue(typeof(IServerLicenseUsageViewColumns), visibility, typeof(DisplayNameAttribute), "DisplayName").ToString()) && a.GridName.Equals("License Component Grid") && a.ViewName.Equals("UsageView")).FirstOrDefault().Visibility;
+                    isVisible = this.PrimaryColumnList.Where(a => a.Name.Equals(this.GetAttributeValue(typeof(IServerLicenseUsageViewColumns), propertyName, typeof(DisplayNameAttribute), "DisplayName").ToString()) && a.GridName.Equals("License Component Grid") && a.ViewName.Equals("UsageView")).FirstOrDefault().Visibility;
                 }
                 else if (persistedColumnList.Where(a => a.ViewName.Equals("UsageView")).Count() > 0)
                 {
-                    item = this.persistedColumnList.Where(a => a.Name.Equals(this.GetAttributeValue(typeof(IServerLicenseUsageViewColumns), visibility, typeof(DisplayNameAttribute), "DisplayName").ToString()) && a.GridName.Equals("License Component Grid") && a.ViewName.Equals("UsageView")).FirstOrDefault().Visibility;
+                    isVisible = this.persistedColumnList.Where(a => a.Name.Equals(this.GetAttributeValue(typeof(IServerLicenseUsageViewColumns), propertyName, typeof(DisplayNameAttribute), "DisplayName").ToString()) && a.GridName.Equals("License Component Grid") && a.ViewName.Equals("UsageView")).FirstOrDefault().Visibility;
                 }
             }
             catch (NullReferenceException exp)
@@ -2122,7 +2122,7 @@ namespace LicenseManagerViewModel
                 LicenseManagerLogger2.LogInfo(exp.Message);
             }
 
-            return item;
+            return isVisible;
         }
 
         #endregion
