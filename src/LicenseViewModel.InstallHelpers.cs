@@ -302,7 +302,7 @@ namespace LicenseManagerViewModel
         {
             // The default target is the local machine. It is replaced only in direct-install mode
             // when a machine is selected.
-            string machineName = System.Environment.MachineName;
+            string machineName = Environment.MachineName;
             if (installLicense == null)
             {
                 this.installationResultInSingleNode = "Install license failed. Inputs are empty.";

@@ -73,7 +73,7 @@ namespace LicenseManagerViewModel
                     }
                 }
             }
-            catch (System.IO.IOException ex)
+            catch (IOException ex)
             {
                 LicenseManagerLogger2.LogTrace("LicenseViewModel::RemoveLicenseFromMachine():" + ex.Message + ex.StackTrace);
                 resultString = "Uninstall License Failed. Access denied or License(s) are not available to uninstall.";
@@ -141,7 +141,7 @@ namespace LicenseManagerViewModel
                     }
                 }
             }
-            catch (System.NullReferenceException ex)
+            catch (NullReferenceException ex)
             {
                 LicenseManagerLogger2.LogTrace("LicenseViewModel::FetchExistItem():" + ex.Message + ex.StackTrace);
             }
@@ -175,7 +175,7 @@ namespace LicenseManagerViewModel
                     getDefaultOrder = persistedColumnList.Where(a => a.Name == name & a.GridName == gridName).FirstOrDefault().OrderIndex;
                 }
             }
-            catch (System.NullReferenceException ex)
+            catch (NullReferenceException ex)
             {
                 LicenseManagerLogger2.LogTrace("LicenseViewModel::FetchExistItem():" + ex.Message + ex.StackTrace);
             }
@@ -363,7 +363,7 @@ namespace LicenseManagerViewModel
                     }
                 }
             }
-            catch (System.UnauthorizedAccessException ex)
+            catch (UnauthorizedAccessException ex)
             {
                 LicenseManagerLogger2.LogTrace("LicenseViewModel::RenameLicenseGroup():" + ex.Message + ex.StackTrace);
                 resultString = "RenameLicenseGroup failed. " + ex.Message;
@@ -430,7 +430,7 @@ namespace LicenseManagerViewModel
 
                 resultString = InstallLicenseFileBasedOnMachineType();
             }
-            catch (System.UnauthorizedAccessException ex)
+            catch (UnauthorizedAccessException ex)
             {
                 LicenseManagerLogger2.LogTrace("LicenseViewModel::InstallLicenseOnSelectedMachine():" + ex.Message + ex.StackTrace);
                 resultString = "InstallLicense Failed. Access denied or License not exist to install";
@@ -445,7 +445,7 @@ namespace LicenseManagerViewModel
                 LicenseManagerLogger2.LogTrace("LicenseViewModel::InstallLicenseOnSelectedMachine():" + ex.Message + ex.StackTrace);
                 resultString = "InstallLicense Failed. Access denied or License not exist to install";
             }
-            catch (System.IO.IOException ex)
+            catch (IOException ex)
             {
                 LicenseManagerLogger2.LogTrace("LicenseViewModel::InstallLicenseOnSelectedMachine():" + ex.Message + ex.StackTrace);
                 resultString = "InstallLicense Failed. Access denied or License not exist to install";
