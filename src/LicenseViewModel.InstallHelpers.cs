@@ -62,7 +62,7 @@ namespace LicenseManagerViewModel
                 // Can return null if no active license of this component exists on the server.
                 LicenseNode assignedLicenseObj = FetchAssignedLicenseObjectForUpgradeLicense(maximumLicenseObj);
 
-                var licenseOrder = (new LicenseOrder() as IComparer<LicenseNode>);
+                var licenseOrder = new LicenseOrder();
 
                 // LicenseOrder decides which license ranks higher. Only a strictly greater result
                 // queues the new license, so an equal license is treated like a lower one.
@@ -216,7 +216,7 @@ namespace LicenseManagerViewModel
                 string serialNumber = item.SerialNumber;
                 if (item.SerialNumber.Contains('-'))
                 {
-                    serialNumber = item.SerialNumber.Split('-')[0].ToString();
+                    serialNumber = item.SerialNumber.Split('-')[0];
                 }
 
                 using (var licenseModel = new LicenseModel())
@@ -444,7 +444,7 @@ namespace LicenseManagerViewModel
         private void FetchTheSelectedValuesForInstall()
         {
             // Fetch values if system tab only.
-            if (LicenseViewModel.SelectedTabItem.ToString().ToUpper(CultureInfo.InvariantCulture).Equals("SYSTEM"))
+            if (LicenseViewModel.SelectedTabItem.ToUpper(CultureInfo.InvariantCulture).Equals("SYSTEM"))
             {
                 this.selectedLicenseToInstall = LicenseViewModel.SelectedNonAssignedLicense;
                 this.selectedMachineToInstall = MachineViewModel.SelectedMachine;
@@ -464,7 +464,7 @@ namespace LicenseManagerViewModel
         {
             // The tab is compared case-insensitively by its ToString value. Any tab other than
             // "SYSTEM" is treated as the purchase tab.
-            if (LicenseViewModel.SelectedTabItem.ToString().ToUpper(CultureInfo.InvariantCulture).Equals("SYSTEM"))
+            if (LicenseViewModel.SelectedTabItem.ToUpper(CultureInfo.InvariantCulture).Equals("SYSTEM"))
             {
                 this.selectedLicenseToInstall = MachineViewModel.ManageLicenseFromSystem;
                 this.selectedMachineToInstall = MachineViewModel.SelectedMachine;

@@ -241,7 +241,7 @@ namespace LicenseManagerViewModel
                                                                                  where a.GroupName == dropGroupName
                                                                                  select a);
 
-                if (tempValidGroupsList != null && tempValidGroupsList.ToList<LicenseGroup>().Count > 0)
+                if (tempValidGroupsList != null && tempValidGroupsList.ToList().Count > 0)
                 {
                     return false;
                 }
@@ -264,7 +264,7 @@ namespace LicenseManagerViewModel
                 ObservableCollection<LicenseGroup> tempGroupsList = new ObservableCollection<LicenseGroup>(from a in ManageDataModel.LicenseGroups
                                                                                                            where a.ParentGroupName == dragGroupName
                                                                                                            select a);
-                if (tempGroupsList != null && tempGroupsList.ToList<LicenseGroup>().Count > 0)
+                if (tempGroupsList != null && tempGroupsList.ToList().Count > 0)
                 {
                     foreach (LicenseGroup item in tempGroupsList)
                     {
@@ -299,7 +299,7 @@ namespace LicenseManagerViewModel
                                                                                                        where a.ParentGroupName == parentGroupName
                                                                                                        select a);
 
-            if (tempTestGroups != null && tempTestGroups.ToList<LicenseGroup>().Count > 0)
+            if (tempTestGroups != null && tempTestGroups.ToList().Count > 0)
             {
                 //Repeat until group deep level
                 foreach (LicenseGroup item in tempTestGroups)
@@ -665,8 +665,7 @@ namespace LicenseManagerViewModel
                 }
             }
 
-            ObservableCollection<LicenseNode> licensesList = serverNonAssignedLicenses;
-            return licensesList;
+            return serverNonAssignedLicenses;
         }
 
         /// <summary>
@@ -718,14 +717,12 @@ namespace LicenseManagerViewModel
             // The first match by type, serial number and exact component name is returned.
             // Licenses with no SelectedSerialNumber are skipped, and null is returned when nothing
             // matches.
-            LicenseNode licenseObject = (from a in ManageDataModel.PurchaseLicenses 
-                                         where a.SelectedSerialNumber != null
-                                         && a.LicenseType.Equals(nodeType) 
-                                         && a.SelectedSerialNumber.Equals(serialNumber) 
-                                         && a.ComponentName == componentName 
-                                         select a).FirstOrDefault();
-
-            return licenseObject;
+            return (from a in ManageDataModel.PurchaseLicenses 
+                    where a.SelectedSerialNumber != null
+                    && a.LicenseType.Equals(nodeType) 
+                    && a.SelectedSerialNumber.Equals(serialNumber) 
+                    && a.ComponentName == componentName 
+                    select a).FirstOrDefault();
         }
 
         /// <summary>
@@ -759,7 +756,7 @@ namespace LicenseManagerViewModel
             switch (machineObject.NodeType)
             {
                 case MachineOrLicenseType.Machine:
-                    if (machineObject.ProductsList == null || machineObject.ProductsList.ToList<Product>().Count == 0)
+                    if (machineObject.ProductsList == null || machineObject.ProductsList.ToList().Count == 0)
                     {
                         LicenseManagerLogger2.LogInfo("Install License Failed. Supported Products are not installed.");
                         result = "Install License Failed. Supported Products are not installed.";
