@@ -33,11 +33,10 @@ namespace LicenseManagerViewModel
                             ObservableCollection<LicenseNode> processedCollection,
                             LicenseNode item)
         {
-            var filteredLicenseCollection = new ObservableCollection<LicenseNode>();
             // Keeps only licenses for the same component on the same server, with the server name
             // matched case-insensitively, so one import batch can hold several upgrade levels of
             // one component.
-            filteredLicenseCollection = new ObservableCollection<LicenseNode>(importLicenseList.Where(a => a.ComponentName == item.ComponentName && string.Compare(a.ServerName, item.ServerName, StringComparison.OrdinalIgnoreCase) == 0));
+            var filteredLicenseCollection = new ObservableCollection<LicenseNode>(importLicenseList.Where(a => a.ComponentName == item.ComponentName && string.Compare(a.ServerName, item.ServerName, StringComparison.OrdinalIgnoreCase) == 0));
 
             // Highest UpgradeIndex comes first, so FirstOrDefault below gives the newest upgrade
             // level. For indexes 0, 2 and 1 the order becomes 2, 1, 0 and the index 2 license is

@@ -353,9 +353,7 @@ namespace LicenseManagerViewModel
         {
             string treeViewLicense = string.Empty;
 
-            var licenseNodes = new ObservableCollection<LicenseNode>();
-            
-            licenseNodes = FetchAllNonAssignedGroupLicenses(groupName, machineObject.NodeType, machineObject.ServiceVersion);
+            var licenseNodes = FetchAllNonAssignedGroupLicenses(groupName, machineObject.NodeType, machineObject.ServiceVersion);
 
             licenseNodes = FetchChildGroupRelatedLicenses(groupName, machineObject.NodeType, licenseNodes, machineObject.ServiceVersion);
 
@@ -585,9 +583,7 @@ namespace LicenseManagerViewModel
         private void PopulatePurchaseAllNodeData()
         {
             string treeViewLicense = string.Empty;
-            var licenseNodes = new ObservableCollection<LicenseNode>();
-
-            licenseNodes = FetchAllLicenses();
+            var licenseNodes = FetchAllLicenses();
 
             if (licenseNodes != null && licenseNodes.Count > 0)
             {
@@ -653,9 +649,7 @@ namespace LicenseManagerViewModel
         private void PopulatePurchaseAssignedAllNodeData(MachineOrLicenseType nodeType)
         {
             string treeViewLicense = string.Empty;
-            var nodeList = new ObservableCollection<LicenseNode>();
-
-            nodeList = FetchAllAssignedLicenses(nodeType);
+            var nodeList = FetchAllAssignedLicenses(nodeType);
 
             if (nodeList != null && nodeList.Count > 0)
             {
@@ -672,9 +666,7 @@ namespace LicenseManagerViewModel
         private void PopulateAssignedGroupNodeData(string groupName, MachineOrLicenseType nodeType)
         {
             string treeViewLicense = string.Empty;
-            var nodeList = new ObservableCollection<LicenseNode>();
-
-            nodeList = FetchAllAssignedGroupLicenses(groupName, nodeType);
+            var nodeList = FetchAllAssignedGroupLicenses(groupName, nodeType);
 
             nodeList = FetchAssignedChildGroupRelatedLicenses(groupName, nodeType, nodeList);
 
@@ -731,9 +723,8 @@ namespace LicenseManagerViewModel
         {
             string treeViewLicense = string.Empty;
 
-            var licenseNodes = new ObservableCollection<LicenseNode>();
             // Only active licenses are kept here. Expiry is not checked on this path.
-            licenseNodes = new ObservableCollection<LicenseNode>(
+            var licenseNodes = new ObservableCollection<LicenseNode>(
                 FetchAllNonAssignedGroupLicenses(groupName, nodeType, serviceVersion).Where(a => a.IsActive));
             licenseNodes = FetchChildGroupRelatedLicenses(groupName, nodeType, licenseNodes, serviceVersion);
 

@@ -79,7 +79,6 @@ namespace LicenseManagerViewModel
         private void PopulateAssignedComponentNodeData(TreeViewModel currentSelectedItem)
         {
             var featureDescription = string.Empty;
-            var componentNameList = new ObservableCollection<LicenseNode>();
 
             //To get the name of component for which the purchase page has to be populated
             var componentName = currentSelectedItem.PurchaseTreeRootName;
@@ -97,7 +96,7 @@ namespace LicenseManagerViewModel
             }
 
             //Retrieve the license information for the licensetype.
-            componentNameList = FetchAssignedLicenses(componentName, SelectedNodeType);
+            var componentNameList = FetchAssignedLicenses(componentName, SelectedNodeType);
 
             // Only the first license's text is shown; with none the description stays empty.
             if (componentNameList.Count > 0)
