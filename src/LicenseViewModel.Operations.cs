@@ -45,13 +45,13 @@ namespace LicenseManagerViewModel
                     // Machine selected: uninstall every license fetched for it. Only licenses
                     // whose LicenseServerVersion contains the machine's ServiceVersion are kept,
                     // so a machine with no matching version gets the "not available" message.
-                    ObservableCollection<LicenseNode> nonAssiginedLicense = FetchLicenseForMachine(this.selectedMachineToInstall, this.selectedMachineToInstall.NodeType);
-                    var licenseObject = new ObservableCollection<LicenseNode>(from a in nonAssiginedLicense where a.LicenseServerVersion.Contains(this.selectedMachineToInstall.ServiceVersion) select a);
-                    if (licenseObject != null && licenseObject.Count > 0)
+                    ObservableCollection<LicenseNode> machineLicenses = FetchLicenseForMachine(this.selectedMachineToInstall, this.selectedMachineToInstall.NodeType);
+                    var versionLicenses = new ObservableCollection<LicenseNode>(from a in machineLicenses where a.LicenseServerVersion.Contains(this.selectedMachineToInstall.ServiceVersion) select a);
+                    if (versionLicenses != null && versionLicenses.Count > 0)
                     {
                         using (var installModelObject = new InstallLicenseModel())
                         {
-                            resultString = installModelObject.UninstallAllLicensesFromSelectedMachine(this.selectedMachineToInstall, licenseObject);
+                            resultString = installModelObject.UninstallAllLicensesFromSelectedMachine(this.selectedMachineToInstall, versionLicenses);
                         }
                     }
                     else
@@ -122,7 +122,7 @@ namespace LicenseManagerViewModel
         /// <returns>Grid Column</returns>
         public GridColumn FetchExistItem(string name, string gridName, string viewName)
         {
-            GridColumn getColumnName = null;
+            GridColumn existingColumn = null;
 
             try
             {
@@ -131,13 +131,13 @@ namespace LicenseManagerViewModel
                 // than pick one.
                 if (PrimaryColumnList.Where(a => a.Name == name & a.GridName == gridName && a.ViewName == viewName).Count() == 1)
                 {
-                    getColumnName = PrimaryColumnList.Where(a => a.Name == name & a.GridName == gridName && a.ViewName == viewName).FirstOrDefault();
+                    existingColumn = PrimaryColumnList.Where(a => a.Name == name & a.GridName == gridName && a.ViewName == viewName).FirstOrDefault();
                 }
                 else
                 {
                     if (persistedColumnList.Where(a => a.Name == name & a.GridName == gridName && a.ViewName == viewName).Count() == 1)
                     {
-                        getColumnName = persistedColumnList.Where(a => a.Name == name & a.GridName == gridName && a.ViewName == viewName).FirstOrDefault();
+                        existingColumn = persistedColumnList.Where(a => a.Name == name & a.GridName == gridName && a.ViewName == viewName).FirstOrDefault();
                     }
                 }
             }
@@ -146,7 +146,7 @@ namespace LicenseManagerViewModel
                 LicenseManagerLogger2.LogTrace("LicenseViewModel::FetchExistItem():" + ex.Message + ex.StackTrace);
             }
 
-            return getColumnName;
+            return existingColumn;
         }
 
         /// <summary>
@@ -157,7 +157,7 @@ namespace LicenseManagerViewModel
         /// <returns>Order index</returns>
         public int GetItemOrderIndex(string name, string gridName)
         {
-            int getDefaultOrder = 0;
+            int orderIndex = 0;
 
             try
             {
@@ -168,11 +168,11 @@ namespace LicenseManagerViewModel
                     // If no column matches, FirstOrDefault returns null and reading OrderIndex
                     // throws NullReferenceException. That exception is caught below, so an unknown
                     // column yields order 0.
-                    getDefaultOrder = PrimaryColumnList.Where(a => a.Name == name & a.GridName == gridName).FirstOrDefault().OrderIndex;
+                    orderIndex = PrimaryColumnList.Where(a => a.Name == name & a.GridName == gridName).FirstOrDefault().OrderIndex;
                 }
                 else if (persistedColumnList.Where(a => a.ViewName.Equals("PurchaseView")).Count() > 0)
                 {
-                    getDefaultOrder = persistedColumnList.Where(a => a.Name == name & a.GridName == gridName).FirstOrDefault().OrderIndex;
+                    orderIndex = persistedColumnList.Where(a => a.Name == name & a.GridName == gridName).FirstOrDefault().OrderIndex;
                 }
             }
             catch (NullReferenceException ex)
@@ -180,7 +180,7 @@ namespace LicenseManagerViewModel
                 LicenseManagerLogger2.LogTrace("LicenseViewModel::FetchExistItem():" + ex.Message + ex.StackTrace);
             }
 
-            return getDefaultOrder;
+            return orderIndex;
         }
 
 
@@ -194,7 +194,7 @@ namespace LicenseManagerViewModel
         /// <returns> if empty then success else error message</returns>
         public string UpdateLicenseComment(string componentName, string serialNumber, MachineOrLicenseType licenseType, string comment)
         {
-            string updatedFlag = string.Empty;
+            string updateResult = string.Empty;
 
             try
             {
@@ -202,13 +202,13 @@ namespace LicenseManagerViewModel
                 {
                     // An empty return from the model means the comment was saved. An
                     // ArgumentException message is passed back as the error text instead.
-                    updatedFlag = modelObject.UpdateLicenseComment(componentName, serialNumber, licenseType, comment);
+                    updateResult = modelObject.UpdateLicenseComment(componentName, serialNumber, licenseType, comment);
                 }
             }
             catch (ArgumentException ex)
             {
                 LicenseManagerLogger2.LogTrace("LicenseViewModel::UpdateLicenseComment():" + ex.Message + ex.StackTrace);
-                updatedFlag = ex.Message;
+                updateResult = ex.Message;
             }
             finally
             {
@@ -216,11 +216,11 @@ namespace LicenseManagerViewModel
                 // returned.
                 if (OperationResultEventHandler != null)
                 {
-                    OperationResultEventHandler(updatedFlag, null);
+                    OperationResultEventHandler(updateResult, null);
                 }
             }
 
-            return updatedFlag;
+            return updateResult;
         }
 
         /// <summary>
@@ -231,17 +231,17 @@ namespace LicenseManagerViewModel
         /// <returns>true for valid groups otherwise false</returns>
         public bool VerifyWithParentGroup(string dragGroupName, string dropGroupName)
         {
-            ObservableCollection<LicenseGroup> tempGroupsList = new ObservableCollection<LicenseGroup>();
+            ObservableCollection<LicenseGroup> draggedSubtree = new ObservableCollection<LicenseGroup>();
             // Collects the drag group's whole subtree, not only its direct children.
-            FetchGroupsWithChildGroups(dragGroupName, tempGroupsList);
+            FetchGroupsWithChildGroups(dragGroupName, draggedSubtree);
 
-            if (tempGroupsList != null && tempGroupsList.Count > 0)
+            if (draggedSubtree != null && draggedSubtree.Count > 0)
             {
-                var tempValidGroupsList = new ObservableCollection<LicenseGroup>(from a in tempGroupsList
+                var dropGroupsInSubtree = new ObservableCollection<LicenseGroup>(from a in draggedSubtree
                                                                                  where a.GroupName == dropGroupName
                                                                                  select a);
 
-                if (tempValidGroupsList != null && tempValidGroupsList.ToList().Count > 0)
+                if (dropGroupsInSubtree != null && dropGroupsInSubtree.ToList().Count > 0)
                 {
                     return false;
                 }
@@ -256,22 +256,22 @@ namespace LicenseManagerViewModel
         /// Fetches the groups with child groups.
         /// </summary>
         /// <param name="dragGroupName">Name of the drag group.</param>
-        /// <param name="testGroups">The test groups.</param>
-        public void FetchGroupsWithChildGroups(string dragGroupName, ObservableCollection<LicenseGroup> testGroups)
+        /// <param name="subtreeGroups">The list that receives every descendant group.</param>
+        public void FetchGroupsWithChildGroups(string dragGroupName, ObservableCollection<LicenseGroup> subtreeGroups)
         {
-            if (testGroups != null && ManageDataModel.LicenseGroups != null)
+            if (subtreeGroups != null && ManageDataModel.LicenseGroups != null)
             {
-                ObservableCollection<LicenseGroup> tempGroupsList = new ObservableCollection<LicenseGroup>(from a in ManageDataModel.LicenseGroups
+                ObservableCollection<LicenseGroup> directChildren = new ObservableCollection<LicenseGroup>(from a in ManageDataModel.LicenseGroups
                                                                                                            where a.ParentGroupName == dragGroupName
                                                                                                            select a);
-                if (tempGroupsList != null && tempGroupsList.ToList().Count > 0)
+                if (directChildren != null && directChildren.ToList().Count > 0)
                 {
-                    foreach (LicenseGroup item in tempGroupsList)
+                    foreach (LicenseGroup item in directChildren)
                     {
-                        testGroups.Add(item);
+                        subtreeGroups.Add(item);
                         // Recursion depth equals the nesting depth of the groups. A parent-child
                         // cycle in LicenseGroups would never terminate.
-                        FetchGroupsWithChildGroups(item.GroupName, testGroups);
+                        FetchGroupsWithChildGroups(item.GroupName, subtreeGroups);
                     }
                 }
             }
@@ -295,14 +295,14 @@ namespace LicenseManagerViewModel
             }
 
             //Fetch child groups for current group
-            ObservableCollection<LicenseGroup> tempTestGroups = new ObservableCollection<LicenseGroup>(from a in ManageDataModel.LicenseGroups
+            ObservableCollection<LicenseGroup> directChildren = new ObservableCollection<LicenseGroup>(from a in ManageDataModel.LicenseGroups
                                                                                                        where a.ParentGroupName == parentGroupName
                                                                                                        select a);
 
-            if (tempTestGroups != null && tempTestGroups.ToList().Count > 0)
+            if (directChildren != null && directChildren.ToList().Count > 0)
             {
                 //Repeat until group deep level
-                foreach (LicenseGroup item in tempTestGroups)
+                foreach (LicenseGroup item in directChildren)
                 {
                     if (!string.IsNullOrEmpty(item.ParentGroupName) && !string.IsNullOrEmpty(groupName))
                     {
