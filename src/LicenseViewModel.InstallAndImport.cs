@@ -485,9 +485,9 @@ namespace LicenseManagerViewModel
 
             // Active licences collected as non-watchdog are appended after everything else, so
             // they come last in the result.
-            ObservableCollection<LicenseNode> removableLicenses =
+            ObservableCollection<LicenseNode> activeLicenses =
                 new ObservableCollection<LicenseNode>(nonWatchDogLicenses.Where(a => a.IsActive));
-            foreach (LicenseNode license in removableLicenses)
+            foreach (LicenseNode license in activeLicenses)
             {
                 licensesToBeInstalled.Add(license);
             }
@@ -510,13 +510,13 @@ namespace LicenseManagerViewModel
                 // Matches purchase licences of the same type whose serial is the base serial, or
                 // starts with base plus "-". The entry is enabled only when more than one matches
                 // and at least one carries a '-' suffix.
-                var requiredInformation = ManageDataModel.PurchaseLicenses.Where(
+                var sameBaseSerialLicenses = ManageDataModel.PurchaseLicenses.Where(
                     a =>
                     this.selectedLicenseToInstall.LicenseType.Equals(a.LicenseType)
                     && ((a.SerialNumber.StartsWith(this.selectedLicenseToInstall.SerialNumber.Split('-')[0] + "-", StringComparison.Ordinal))
                     || a.SerialNumber.Equals(this.selectedLicenseToInstall.SerialNumber.Split('-')[0])));
                 ObservableCollection<LicenseNode> commonLicense =
-                    new ObservableCollection<LicenseNode>(requiredInformation);
+                    new ObservableCollection<LicenseNode>(sameBaseSerialLicenses);
                 if (commonLicense != null && commonLicense.Count > 1)
                 {
                     var matchedLicense =
@@ -797,8 +797,8 @@ namespace LicenseManagerViewModel
                     licenseModel.ShowMessageForImportOnSingleNodeEventHandler += this.LicenseModelShowMessageForImportOnSingleNodeEventHandler;
                     licenseModel.ImportCountResultEventHandler += this.LicenseModelImportCountResultEventHandler;
                     licenseModel.VerifyForMultipleComponent(false);
-                    IEnumerable<LicenseNode> licenseModels = licenseModel.CreateNonAssignedLicenseNodes();
-                    this.listOfLicense = new Collection<LicenseNode>(licenseModels.ToList());
+                    IEnumerable<LicenseNode> importedLicenses = licenseModel.CreateNonAssignedLicenseNodes();
+                    this.listOfLicense = new Collection<LicenseNode>(importedLicenses.ToList());
                     // Auto-install happens only in direct-install mode, and only the first
                     // installable licence is installed.
                     if (licenseModel.ModeType.Equals(ConfigurationModeType.DirectInstallFromFolder)

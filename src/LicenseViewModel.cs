@@ -500,7 +500,7 @@ namespace LicenseManagerViewModel
         /// <returns>Returns list of non assigned license based on selected node type and service version.</returns>
         public static ObservableCollection<LicenseNode> FetchNonAssignedLicenseForServiceVersion(string serviceVersion, MachineOrLicenseType nodeType, string groupName)
         {
-            var purchaseLicences1 = new ObservableCollection<LicenseNode>();
+            var versionLicenses = new ObservableCollection<LicenseNode>();
 
             // In "TRUE" configuration mode the service version match is taken from all purchased
             // licenses; otherwise from unassigned ones only.
@@ -509,13 +509,13 @@ namespace LicenseManagerViewModel
                 // fetch license for which service version not installed in the selected machine
                 if (ManageDataModel.PurchaseLicenses != null)
                 {
-                    purchaseLicences1 =
+                    versionLicenses =
                         new ObservableCollection<LicenseNode>(
                             ManageDataModel.PurchaseLicenses.Where(a => a.LicenseType.Equals(nodeType) && a.GroupName.ToUpperInvariant().Equals(groupName.ToUpperInvariant()) && a.LicenseServerVersion.Contains(serviceVersion)));
                 }
                 else
                 {
-                    purchaseLicences1 = new ObservableCollection<LicenseNode>();
+                    versionLicenses = new ObservableCollection<LicenseNode>();
                 }
             }
             else
@@ -523,22 +523,22 @@ namespace LicenseManagerViewModel
                 // fetch license for which service version not installed in the selected machine
                 if (ManageDataModel.NonAssignedLicenses != null)
                 {
-                    purchaseLicences1 =
+                    versionLicenses =
                         new ObservableCollection<LicenseNode>(
                             ManageDataModel.NonAssignedLicenses.Where(a => a.LicenseType.Equals(nodeType) && a.GroupName.ToUpperInvariant().Equals(groupName.ToUpperInvariant()) && a.LicenseServerVersion.Contains(serviceVersion)));
                 }
                 else
                 {
-                    purchaseLicences1 = new ObservableCollection<LicenseNode>();
+                    versionLicenses = new ObservableCollection<LicenseNode>();
                 }
             }
 
-            var purchaseLicences2 = new ObservableCollection<LicenseNode>();
+            var anyComponentLicenses = new ObservableCollection<LicenseNode>();
 
             if (ManageDataModel.PurchaseLicenses != null)
             {
                 // fetch license for which service version not installed in the selected machine
-                purchaseLicences2 =
+                anyComponentLicenses =
                     new ObservableCollection<LicenseNode>(
                         ManageDataModel.PurchaseLicenses.Where(
                             a => a.LicenseType.Equals(nodeType)
@@ -546,16 +546,16 @@ namespace LicenseManagerViewModel
                             && a.GroupName.ToUpperInvariant().Equals(groupName.ToUpperInvariant())
                             && a.LicenseServerVersion.Contains(serviceVersion)));
 
-                if (purchaseLicences2 != null && purchaseLicences2.ToList().Count > 0)
+                if (anyComponentLicenses != null && anyComponentLicenses.ToList().Count > 0)
                 {
-                    foreach (var item in purchaseLicences2.Except(purchaseLicences1).ToList())
+                    foreach (var item in anyComponentLicenses.Except(versionLicenses).ToList())
                     {
-                        purchaseLicences1.Add(item);
+                        versionLicenses.Add(item);
                     }
                 }
             }
 
-            return purchaseLicences1;
+            return versionLicenses;
         }
 
         /// <summary>
