@@ -384,10 +384,10 @@ namespace LicenseManagerViewModel
 
         /// <summary>
         /// Selects the single license whose serial matches the node and whose inventory file path
-        /// matches the node's path. When status is true it is set as the non-assigned selection;
+        /// matches the node's path. When isNonAssigned is true it is set as the non-assigned selection;
         /// otherwise it is set as SelectedLicense.
         /// </summary>
-        private void PopulateNonAssignedSerialNodeData(TreeViewModel currentSelectedItem, bool status)
+        private void PopulateNonAssignedSerialNodeData(TreeViewModel currentSelectedItem, bool isNonAssigned)
         {
             string treeViewLicense = string.Empty;
 
@@ -411,7 +411,7 @@ namespace LicenseManagerViewModel
                     {
                         licenseNodes.Add(licenseNode);
 
-                        if (status)
+                        if (isNonAssigned)
                         {
                             SelectedNonAssignedLicense = licenseNode;
                         }
@@ -622,7 +622,7 @@ namespace LicenseManagerViewModel
                 FetchAllNonAssignedLicenses(nodeType)
                 .Where(a => a.IsActive));
 
-            var tempNodeList = new ObservableCollection<LicenseNode>();
+            var filteredNodeList = new ObservableCollection<LicenseNode>();
 
             if (nodeList != null && nodeList.Count > 0)
             {
@@ -630,20 +630,20 @@ namespace LicenseManagerViewModel
                 // here uses Contains. So "OSX" is dropped on this path.
                 if (nodeType.Equals(MachineOrLicenseType.FeatureStoreType))
                 {
-                    tempNodeList = new ObservableCollection<LicenseNode>(
+                    filteredNodeList = new ObservableCollection<LicenseNode>(
                         nodeList.Where(
                             a => a.ComponentName.Contains("FeatureStore") || 
                                 (a.ComponentName.Contains("ElleLix") && !a.FeatureName.Contains("OS"))));
                 }
                 else
                 {
-                    tempNodeList = nodeList;
+                    filteredNodeList = nodeList;
                 }
 
-                treeViewLicense = FetchLicenseText(tempNodeList[0]);
+                treeViewLicense = FetchLicenseText(filteredNodeList[0]);
             }
 
-            PopulatePurchaseViewWithData(tempNodeList, treeViewLicense);
+            PopulatePurchaseViewWithData(filteredNodeList, treeViewLicense);
         }
 
         private void PopulatePurchaseAssignedAllNodeData(MachineOrLicenseType nodeType)
@@ -688,7 +688,7 @@ namespace LicenseManagerViewModel
         {
             if (LicenseManagerUtility.CheckNotNull(licenseNodes, groupName, ManageDataModel.LicenseGroups))
             {
-                var licenseNode = new ObservableCollection<LicenseNode>();
+                var groupLicenses = new ObservableCollection<LicenseNode>();
                 var groups = new ObservableCollection<LicenseGroup>
                     (ManageDataModel.LicenseGroups.Where(a => a.ParentGroupName.Equals(groupName)));
 
@@ -696,11 +696,11 @@ namespace LicenseManagerViewModel
                 {
                     foreach (var group in groups)
                     {
-                        licenseNode = FetchAllAssignedGroupLicenses(group.GroupName, nodeType);
+                        groupLicenses = FetchAllAssignedGroupLicenses(group.GroupName, nodeType);
 
-                        if (licenseNode != null && licenseNode.ToList().Count > 0)
+                        if (groupLicenses != null && groupLicenses.ToList().Count > 0)
                         {
-                            foreach (var node in licenseNode)
+                            foreach (var node in groupLicenses)
                             {
                                 licenseNodes.Add(node);
                             }
@@ -746,7 +746,7 @@ namespace LicenseManagerViewModel
 
             if (LicenseManagerUtility.CheckNotNull(licenseNodes, groupName, ManageDataModel.LicenseGroups))
             {
-                var licenseNode = new ObservableCollection<LicenseNode>();
+                var groupLicenses = new ObservableCollection<LicenseNode>();
                 var groups = new ObservableCollection<LicenseGroup>
                     (ManageDataModel.LicenseGroups.Where(a => a.ParentGroupName.Equals(groupName)));
 
@@ -754,13 +754,13 @@ namespace LicenseManagerViewModel
                 {
                     foreach (var group in groups)
                     {
-                        licenseNode = new ObservableCollection<LicenseNode>(
+                        groupLicenses = new ObservableCollection<LicenseNode>(
                             FetchAllNonAssignedGroupLicenses(group.GroupName, nodeType, serviceVersion)
                             .Where(a => a.IsActive));
 
-                        if (licenseNode != null && licenseNode.ToList().Count > 0)
+                        if (groupLicenses != null && groupLicenses.ToList().Count > 0)
                         {
-                            foreach (var node in licenseNode)
+                            foreach (var node in groupLicenses)
                             {
                                 licenseNodes.Add(node);
                             }

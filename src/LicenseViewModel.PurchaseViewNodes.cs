@@ -96,24 +96,24 @@ namespace LicenseManagerViewModel
             }
 
             //Retrieve the license information for the licensetype.
-            var componentNameList = FetchAssignedLicenses(componentName, SelectedNodeType);
+            var componentLicenses = FetchAssignedLicenses(componentName, SelectedNodeType);
 
             // Only the first license's text is shown; with none the description stays empty.
-            if (componentNameList.Count > 0)
+            if (componentLicenses.Count > 0)
             {
-                featureDescription = FetchLicenseText(componentNameList[0]);
+                featureDescription = FetchLicenseText(componentLicenses[0]);
             }
 
             //Populate the datagrid and textbox with license and feature text information
-            PopulatePurchaseViewWithData(componentNameList, featureDescription);
+            PopulatePurchaseViewWithData(componentLicenses, featureDescription);
         }
 
         /// <summary>
         ///   Used for populating the Purchase page when Serial Number node is selected
         /// </summary>
         /// <param name="currentSelectedItem">Selected Tree node</param>
-        /// <param name="status">True for Unassigned licenses/False for Assigned licenses</param>
-        private void PopulateUnAssignedSerialNodeData(TreeViewModel currentSelectedItem, bool status)
+        /// <param name="isNonAssigned">True for Unassigned licenses/False for Assigned licenses</param>
+        private void PopulateUnAssignedSerialNodeData(TreeViewModel currentSelectedItem, bool isNonAssigned)
         {
             //Default tooltip description
             var featureDescription = string.Empty;
@@ -151,7 +151,7 @@ namespace LicenseManagerViewModel
                         newCollection.Add(item);
                         // True stores the match as the unassigned selection, false as the assigned
                         // selection.
-                        if (status)
+                        if (isNonAssigned)
                         {
                             SelectedNonAssignedLicense = item;
                         }
@@ -276,11 +276,11 @@ namespace LicenseManagerViewModel
         /// <param name="description">Text to be placed in the License Text Box,which will be a tooltip</param>
         private void PopulatePurchaseViewWithData(ObservableCollection<LicenseNode> components, string description)
         {
-            ObservableCollection<LicenseNode> tempCollection = null;
+            ObservableCollection<LicenseNode> gridRows = null;
 
             if (components != null)
             {
-                tempCollection = new ObservableCollection<LicenseNode>();
+                gridRows = new ObservableCollection<LicenseNode>();
 
                 //To make the license node list to umber of coulmns = number of machines
                 foreach (var item in components)
@@ -312,18 +312,18 @@ namespace LicenseManagerViewModel
                                 newLicenseNode.MachineName = machine;
                             }
 
-                            tempCollection.Add(newLicenseNode);
+                            gridRows.Add(newLicenseNode);
                         }
                     }
                     else
                     {
                         // A license with no machines keeps one row and is added as the same
                         // instance, not a copy.
-                        tempCollection.Add(item);
+                        gridRows.Add(item);
                     }
                 }
 
-                PurchaseViewLicenseList = tempCollection;
+                PurchaseViewLicenseList = gridRows;
             }
             else
             {
