@@ -440,9 +440,9 @@ namespace LicenseManagerViewModel
         /// <summary>
         ///   Check the component item visibility
         /// </summary>
-        /// <param name="visibility">Having the column data visibility details</param>
+        /// <param name="propertyName">Having the column data visibility details</param>
         /// <returns>returns visibility details</returns>
-        private bool GetComponentItemVisibility(string visibility)
+        private bool GetComponentItemVisibility(string propertyName)
         {
             // Defaults to visible, so a column with no stored setting in either list is shown.
             bool optionsVisible = true;
@@ -452,7 +452,7 @@ namespace LicenseManagerViewModel
                 // persistedColumnList is consulted only when it holds none.
                 if (PrimaryColumnList.Where(a => a.ViewName.Equals("PurchaseView")).Count() > 0)
                 {
-                    // The visibility argument is a member name of IComponentPurchaseViewColumns;
+                    // The propertyName argument is a member name of IComponentPurchaseViewColumns;
                     // its DisplayName attribute text is matched against the column Name. If no
                     // column matches, FirstOrDefault yields null, reading Visibility throws, and
                     // the catch below leaves the result true.
@@ -462,7 +462,7 @@ namespace LicenseManagerViewModel
                             a.Name.Equals(
                                 this.GetAttributeValue(
                                     typeof(IComponentPurchaseViewColumns),
-                                    visibility,
+                                    propertyName,
                                     typeof(DisplayNameAttribute),
                                     "DisplayName").ToString())
                             && a.GridName.Equals("Component Grid") && a.ViewName.Equals("PurchaseView")).FirstOrDefault().
@@ -476,7 +476,7 @@ namespace LicenseManagerViewModel
                             a.Name.Equals(
                                 this.GetAttributeValue(
                                     typeof(IComponentPurchaseViewColumns),
-                                    visibility,
+                                    propertyName,
                                     typeof(DisplayNameAttribute),
                                     "DisplayName").ToString())
                             && a.GridName.Equals("Component Grid") && a.ViewName.Equals("PurchaseView")).FirstOrDefault().
