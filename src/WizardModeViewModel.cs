@@ -276,7 +276,7 @@ namespace LicenseManagerViewModel
                 // Non-Ai licenses qualify by the bare machine name appearing in MachinesList. Ai
                 // licenses are excluded here because they are assigned by machine-and-service key
                 // and are added below.
-                licenseNodeList = new ObservableCollection<LicenseManagerEntity.LicenseNode>(LicenseManagerModel.ManageDataModel.AssignedLicenses.Where((LicenseManagerEntity.LicenseNode a) => a.MachinesList.Contains(machineName) && !a.LicenseType.Equals(LicenseManagerEntity.MachineOrLicenseType.Ai)));
+                licenseNodeList = new ObservableCollection<LicenseManagerEntity.LicenseNode>(LicenseManagerModel.ManageDataModel.AssignedLicenses.Where(a => a.MachinesList.Contains(machineName) && !a.LicenseType.Equals(LicenseManagerEntity.MachineOrLicenseType.Ai)));
 
                 // This takes every assigned Ai license regardless of machine; the per-machine
                 // filtering happens in the loop below.
@@ -291,7 +291,7 @@ namespace LicenseManagerViewModel
                     using (LicenseManagerModel.MachineDataModel machineModelobj = new LicenseManagerModel.MachineDataModel())
                     {
                         ObservableCollection<LicenseManagerEntity.Machine> lic = machineModelobj.FetchAllMachineNodes();
-                        machineList = new ObservableCollection<LicenseManagerEntity.Machine>(lic.Where((LicenseManagerEntity.Machine a) => a.MachineName.Equals(machineName) && a.NodeType.Equals(LicenseManagerEntity.MachineOrLicenseType.Ai)));
+                        machineList = new ObservableCollection<LicenseManagerEntity.Machine>(lic.Where(a => a.MachineName.Equals(machineName) && a.NodeType.Equals(LicenseManagerEntity.MachineOrLicenseType.Ai)));
                     }
 
                     // Only machine records with this exact name and the Ai node type are
@@ -529,7 +529,7 @@ namespace LicenseManagerViewModel
                     // The comparison against the local machine name uses string.Equals, which is
                     // case-sensitive. A null or empty machine list gives false.
                     ObservableCollection<LicenseManagerEntity.Machine> machineList = new ObservableCollection<LicenseManagerEntity.Machine>(lic.Where(
-                        (LicenseManagerEntity.Machine a) => !a.MachineName.Equals(Environment.MachineName)));
+                        a => !a.MachineName.Equals(Environment.MachineName)));
                     if (machineList.Count > 0)
                     {
                         returnResult = true;
@@ -715,7 +715,7 @@ namespace LicenseManagerViewModel
                     // starts from the stored Type and is the value written back by
                     // IsolatedStorageUpdate.
                     this.isChecked = this.wizardViewType;
-                    this.wizardModeType = doc.Root.Element("WizardConfig").Attribute("Mode").Value.ToString();
+                    this.wizardModeType = doc.Root.Element("WizardConfig").Attribute("Mode").Value;
                 }
             }
             catch (ArgumentNullException exception)
