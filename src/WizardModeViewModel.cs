@@ -245,10 +245,10 @@ namespace LicenseManagerViewModel
         /// </summary>
         public static void StorePersistenceValue()
         {
-            LicenseManagerModel.ConfigurationModel configModelObject = new LicenseManagerModel.ConfigurationModel();
+            LicenseManagerModel.ConfigurationModel configurationModel = new LicenseManagerModel.ConfigurationModel();
             // An empty string and the name of LicenseGroupVisibleType.None are passed as the
             // initial node configuration values.
-            configModelObject.CreateNodeConfiguration(string.Empty, LicenseManagerEntity.LicenseGroupVisibleType.None.ToString());
+            configurationModel.CreateNodeConfiguration(string.Empty, LicenseManagerEntity.LicenseGroupVisibleType.None.ToString());
         }
 
         /// <summary>
@@ -288,10 +288,10 @@ namespace LicenseManagerViewModel
                     machineList = null;
                     // The data model is disposed right after fetching, so only the filtered copy
                     // is kept.
-                    using (LicenseManagerModel.MachineDataModel machineModelobj = new LicenseManagerModel.MachineDataModel())
+                    using (LicenseManagerModel.MachineDataModel machineModel = new LicenseManagerModel.MachineDataModel())
                     {
-                        ObservableCollection<LicenseManagerEntity.Machine> lic = machineModelobj.FetchAllMachineNodes();
-                        machineList = new ObservableCollection<LicenseManagerEntity.Machine>(lic.Where(a => a.MachineName.Equals(machineName) && a.NodeType.Equals(LicenseManagerEntity.MachineOrLicenseType.Ai)));
+                        ObservableCollection<LicenseManagerEntity.Machine> allMachines = machineModel.FetchAllMachineNodes();
+                        machineList = new ObservableCollection<LicenseManagerEntity.Machine>(allMachines.Where(a => a.MachineName.Equals(machineName) && a.NodeType.Equals(LicenseManagerEntity.MachineOrLicenseType.Ai)));
                     }
 
                     // Only machine records with this exact name and the Ai node type are
@@ -312,9 +312,9 @@ namespace LicenseManagerViewModel
                             if (licNodes != null && licNodes.ToList().Count > 0)
                             {
                                 {
-                                    foreach (LicenseManagerEntity.LicenseNode info in licNodes)
+                                    foreach (LicenseManagerEntity.LicenseNode licenseNode in licNodes)
                                     {
-                                        licenseNodeList.Add(info);
+                                        licenseNodeList.Add(licenseNode);
                                     }
                                 }
                             }
@@ -519,25 +519,25 @@ namespace LicenseManagerViewModel
         /// <returns>Returns boolean</returns>
         private static bool ValidateForOtherMachines()
         {
-            bool returnResult = false;
+            bool otherMachinesExist = false;
 
-            using (LicenseManagerModel.MachineDataModel machineModelobj = new LicenseManagerModel.MachineDataModel())
+            using (LicenseManagerModel.MachineDataModel machineModel = new LicenseManagerModel.MachineDataModel())
             {
-                IEnumerable<LicenseManagerEntity.Machine> lic = machineModelobj.FetchAllMachineNodes();
-                if (lic != null && lic.ToList().Count > 0)
+                IEnumerable<LicenseManagerEntity.Machine> allMachines = machineModel.FetchAllMachineNodes();
+                if (allMachines != null && allMachines.ToList().Count > 0)
                 {
                     // The comparison against the local machine name uses string.Equals, which is
                     // case-sensitive. A null or empty machine list gives false.
-                    ObservableCollection<LicenseManagerEntity.Machine> machineList = new ObservableCollection<LicenseManagerEntity.Machine>(lic.Where(
+                    ObservableCollection<LicenseManagerEntity.Machine> machineList = new ObservableCollection<LicenseManagerEntity.Machine>(allMachines.Where(
                         a => !a.MachineName.Equals(Environment.MachineName)));
                     if (machineList.Count > 0)
                     {
-                        returnResult = true;
+                        otherMachinesExist = true;
                     }
                 }
             }
 
-            return returnResult;
+            return otherMachinesExist;
         }
 
         /// <summary>
@@ -548,10 +548,10 @@ namespace LicenseManagerViewModel
         {
             using (LicenseManagerModel.LicenseDataModel licenseModel = new LicenseManagerModel.LicenseDataModel())
             {
-                IEnumerable<LicenseManagerEntity.LicenseNode> licence = licenseModel.FetchAllLicenseNodes();
-                if (licence != null)
+                IEnumerable<LicenseManagerEntity.LicenseNode> licenses = licenseModel.FetchAllLicenseNodes();
+                if (licenses != null)
                 {
-                    LicenseManagerModel.ManageDataModel.PurchaseLicenses = new ObservableCollection<LicenseManagerEntity.LicenseNode>(licence);
+                    LicenseManagerModel.ManageDataModel.PurchaseLicenses = new ObservableCollection<LicenseManagerEntity.LicenseNode>(licenses);
                     // Both lists are deferred Where queries over the PurchaseLicenses instance
                     // just stored, so they are re-evaluated on every enumeration. Null and empty
                     // MachinesList both count as unassigned.
