@@ -461,20 +461,20 @@ namespace LicenseManagerViewModel
                         settings.Indent = true;
                         // The writer is not disposed, so Flush is what pushes its buffered output
                         // into the stream before the using block closes the stream.
-                        XmlWriter w = XmlWriter.Create(fileStream, settings);
-                        w.WriteStartDocument();
-                        w.WriteStartElement("LicenseManager");
-                        w.WriteAttributeString("Version", "1.0.0");
-                        w.WriteStartElement("WizardConfig");
+                        XmlWriter writer = XmlWriter.Create(fileStream, settings);
+                        writer.WriteStartDocument();
+                        writer.WriteStartElement("LicenseManager");
+                        writer.WriteAttributeString("Version", "1.0.0");
+                        writer.WriteStartElement("WizardConfig");
                         // The string "False" is parsed by Convert.ToBoolean on read, which ignores
                         // case. It therefore reads the same as the lowercase "false" produced when
                         // IsolatedStorageUpdate writes a bool attribute.
-                        w.WriteAttributeString("Type", "False");
-                        w.WriteAttributeString("Mode", "Single");
-                        w.WriteEndElement();
-                        w.WriteEndElement();
-                        w.WriteEndDocument();
-                        w.Flush();
+                        writer.WriteAttributeString("Type", "False");
+                        writer.WriteAttributeString("Mode", "Single");
+                        writer.WriteEndElement();
+                        writer.WriteEndElement();
+                        writer.WriteEndDocument();
+                        writer.Flush();
                     }
                 }
             }
@@ -603,7 +603,7 @@ namespace LicenseManagerViewModel
             MachineSelectionViewModel.SelectedMachineInWizard = Environment.MachineName;
             this.wizardModeType = "Single";
             this.IsolatedStorageUpdate();
-            bool isSingleNodeConfigDef = false;
+            bool isSingleNodeConfigLoaded = false;
             // An empty or null configuration mode means nothing has been configured yet, so a node
             // configuration is created first. Master mode is chosen when other machines are known,
             // single-node mode otherwise.
@@ -623,7 +623,7 @@ namespace LicenseManagerViewModel
                 }
                 else
                 {
-                    isSingleNodeConfigDef = true;
+                    isSingleNodeConfigLoaded = true;
                     this.configModelObject.LoadSingleNodeCommand.Execute(null);
                 }
             }
@@ -633,7 +633,7 @@ namespace LicenseManagerViewModel
                 // Skipped only when this call has just loaded the single-node configuration. When
                 // a configuration mode already existed, or master mode was just loaded, the local
                 // machine is added to the single-node configuration instead.
-                if (!isSingleNodeConfigDef)
+                if (!isSingleNodeConfigLoaded)
                 {
                     singleNodeModel.AddMachinesOnSingleNodeConfiguration(MachineSelectionViewModel.SelectedMachineInWizard);
                 }
@@ -722,9 +722,9 @@ namespace LicenseManagerViewModel
             {
                 ElleLix.Diagnostics.LicenseManagerLogger2.LogError(exception.Message + exception.StackTrace);
             }
-            catch (NullReferenceException nullRefexception)
+            catch (NullReferenceException nullReferenceException)
             {
-                ElleLix.Diagnostics.LicenseManagerLogger2.LogError(nullRefexception.Message + nullRefexception.StackTrace);
+                ElleLix.Diagnostics.LicenseManagerLogger2.LogError(nullReferenceException.Message + nullReferenceException.StackTrace);
             }
             catch (XmlException xmlException)
             {
