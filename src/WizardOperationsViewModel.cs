@@ -31,7 +31,7 @@ namespace LicenseManagerViewModel
       private AllWizard currentWizard;
       private bool isLeaveActiveLicense;
       private string licenseFilePath = string.Empty;
-      private bool isCDExits = false;
+      private bool isCDPathFound = false;
       private IEnumerable<LicenseNode> installedLicenses;
       private static string licenseConfigurationType = string.Empty;
       private ImportLicenseViewModel importLicenseViewModelObject;
@@ -67,7 +67,7 @@ namespace LicenseManagerViewModel
          // machine data model.
          FetchLicenseConfigurationType();
          errorMessageText = new StringBuilder();
-         ModeChangeSupport();
+         SetLicenseFileFilter();
       }
 
       public event EventHandler WizardCloseEventHandler;
@@ -276,7 +276,7 @@ namespace LicenseManagerViewModel
          {
             if (launchBaseWizardCommand == null)
             {
-               launchBaseWizardCommand = new DelegateCommand(LaunchWizardBasedOnAvilabilityOfLicenses, SelectCommandCanExecute);
+               launchBaseWizardCommand = new DelegateCommand(LaunchWizardBasedOnAvailabilityOfLicenses, SelectCommandCanExecute);
             }
 
             return launchBaseWizardCommand;
@@ -762,7 +762,7 @@ namespace LicenseManagerViewModel
             // kept. Otherwise the errors are cleared before more licences are processed.
             if (completedOperation.Equals(WizardOperationType.Remove))
             {
-               this.LaunchWizardBasedOnAvilabilityOfLicenses();
+               this.LaunchWizardBasedOnAvailabilityOfLicenses();
             }
             else
             {
@@ -772,7 +772,7 @@ namespace LicenseManagerViewModel
          }
       }
 
-      private void LaunchWizardBasedOnAvilabilityOfLicenses()
+      private void LaunchWizardBasedOnAvailabilityOfLicenses()
       {
          successfullyInstalledLicenses = null;
          if (WizardLaunchEventHandler != null && MachineSelectionViewModel.SelectedMachineInWizard != null)
@@ -1270,7 +1270,7 @@ namespace LicenseManagerViewModel
       private void ImportSelectionExecute()
       {
          importLicenseViewModelObject = new ImportLicenseViewModel();
-         isCDExits = false;
+         isCDPathFound = false;
          ImportErrorMessage = string.Empty;
          canNextImportButtonEnable = false;
          // Re-assigning the persisted path re-validates it with the new ImportLicenseViewModel,
@@ -1302,7 +1302,7 @@ namespace LicenseManagerViewModel
                   this.CanNextImportButtonEnable = false;
                }
 
-               isCDExits = true;
+               isCDPathFound = true;
                LicenseFilePath = path;
             }
 
@@ -1352,7 +1352,7 @@ namespace LicenseManagerViewModel
          }
       }
 
-      private void ModeChangeSupport()
+      private void SetLicenseFileFilter()
       {
          FilterItem = "*.Lic|*.lic";
       }
@@ -1361,7 +1361,7 @@ namespace LicenseManagerViewModel
       {
          // This runs on every LicenseFilePath assignment, so the previous extraction folder is
          // always removed before a new path is checked. Without this, files from an earlier
-         // selection would be counted in IsValidPath.
+         // selection would be counted in ValidateLicensePath.
          if (Directory.Exists(importLicenseViewModelObject.ImportPath))
          {
             Directory.Delete(importLicenseViewModelObject.ImportPath, true);
@@ -1382,9 +1382,9 @@ namespace LicenseManagerViewModel
             ImportErrorMessage = string.Empty;
             CanNextImportButtonEnable = false;
          }
-         else if (importLicensePath.EndsWith(".lic", StringComparison.OrdinalIgnoreCase) || importLicensePath.EndsWith(".zip", StringComparison.OrdinalIgnoreCase) && isCDExits)
+         else if (importLicensePath.EndsWith(".lic", StringComparison.OrdinalIgnoreCase) || importLicensePath.EndsWith(".zip", StringComparison.OrdinalIgnoreCase) && isCDPathFound)
          {
-            IsValidPath(importLicensePath);
+            ValidateLicensePath(importLicensePath);
          }
          else
          {
@@ -1395,9 +1395,9 @@ namespace LicenseManagerViewModel
          }
       }
 
-      private void IsValidPath(string zipPath)
+      private void ValidateLicensePath(string licensePath)
       {
-         if (!File.Exists(zipPath))
+         if (!File.Exists(licensePath))
          {
             persistLicensePath = false;
             CanNextImportButtonEnable = false;
@@ -1408,7 +1408,7 @@ namespace LicenseManagerViewModel
          {
             try
             {
-               importLicenseViewModelObject.ExtractLicenseFiles(zipPath, string.Empty);
+               importLicenseViewModelObject.ExtractLicenseFiles(licensePath, string.Empty);
                // Exactly one licence file after extraction enables Next. Zero or several disable
                // it.
                IEnumerable<string> filesList = Directory.GetFiles(importLicenseViewModelObject.ImportPath, "*.*", SearchOption.AllDirectories).Where(s => s.EndsWith(".lic", StringComparison.Ordinal) || s.EndsWith(".LIC", StringComparison.Ordinal));
@@ -1418,7 +1418,7 @@ namespace LicenseManagerViewModel
                   persistLicensePath = true;
                   CanNextImportButtonEnable = true;
                   // Zip entries are imported in archive order, so the user is warned about it.
-                  if (zipPath.EndsWith(".zip", StringComparison.Ordinal))
+                  if (licensePath.EndsWith(".zip", StringComparison.Ordinal))
                   {
                      LicenseManagerLogger2.LogWarning("The files will be imported as per the order in zip file.");
                      ImportErrorMessage = "The files will be imported as per the order in zip file.";
