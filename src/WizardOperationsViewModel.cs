@@ -659,18 +659,18 @@ namespace LicenseManagerViewModel
          {
             if (!licenseItem.LicenseType.Equals(MachineOrLicenseType.Server))
             {
-               IEnumerable<LicenseNode> item = tempNodes.Where(a => a.SerialNumber.Equals(licenseItem.SerialNumber) && a.LicenseType.Equals(licenseItem.LicenseType));
-               if (item != null && item.ToList().Count > 0)
+               IEnumerable<LicenseNode> matchingNodes = tempNodes.Where(a => a.SerialNumber.Equals(licenseItem.SerialNumber) && a.LicenseType.Equals(licenseItem.LicenseType));
+               if (matchingNodes != null && matchingNodes.ToList().Count > 0)
                {
-                  tempNodes.Remove(item.ToList()[0]);
+                  tempNodes.Remove(matchingNodes.ToList()[0]);
                }
             }
             else
             {
-               IEnumerable<LicenseNode> item = tempNodes.Where(a => a.ComponentName.Equals(licenseItem.ComponentName) && a.LicenseType.Equals(licenseItem.LicenseType));
-               if (item != null && item.ToList().Count > 0)
+               IEnumerable<LicenseNode> matchingNodes = tempNodes.Where(a => a.ComponentName.Equals(licenseItem.ComponentName) && a.LicenseType.Equals(licenseItem.LicenseType));
+               if (matchingNodes != null && matchingNodes.ToList().Count > 0)
                {
-                  tempNodes.Remove(item.ToList()[0]);
+                  tempNodes.Remove(matchingNodes.ToList()[0]);
                }
             }
          }
@@ -1697,17 +1697,17 @@ namespace LicenseManagerViewModel
       private void InstallLicenseFromWizard(LicenseInstallType installType)
       {
          string errorMessage = string.Empty;
-         ObservableCollection<LicenseNode> navigateServerNode = new ObservableCollection<LicenseNode>();
+         ObservableCollection<LicenseNode> installedLicenseNodes = new ObservableCollection<LicenseNode>();
          LicenseNode selectedLicense = NewLicenses.ToList()[0];
-         string licenseFilePath = string.Empty;
+         string localLicenseFilePath = string.Empty;
          using (LicenseModel licenseModel = new LicenseModel())
          {
-            licenseFilePath = licenseModel.LicenseFileCheckOnLocalMachine(selectedLicense);
+            localLicenseFilePath = licenseModel.LicenseFileCheckOnLocalMachine(selectedLicense);
          }
 
          // When the licence file cannot be found locally, the method returns without an error page
          // or message, and the wizard stays where it is.
-         if (!File.Exists(licenseFilePath))
+         if (!File.Exists(localLicenseFilePath))
          {
             return;
          }
@@ -1726,7 +1726,7 @@ namespace LicenseManagerViewModel
             InstallLicenseModel.UpdateTheServerConfigurationFileInOverwrite(selectedMachine, selectedLicense);
          }
 
-         returnedString = InstallLicenseModel.InstallLicenseFileBasedOnMachineType(selectedMachine, selectedLicense, licenseFilePath, installType, true);
+         returnedString = InstallLicenseModel.InstallLicenseFileBasedOnMachineType(selectedMachine, selectedLicense, localLicenseFilePath, installType, true);
          if (!string.IsNullOrEmpty(returnedString))
          {
             LicenseManagerLogger2.LogInfo(selectedLicense.ComponentName + "-" + selectedLicense.SerialNumber + " license installation failed on " + selectedMachine.MachineName);
@@ -1738,12 +1738,12 @@ namespace LicenseManagerViewModel
          else
          {
             LicenseManagerLogger2.LogInfo(selectedLicense.ComponentName + "-" + selectedLicense.SerialNumber + " license installed successfully on " + selectedMachine.MachineName);
-            navigateServerNode.Add(selectedLicense);
+            installedLicenseNodes.Add(selectedLicense);
             // Always true after the Add above. After a successful install, named-user or device
             // LicenseServer licences and all Server licences go to the server options page. Other
             // LicenseServer licences go straight to a reread, and everything else goes to the
             // "process more" page.
-            if (navigateServerNode.Count() > 0)
+            if (installedLicenseNodes.Count() > 0)
             {
                if (selectedLicense.LicenseType.Equals(MachineOrLicenseType.LicenseServer))
                {
@@ -1771,14 +1771,14 @@ namespace LicenseManagerViewModel
                }
             }
 
-            this.successfullyInstalledLicenses = navigateServerNode;
+            this.successfullyInstalledLicenses = installedLicenseNodes;
             LicenseViewModel.WizardInstall = false;
          }
       }
 
       private void UpgradeLicenseAfterValidation()
       {
-         ObservableCollection<LicenseNode> navigateServerNode = new ObservableCollection<LicenseNode>();
+         ObservableCollection<LicenseNode> installedLicenseNodes = new ObservableCollection<LicenseNode>();
          LicenseNode selectedLicenseToInstall = NewLicenses.ToList()[0];
          string serialNumber = selectedLicenseToInstall.SerialNumber;
          if (serialNumber.Contains('-'))
@@ -1802,7 +1802,7 @@ namespace LicenseManagerViewModel
                   errorMessage = upgradeLicenseModel.ManageUpgradeForAssignedLicense(selectedMachine, currentLicense.ToList()[0], selectedLicenseToInstall);
                   if (string.IsNullOrEmpty(errorMessage))
                   {
-                     navigateServerNode.Add(selectedLicenseToInstall);
+                     installedLicenseNodes.Add(selectedLicenseToInstall);
                      // The active status is switched only after the upgrade itself succeeded. An
                      // error from this step replaces the empty message and still sends the user to
                      // the error page.
@@ -1819,7 +1819,7 @@ namespace LicenseManagerViewModel
                }
                else
                {
-                  this.successfullyInstalledLicenses = navigateServerNode;
+                  this.successfullyInstalledLicenses = installedLicenseNodes;
                   LicenseManagerLogger2.LogInfo("Manage upgrade license operation completed on " + selectedMachine.MachineName);
                   if (selectedLicenseToInstall.LicenseType.Equals(MachineOrLicenseType.LicenseServer))
                   {
