@@ -960,18 +960,16 @@ namespace LicenseManagerViewModel
                      // the server configuration is updated for each licence.
                      if (machineObject.LicenseFilePath.ToUpper(CultureInfo.InvariantCulture).Contains(".LIC"))
                      {
-                        foreach (LicenseNode item in removableCollection)
+                        foreach (LicenseNode licenseNode in removableCollection)
                         {
-                           LicenseNode licenseNode = item;
                            errorMessage = licenseModelObject.DeleteAndUpdateSelectedLicenseContent(licenseNode, machineObject);
                            serverModel.UpdateLicenseServerConfigOnUninstallSingleLicense(machineObject, licenseNode);
                         }
                      }
                      else
                      {
-                        foreach (LicenseNode item in removableCollection)
+                        foreach (LicenseNode licenseNode in removableCollection)
                         {
-                           LicenseNode licenseNode = item;
                            errorMessage = licenseModelObject.DeleteTheSelectedLicenseRelatedFile(licenseNode, machineObject);
                            serverModel.UpdateLicenseServerConfigOnUninstallSingleLicense(machineObject, licenseNode);
                         }
@@ -1066,10 +1064,9 @@ namespace LicenseManagerViewModel
 
       private void LaunchImportOperation()
       {
-         EventArgs args = new EventArgs();
          // The progress page is shown before the decision runs, because machine lookup and service
          // status checks can take time.
-         this.WizardLaunchEventHandler.Invoke(AllWizard.ProgressWizard, args);
+         this.WizardLaunchEventHandler.Invoke(AllWizard.ProgressWizard, new EventArgs());
          switch (FindImportOperationWizard())
          {
             case AllWizard.ErrorWizard :
@@ -1219,8 +1216,7 @@ namespace LicenseManagerViewModel
             }
             else
             {
-               string serverStatus = string.Empty;
-               serverStatus = LicenseServerModel.ServerServiceStatusResult(machineObject);
+               string serverStatus = LicenseServerModel.ServerServiceStatusResult(machineObject);
                // A service status of "UNKNOWN", compared case-insensitively, means there is no
                // service to install into.
                if (serverStatus.ToUpper(CultureInfo.InvariantCulture).Equals("UNKNOWN"))
@@ -1287,8 +1283,7 @@ namespace LicenseManagerViewModel
          var assignedCollection = WizardModeViewModel.FetchAssignedLicenses(MachineSelectionViewModel.SelectedMachineInWizard);
          if (WizardLaunchEventHandler != null)
          {
-            string path = string.Empty;
-            path = importLicenseViewModelObject.CDDirectoryPath();
+            string path = importLicenseViewModelObject.CDDirectoryPath();
             if (!string.IsNullOrEmpty(path))
             {
                // When the CD holds more than one licence, the path is still assigned. The flag set
@@ -1696,7 +1691,6 @@ namespace LicenseManagerViewModel
 
       private void InstallLicenseFromWizard(LicenseInstallType installType)
       {
-         string errorMessage = string.Empty;
          ObservableCollection<LicenseNode> installedLicenseNodes = new ObservableCollection<LicenseNode>();
          LicenseNode selectedLicense = NewLicenses.ToList()[0];
          string localLicenseFilePath = string.Empty;
@@ -1712,7 +1706,7 @@ namespace LicenseManagerViewModel
             return;
          }
 
-         string returnedString = string.Empty;
+         string errorMessage = string.Empty;
          // For a replace, existing files are removed and the server configuration is rewritten
          // before the new file is installed. Installing first would have the new file removed
          // along with the old ones.
@@ -1726,11 +1720,10 @@ namespace LicenseManagerViewModel
             InstallLicenseModel.UpdateTheServerConfigurationFileInOverwrite(selectedMachine, selectedLicense);
          }
 
-         returnedString = InstallLicenseModel.InstallLicenseFileBasedOnMachineType(selectedMachine, selectedLicense, localLicenseFilePath, installType, true);
-         if (!string.IsNullOrEmpty(returnedString))
+         errorMessage = InstallLicenseModel.InstallLicenseFileBasedOnMachineType(selectedMachine, selectedLicense, localLicenseFilePath, installType, true);
+         if (!string.IsNullOrEmpty(errorMessage))
          {
             LicenseManagerLogger2.LogInfo(selectedLicense.ComponentName + "-" + selectedLicense.SerialNumber + " license installation failed on " + selectedMachine.MachineName);
-            errorMessage = returnedString;
             errorMessageText.AppendLine(errorMessage);
             WizardLaunchEventHandler.Invoke(AllWizard.ErrorWizard, null);
             CurrentWizard = AllWizard.ErrorWizard;
