@@ -823,7 +823,6 @@ namespace LicenseManagerViewModel
             // installedLicenses set here is the list that the removal filters against.
             if (installedCollection != null && installedCollection.Count > 0)
             {
-               installedLicenses = new ObservableCollection<LicenseNode>();
                installedLicenses = installedCollection;
                WizardLaunchEventHandler.Invoke(AllWizard.ConfirmWizard, null);
             }
@@ -868,7 +867,7 @@ namespace LicenseManagerViewModel
             ObservableCollection<LicenseNode> removableFileCollection = new ObservableCollection<LicenseNode>(SelectedLicensesForUNInstall.Where(a => a.LicenseType.Equals(licenseType)));
             if (removableFileCollection != null && removableFileCollection.Count > 0)
             {
-               Machine machineObject = new Machine();
+               Machine machineObject;
                using (MachineDataModel dataModel = new MachineDataModel())
                {
                   machineObject = dataModel.FetchMachineByMachineName(MachineSelectionViewModel.SelectedMachineInWizard, licenseType);
