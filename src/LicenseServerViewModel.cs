@@ -230,7 +230,7 @@ namespace LicenseManagerViewModel
                     // compared case-insensitively through the invariant culture, so "System" and
                     // "system" both match. If that tab is not active, or it has no selected
                     // machine, the usage view selection is used instead.
-                    if (LicenseViewModel.SelectedTabItem.ToString().ToUpper(CultureInfo.InvariantCulture).Equals("SYSTEM") && MachineViewModel.SelectedMachine != null)
+                    if (LicenseViewModel.SelectedTabItem.ToUpper(CultureInfo.InvariantCulture).Equals("SYSTEM") && MachineViewModel.SelectedMachine != null)
                     {
                         machineObject = MachineViewModel.SelectedMachine;
                     }
@@ -320,7 +320,7 @@ namespace LicenseManagerViewModel
                 if (ControlsActiveStatus == true)
                 {
                     Machine machineObject = null;
-                    if (LicenseViewModel.SelectedTabItem.ToString().ToUpper(CultureInfo.InvariantCulture).Equals("SYSTEM") && MachineViewModel.SelectedMachine != null)
+                    if (LicenseViewModel.SelectedTabItem.ToUpper(CultureInfo.InvariantCulture).Equals("SYSTEM") && MachineViewModel.SelectedMachine != null)
                     {
                         machineObject = MachineViewModel.SelectedMachine;
                     }
@@ -395,7 +395,7 @@ namespace LicenseManagerViewModel
                 {
                     // Same machine choice as in start and stop: the System tab selection first,
                     // then the usage view selection. No call is made if neither is set.
-                    if (LicenseViewModel.SelectedTabItem.ToString().ToUpper(CultureInfo.InvariantCulture).Equals("SYSTEM") && MachineViewModel.SelectedMachine != null)
+                    if (LicenseViewModel.SelectedTabItem.ToUpper(CultureInfo.InvariantCulture).Equals("SYSTEM") && MachineViewModel.SelectedMachine != null)
                     {
                         LicenseManagerLogger2.LogInfo("Manage License Server started on " + MachineViewModel.SelectedMachine.MachineName);
                         toolName = LicenseServerModel.ManageServer(MachineViewModel.SelectedMachine);
