@@ -341,11 +341,11 @@ namespace LicenseManagerViewModel
             // The result is true when at least one fetched license node has IsActive set to false.
             if (allLicenseNodes != null && allLicenseNodes.ToList().Count > 0)
             {
-                var activeLicenseNodes =
+                var inactiveLicenseNodes =
                     new ObservableCollection<LicenseNode>(
                         allLicenseNodes.Where(a => a.IsActive == false));
 
-                if (activeLicenseNodes.Count > 0)
+                if (inactiveLicenseNodes.Count > 0)
                 {
                     isUpgradesAvailable = true;
                 }
