@@ -926,38 +926,37 @@ namespace LicenseManagerViewModel
         /// <summary>
         /// Represents the RefreshServerStatus method.
         /// </summary>
-        /// <param name="item">The modified License Node object</param>
+        /// <param name="machine">The server machine to restart</param>
         /// <param name="count">The upgrade count</param>
         /// <param name="progressMessage">The progress message details</param>
-        private void RefreshServerStatus(Machine item, int count, string progressMessage)
+        private void RefreshServerStatus(Machine machine, int count, string progressMessage)
         {
-            var isServerOn = false;
+            var isSuccessful = false;
 
-            // A true result from StopServer is reported as a successful stop, even though it is
-            // stored in isServerOn. A failed stop is recorded as an error, and the start is still
-            // attempted.
-            isServerOn = LicenseServerModel.StopServer(item);
-            if (isServerOn)
+            // A true result from StopServer is reported as a successful stop. A failed stop is
+            // recorded as an error, and the start is still attempted.
+            isSuccessful = LicenseServerModel.StopServer(machine);
+            if (isSuccessful)
             {
-                progressMessage = string.Format(CultureInfo.InvariantCulture, "Server is stopped on {0}.", item.MachineName);
+                progressMessage = string.Format(CultureInfo.InvariantCulture, "Server is stopped on {0}.", machine.MachineName);
             }
             else
             {
-                progressMessage = string.Format(CultureInfo.InvariantCulture, "Failed Server stopped on {0}.", item.MachineName);
+                progressMessage = string.Format(CultureInfo.InvariantCulture, "Failed Server stopped on {0}.", machine.MachineName);
                 this.errorMessages.AppendLine(progressMessage);
             }
 
             this.UpdateProgressValue(progressMessage, count++);
 
-            isServerOn = LicenseServerModel.StartServer(item);
+            isSuccessful = LicenseServerModel.StartServer(machine);
 
-            if (isServerOn)
+            if (isSuccessful)
             {
-                progressMessage = string.Format(CultureInfo.InvariantCulture, "Server is started successfully on {0}.", item.MachineName);
+                progressMessage = string.Format(CultureInfo.InvariantCulture, "Server is started successfully on {0}.", machine.MachineName);
             }
             else
             {
-                progressMessage = string.Format(CultureInfo.InvariantCulture, "Failed to start Server on {0}.", item.MachineName);
+                progressMessage = string.Format(CultureInfo.InvariantCulture, "Failed to start Server on {0}.", machine.MachineName);
                 this.errorMessages.AppendLine(progressMessage);
             }
 
