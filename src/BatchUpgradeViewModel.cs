@@ -1037,20 +1037,20 @@ namespace LicenseManagerViewModel
         /// <param name="assignFlag">if set to <c>true</c> [assign flag]</param>
         private void AddManageNodeToCollection(ManageUpgrades manageNode, bool assignFlag)
         {
-            ObservableCollection<ManageUpgrades> modifiablefields = null;
+            ObservableCollection<ManageUpgrades> matchingRows = null;
             if (assignFlag)
             {
                 if (this.manageAssignedLicenses != null)
                 {
                     // Duplicate detection for assigned rows uses serial number, license type and
                     // machine name, so the same license can be queued once per machine.
-                    modifiablefields =
+                    matchingRows =
                         new ObservableCollection<ManageUpgrades>(
                             this.manageAssignedLicenses.Where(
                                 a =>
                                 a.SerialNumber.Equals(manageNode.SerialNumber) && a.LicenseType.Equals(manageNode.LicenseType) && a.MachineName.Equals(manageNode.MachineName)));
 
-                    if (modifiablefields == null || modifiablefields.ToList().Count == 0)
+                    if (matchingRows == null || matchingRows.ToList().Count == 0)
                     {
                         this.manageAssignedLicenses.Add(manageNode);
                     }
@@ -1061,11 +1061,11 @@ namespace LicenseManagerViewModel
                 if (this.manageNonAssignedLicenses != null)
                 {
                     // Non-assigned rows are keyed by serial number and license type only.
-                    modifiablefields =
+                    matchingRows =
                         new ObservableCollection<ManageUpgrades>(
                             this.manageNonAssignedLicenses.Where(a => a.SerialNumber.Equals(manageNode.SerialNumber) && a.LicenseType.Equals(manageNode.LicenseType)));
 
-                    if (modifiablefields == null || modifiablefields.ToList().Count == 0)
+                    if (matchingRows == null || matchingRows.ToList().Count == 0)
                     {
                         this.manageNonAssignedLicenses.Add(manageNode);
                     }
@@ -1168,31 +1168,31 @@ namespace LicenseManagerViewModel
             var manageNodeCollection = new ObservableCollection<ManageUpgrades>();
             if (ManageDataModel.PurchaseLicenses != null)
             {
-                var tempCollection = new ObservableCollection<LicenseNode>();
+                var batchLicenseObjects = new ObservableCollection<LicenseNode>();
                 var upgradeLicenses = FetchUpgradeLicenses();
 
                 foreach (LicenseNode item in upgradeLicenses)
                 {
                     // A batch already represented by a row is skipped, so each batch produces at
                     // most one non-assigned row.
-                    var tempList = ValidateItemExistsInTheCollection(manageNodeCollection, item);
-                    if (tempList != null && tempList.ToList().Count > 0)
+                    var existingRows = ValidateItemExistsInTheCollection(manageNodeCollection, item);
+                    if (existingRows != null && existingRows.ToList().Count > 0)
                     {
                         continue;
                     }
 
-                    tempCollection = FetchUpgradeLicensesRelatedBatch(ManageDataModel.PurchaseLicenses, item);
+                    batchLicenseObjects = FetchUpgradeLicensesRelatedBatch(ManageDataModel.PurchaseLicenses, item);
                     // A batch with a single member has nothing to upgrade to and yields no row.
-                    if (tempCollection.ToList().Count > 1)
+                    if (batchLicenseObjects.ToList().Count > 1)
                     {
-                        var expiredObjects = FetchExpiredLicensesFromCollection(tempCollection);
+                        var expiredObjects = FetchExpiredLicensesFromCollection(batchLicenseObjects);
                         
-                        foreach (var component in tempCollection)
+                        foreach (var component in batchLicenseObjects)
                         {
                             // Expired members are skipped unless every member is expired. In that
                             // case the first member, the one with the highest UpgradeIndex, is
                             // still shown.
-                            if (expiredObjects.Count != tempCollection.Count && component.IsExpired)
+                            if (expiredObjects.Count != batchLicenseObjects.Count && component.IsExpired)
                             {
                                 continue;
                             }
@@ -1203,7 +1203,7 @@ namespace LicenseManagerViewModel
                             manageNode.PartNumber = component.PartNumber.Replace("P/N", string.Empty).Trim();
                             manageNode.LicenseType = component.LicenseNodeType;
                             manageNode.ImagePath = this.FetchImagePath(component, manageNode, false);
-                            manageNode.LicenseCollection = PrepareComboBoxCollection(tempCollection);
+                            manageNode.LicenseCollection = PrepareComboBoxCollection(batchLicenseObjects);
                             manageNodeCollection.Add(manageNode);
                             // Only the first eligible member becomes the row; the rest are
                             // reachable through its LicenseCollection.
@@ -1233,31 +1233,31 @@ namespace LicenseManagerViewModel
             var manageNodeCollection = new ObservableCollection<ManageUpgrades>();
             if (ManageDataModel.NonAssignedLicenses != null)
             {
-                var tempCollection = new ObservableCollection<LicenseNode>();
+                var batchLicenseObjects = new ObservableCollection<LicenseNode>();
                 var upgradeLicenses = FetchUpgradeLicenses();
 
                 foreach (LicenseNode item in upgradeLicenses)
                 {
-                    var tempList = ValidateItemExistsInTheCollection(manageNodeCollection, item);
-                    if (tempList != null && tempList.ToList().Count > 0)
+                    var existingRows = ValidateItemExistsInTheCollection(manageNodeCollection, item);
+                    if (existingRows != null && existingRows.ToList().Count > 0)
                     {
                         continue;
                     }
 
-                    tempCollection = FetchUpgradeLicensesRelatedBatch(ManageDataModel.PurchaseLicenses, item);
-                    if (tempCollection.ToList().Count > 1)
+                    batchLicenseObjects = FetchUpgradeLicensesRelatedBatch(ManageDataModel.PurchaseLicenses, item);
+                    if (batchLicenseObjects.ToList().Count > 1)
                     {
                         // Unlike the "TRUE" variant, a batch is dropped here if any of its members
                         // is assigned to a machine.
-                        if (IsAssignedLicense(tempCollection))
+                        if (IsAssignedLicense(batchLicenseObjects))
                         {
                             continue;
                         }
 
-                        var expiredObjects = FetchExpiredLicensesFromCollection(tempCollection);
-                        foreach (var component in tempCollection)
+                        var expiredObjects = FetchExpiredLicensesFromCollection(batchLicenseObjects);
+                        foreach (var component in batchLicenseObjects)
                         {
-                            if (expiredObjects.Count != tempCollection.Count && component.IsExpired)
+                            if (expiredObjects.Count != batchLicenseObjects.Count && component.IsExpired)
                             {
                                 continue;
                             }
@@ -1268,7 +1268,7 @@ namespace LicenseManagerViewModel
                             manageNode.PartNumber = component.PartNumber.Replace("P/N", string.Empty).Trim();
                             manageNode.LicenseType = component.LicenseNodeType;
                             manageNode.ImagePath = this.FetchImagePath(component, manageNode, false);
-                            manageNode.LicenseCollection = PrepareComboBoxCollection(tempCollection);
+                            manageNode.LicenseCollection = PrepareComboBoxCollection(batchLicenseObjects);
                             manageNodeCollection.Add(manageNode);
                             break;
                         }
