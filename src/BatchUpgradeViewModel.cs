@@ -560,17 +560,17 @@ namespace LicenseManagerViewModel
         /// <summary>
         /// This method returns the available upgrade licenses based on serialnumber related batch(like 123-7)
         /// </summary>
-        /// <param name="tempCollection">The temporary collection</param>
+        /// <param name="licenseNodes">The licenses to search</param>
         /// <param name="item">The License Node's Object</param>
         /// <returns>Returns the upgrade license list</returns>
-        private static ObservableCollection<LicenseNode> FetchUpgradeLicensesRelatedBatch(IEnumerable<LicenseNode> tempCollection, LicenseNode item)
+        private static ObservableCollection<LicenseNode> FetchUpgradeLicensesRelatedBatch(IEnumerable<LicenseNode> licenseNodes, LicenseNode item)
         {
-            if (tempCollection != null && item != null)
+            if (licenseNodes != null && item != null)
             {
                 // Batch membership compares the exact key before the first '-', so "1234-0" does
                 // not join batch "123". Members come back with the highest UpgradeIndex first.
                 return new ObservableCollection<LicenseNode>(
-                            tempCollection.Where(a => a.LicenseType.Equals(item.LicenseType) && a.SerialNumber.Split('-')[0].Equals(item.SerialNumber.Split('-')[0])).OrderByDescending(a => a.UpgradeIndex));
+                            licenseNodes.Where(a => a.LicenseType.Equals(item.LicenseType) && a.SerialNumber.Split('-')[0].Equals(item.SerialNumber.Split('-')[0])).OrderByDescending(a => a.UpgradeIndex));
             }
 
             return new ObservableCollection<LicenseNode>();
@@ -603,12 +603,12 @@ namespace LicenseManagerViewModel
         /// <summary>
         /// Represents the ValidateItemExistsInTheCollection method.
         /// </summary>
-        /// <param name="tempCollection">The temparory collection</param>
+        /// <param name="rows">The upgrade rows to search</param>
         /// <param name="item">The License Node's Object</param>
         /// <returns>Returns the already exists manage upgrades</returns>
-        private static ObservableCollection<ManageUpgrades> ValidateItemExistsInTheCollection(ObservableCollection<ManageUpgrades> tempCollection, LicenseNode item)
+        private static ObservableCollection<ManageUpgrades> ValidateItemExistsInTheCollection(ObservableCollection<ManageUpgrades> rows, LicenseNode item)
         {
-            if (tempCollection != null && item != null)
+            if (rows != null && item != null)
             {
                 // Like the batch lookup, this compares the exact text before the first '-'.
                 // Server items match rows typed "SERVER", and other items match on their node type
@@ -616,13 +616,13 @@ namespace LicenseManagerViewModel
                 if (item.LicenseType.Equals(MachineOrLicenseType.Server))
                 {
                     return new ObservableCollection<ManageUpgrades>(
-                        tempCollection.Where(a => a.LicenseType.ToUpper(CultureInfo.InvariantCulture).Equals(
+                        rows.Where(a => a.LicenseType.ToUpper(CultureInfo.InvariantCulture).Equals(
                                 "SERVER") && a.SerialNumber.Split('-')[0].Equals(item.SerialNumber.Split('-')[0])));
                 }
                 else
                 {
                     return new ObservableCollection<ManageUpgrades>(
-                        tempCollection.Where(a => a.LicenseType.ToUpper(CultureInfo.InvariantCulture).Equals(item.LicenseNodeType.ToUpper(CultureInfo.InvariantCulture))
+                        rows.Where(a => a.LicenseType.ToUpper(CultureInfo.InvariantCulture).Equals(item.LicenseNodeType.ToUpper(CultureInfo.InvariantCulture))
                             && a.SerialNumber.Split('-')[0].Equals(item.SerialNumber.Split('-')[0])));
                 }               
             }
@@ -633,13 +633,13 @@ namespace LicenseManagerViewModel
         /// <summary>
         /// Represents the FetchExpiredLicensesFromCollection method.
         /// </summary>
-        /// <param name="nonAssignedNodes">The non Assign Nodes.</param>
+        /// <param name="licenseNodes">The License Nodes</param>
         /// <returns>Returns the expired licenses</returns>
-        private static ObservableCollection<LicenseNode> FetchExpiredLicensesFromCollection(ObservableCollection<LicenseNode> nonAssignedNodes)
+        private static ObservableCollection<LicenseNode> FetchExpiredLicensesFromCollection(ObservableCollection<LicenseNode> licenseNodes)
         {
-            if (nonAssignedNodes != null)
+            if (licenseNodes != null)
             {
-                return new ObservableCollection<LicenseNode>(nonAssignedNodes.Where(a => a.IsExpired));
+                return new ObservableCollection<LicenseNode>(licenseNodes.Where(a => a.IsExpired));
             }
 
             return new ObservableCollection<LicenseNode>();
