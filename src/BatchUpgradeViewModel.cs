@@ -700,7 +700,6 @@ namespace LicenseManagerViewModel
 
             if (licenseNodes != null && licenseNodes.ToList().Count > 0)
             {
-                assignedLicense = new LicenseNode();
                 assignedLicense = licenseNodes.Where(a => a.SerialNumber.Split('-')[0].Equals(serialNumber)).FirstOrDefault();
             }
 
@@ -732,7 +731,6 @@ namespace LicenseManagerViewModel
 
                 if (licenseNodes != null && licenseNodes.ToList().Count > 0)
                 {
-                    modifiedLicense = new LicenseNode();
                     modifiedLicense = licenseNodes.Where(a => a.SerialNumber.Equals(serialNumber)).FirstOrDefault();
                 }
             }
