@@ -390,11 +390,11 @@ namespace LicenseManagerViewModel
         public static bool ValidateForDuplicateFeatures(Machine machineObject)
         {
             // A true result here means a repeated name and version pair was found.
-            bool unique = false;
+            bool hasDuplicates = false;
 
             if (machineObject == null)
             {
-                return unique;
+                return hasDuplicates;
             }
 
             // A license counts as assigned when the machine name is in its machine list and its
@@ -406,7 +406,7 @@ namespace LicenseManagerViewModel
             // least one license is live.
             if (assignedNodes.Count == assignedNodes.Where(a => a.IsExpired).ToList().Count)
             {
-                return unique;
+                return hasDuplicates;
             }
 
             ObservableCollection<Feature> tempFeatureList = new ObservableCollection<Feature>();
@@ -418,7 +418,7 @@ namespace LicenseManagerViewModel
                     // different version does not count.
                     if (tempFeatureList.Where(a => a.FeatureName.Equals(tempFeature.FeatureName) && a.FeatureVersion.Equals(tempFeature.FeatureVersion)).ToList().Count > 0)
                     {
-                        unique = true;
+                        hasDuplicates = true;
                         // Leaves only the inner loop. The outer loop keeps scanning, but the
                         // result is already true and cannot be reset.
                         break;
@@ -428,7 +428,7 @@ namespace LicenseManagerViewModel
                 }
             }
 
-            return unique;
+            return hasDuplicates;
         }
 
         /// <summary>
@@ -439,11 +439,11 @@ namespace LicenseManagerViewModel
         /// <returns>Returns true if the current licenses are not unique, else false</returns>
         public static bool ValidateForDuplicateFeatures(Machine machineObject, LicenseNode licenseObject)
         {
-            bool unique = false;
+            bool hasDuplicates = false;
 
             if (machineObject == null || licenseObject == null)
             {
-                return unique;
+                return hasDuplicates;
             }
 
             ObservableCollection<LicenseNode> assignedNodes = new ObservableCollection<LicenseNode>(ManageDataModel.AssignedLicenses.Where(a => a.MachinesList.ToList().Contains(machineObject.MachineName) && a.LicenseType.Equals(machineObject.NodeType)));
@@ -465,12 +465,12 @@ namespace LicenseManagerViewModel
                 ObservableCollection<Feature> am = new ObservableCollection<Feature>(tempFeatureList.Where(a => a.FeatureName.Equals(item.FeatureName) && a.FeatureVersion.Equals(item.FeatureVersion)));
                 if (am != null && am.Count > 0)
                 {
-                    unique = true;
+                    hasDuplicates = true;
                     break;
                 }
             }
 
-            return unique;
+            return hasDuplicates;
         }
 
         /// <summary>
