@@ -409,14 +409,14 @@ namespace LicenseManagerViewModel
                 return hasDuplicates;
             }
 
-            ObservableCollection<Feature> tempFeatureList = new ObservableCollection<Feature>();
+            ObservableCollection<Feature> seenFeatures = new ObservableCollection<Feature>();
             foreach (LicenseNode node in assignedNodes)
             {
-                foreach (Feature tempFeature in node.FeaturesList)
+                foreach (Feature feature in node.FeaturesList)
                 {
                     // A duplicate needs both name and version to match. The same name with a
                     // different version does not count.
-                    if (tempFeatureList.Where(a => a.FeatureName.Equals(tempFeature.FeatureName) && a.FeatureVersion.Equals(tempFeature.FeatureVersion)).ToList().Count > 0)
+                    if (seenFeatures.Where(a => a.FeatureName.Equals(feature.FeatureName) && a.FeatureVersion.Equals(feature.FeatureVersion)).ToList().Count > 0)
                     {
                         hasDuplicates = true;
                         // Leaves only the inner loop. The outer loop keeps scanning, but the
@@ -424,7 +424,7 @@ namespace LicenseManagerViewModel
                         break;
                     }
 
-                    tempFeatureList.Add(tempFeature);
+                    seenFeatures.Add(feature);
                 }
             }
 
@@ -448,12 +448,12 @@ namespace LicenseManagerViewModel
 
             ObservableCollection<LicenseNode> assignedNodes = new ObservableCollection<LicenseNode>(ManageDataModel.AssignedLicenses.Where(a => a.MachinesList.ToList().Contains(machineObject.MachineName) && a.LicenseType.Equals(machineObject.NodeType)));
 
-            ObservableCollection<Feature> tempFeatureList = new ObservableCollection<Feature>();
+            ObservableCollection<Feature> installedFeatures = new ObservableCollection<Feature>();
             foreach (LicenseNode node in assignedNodes)
             {
                 foreach (Feature item in node.FeaturesList)
                 {
-                    tempFeatureList.Add(item);
+                    installedFeatures.Add(item);
                 }
             }
 
@@ -462,8 +462,8 @@ namespace LicenseManagerViewModel
             // return true.
             foreach (Feature item in licenseObject.FeaturesList)
             {
-                ObservableCollection<Feature> am = new ObservableCollection<Feature>(tempFeatureList.Where(a => a.FeatureName.Equals(item.FeatureName) && a.FeatureVersion.Equals(item.FeatureVersion)));
-                if (am != null && am.Count > 0)
+                ObservableCollection<Feature> matchingFeatures = new ObservableCollection<Feature>(installedFeatures.Where(a => a.FeatureName.Equals(item.FeatureName) && a.FeatureVersion.Equals(item.FeatureVersion)));
+                if (matchingFeatures != null && matchingFeatures.Count > 0)
                 {
                     hasDuplicates = true;
                     break;
