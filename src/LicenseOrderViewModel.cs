@@ -489,13 +489,13 @@ namespace LicenseManagerViewModel
                 // also after a successful load.
                 if (this.selectedMachineToInstall != null)
                 {
-                    using (InstallLicenseModel lm = new InstallLicenseModel())
+                    using (InstallLicenseModel installLicenseModel = new InstallLicenseModel())
                     {
                         // The sort is stable and false orders before true, so the list keeps the
                         // file order but places every non-expired license ahead of every expired
                         // one. The move, page and button logic all assume this split, with a
                         // non-expired prefix and an expired tail.
-                        this.installedLicenseList = lm.FetchInstalledObjectsFromLicenseFile(this.selectedMachineToInstall, this.selectedLicenseToInstall).OrderBy(a => a.IsExpired);
+                        this.installedLicenseList = installLicenseModel.FetchInstalledObjectsFromLicenseFile(this.selectedMachineToInstall, this.selectedLicenseToInstall).OrderBy(a => a.IsExpired);
                     }
 
                     // An empty or null list is reported as a failure to read the license file,
@@ -553,21 +553,21 @@ namespace LicenseManagerViewModel
         /// <param name="conflictingFeatures">Conflicting Features</param>
         private static void GetFeaturesColorIdentification(Feature item, ObservableCollection<Feature> conflictingFeatures)
         {
-            bool flagName = false;
+            bool isMatched = false;
 
             // Each feature is compared with the first entry of its name and version group. A
             // mismatch lowers the flag on both. An empty Count skips the count comparison. These
             // flags are only ever set to false here, never back to true.
             if (!string.IsNullOrEmpty(item.Count) && !item.Count.Equals(conflictingFeatures[0].Count))
             {
-                conflictingFeatures[0].IsCountMatched = flagName = false;
-                item.IsCountMatched = flagName;
+                conflictingFeatures[0].IsCountMatched = isMatched = false;
+                item.IsCountMatched = isMatched;
             }
 
             if (!item.VendorString.Equals(conflictingFeatures[0].VendorString))
             {
-                conflictingFeatures[0].IsVendorStringMatched = flagName = false;
-                item.IsVendorStringMatched = flagName;
+                conflictingFeatures[0].IsVendorStringMatched = isMatched = false;
+                item.IsVendorStringMatched = isMatched;
             }
         }
 
@@ -579,7 +579,7 @@ namespace LicenseManagerViewModel
             ObservableCollection<Feature> activeFeatureList = new ObservableCollection<Feature>();
             ObservableCollection<Feature> nonActiveFeatureList = new ObservableCollection<Feature>();
 
-            List<Feature> nodeList = new List<Feature>();
+            List<Feature> allFeatures = new List<Feature>();
 
             foreach (LicenseNode node in this.InstalledLicenseList)
             {
@@ -588,18 +588,18 @@ namespace LicenseManagerViewModel
                     // Writes the owning license's serial number onto each Feature object, so each
                     // feature row can be traced to the license that supplied it.
                     item.SerialNumber = node.SerialNumber;
-                    nodeList.Add(item);
+                    allFeatures.Add(item);
                 }
             }
 
-            foreach (var item in nodeList)
+            foreach (var item in allFeatures)
             {
-                ObservableCollection<Feature> conflictingItem = new ObservableCollection<Feature>(nodeList.Where(a => a.FeatureName.Equals(item.FeatureName) && a.FeatureVersion.Equals(item.FeatureVersion)));
+                ObservableCollection<Feature> conflictingFeatures = new ObservableCollection<Feature>(allFeatures.Where(a => a.FeatureName.Equals(item.FeatureName) && a.FeatureVersion.Equals(item.FeatureVersion)));
                 // The group always contains the item itself, so it is never empty, and
-                // conferencingFeatures[0] is always valid.
-                if (conflictingItem != null && conflictingItem.Count > 0)
+                // conflictingFeatures[0] is always valid.
+                if (conflictingFeatures != null && conflictingFeatures.Count > 0)
                 {
-                    GetFeaturesColorIdentification(item, conflictingItem);
+                    GetFeaturesColorIdentification(item, conflictingFeatures);
                 }
             }
 
@@ -607,15 +607,15 @@ namespace LicenseManagerViewModel
             // feature active. Every later copy is shadowed and goes to the non-active list. For
             // example, A(f1 v1, f2 v1) followed by B(f1 v1) gives active A.f1 and A.f2 and
             // non-active B.f1. Because of this, every reorder must rerun this method.
-            for (int i = 0; i < nodeList.Count; i++)
+            for (int i = 0; i < allFeatures.Count; i++)
             {
-                if (activeFeatureList.Where(a => a.FeatureName.Equals(nodeList[i].FeatureName) && a.FeatureVersion.Equals(nodeList[i].FeatureVersion)).Count() > 0)
+                if (activeFeatureList.Where(a => a.FeatureName.Equals(allFeatures[i].FeatureName) && a.FeatureVersion.Equals(allFeatures[i].FeatureVersion)).Count() > 0)
                 {
-                    nonActiveFeatureList.Add(nodeList[i]);
+                    nonActiveFeatureList.Add(allFeatures[i]);
                 }
                 else
                 {
-                    activeFeatureList.Add(nodeList[i]);
+                    activeFeatureList.Add(allFeatures[i]);
                 }
             }
 
