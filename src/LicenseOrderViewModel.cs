@@ -502,7 +502,7 @@ namespace LicenseManagerViewModel
                     // worded for an import or a reorder depending on the sender.
                     if (this.installedLicenseList == null || this.InstalledLicenseList.ToList().Count == 0)
                     {
-                        if (!string.IsNullOrEmpty(sender) && sender.ToString().Equals(LicenseInstallType.ImportLicense.ToString()))
+                        if (!string.IsNullOrEmpty(sender) && sender.Equals(LicenseInstallType.ImportLicense.ToString()))
                         {
                             returnString = "AppendLicense Failed. Unable to access the license file.";
                         }
@@ -629,7 +629,7 @@ namespace LicenseManagerViewModel
         /// <param name="sender">object</param>
         private void PopulateHeaderText(string sender)
         {
-            if (sender != null && sender.ToString().Equals(LicenseInstallType.ImportLicense.ToString()))
+            if (sender != null && sender.Equals(LicenseInstallType.ImportLicense.ToString()))
             {
                 // Writes the backing field, so no change notification is raised. Bindings see the
                 // new header only when they next read the property.
@@ -648,13 +648,13 @@ namespace LicenseManagerViewModel
         private void FetchTheSelectedValuesForInstall(string sender)
         {
             // The tab header is compared to "SYSTEM" without regard to case.
-            if (LicenseViewModel.SelectedTabItem.ToString().ToUpper(CultureInfo.InvariantCulture).Equals("SYSTEM"))
+            if (LicenseViewModel.SelectedTabItem.ToUpper(CultureInfo.InvariantCulture).Equals("SYSTEM"))
             {
                 this.selectedMachineToInstall = MachineViewModel.SelectedMachine;
                 // On this tab, a reorder lists only the installed licenses. An import adds the
                 // selected non-assigned license as well.
                 this.selectedLicenseToInstall = null;
-                if (sender.ToString().Equals(LicenseInstallType.ImportLicense.ToString()))
+                if (sender.Equals(LicenseInstallType.ImportLicense.ToString()))
                 {
                     this.selectedLicenseToInstall = LicenseViewModel.SelectedNonAssignedLicense;
                 }
