@@ -733,8 +733,7 @@ namespace LicenseManagerViewModel
             try
             {
                 int index = this.InstalledLicenseList.ToList().IndexOf(this.SelectedInstalledLicense);
-                List<LicenseNode> licenseList = new List<LicenseNode>();
-                licenseList = this.InstalledLicenseList.ToList();
+                List<LicenseNode> licenseList = this.InstalledLicenseList.ToList();
 
                 LicenseNode licenseNode = this.InstalledLicenseList.ToList()[index];
 
@@ -898,8 +897,7 @@ namespace LicenseManagerViewModel
                     return;
                 }
 
-                List<LicenseNode> licenseList = new List<LicenseNode>();
-                licenseList = this.notExpiredLicenseList.ToList();
+                List<LicenseNode> licenseList = this.notExpiredLicenseList.ToList();
                 LicenseNode licenseNode = this.notExpiredLicenseList.ToList()[selectedIndex];
 
                 licenseList.RemoveAt(selectedIndex);
@@ -958,8 +956,7 @@ namespace LicenseManagerViewModel
                     return;
                 }
 
-                List<LicenseNode> licenseList = new List<LicenseNode>();
-                licenseList = this.notExpiredLicenseList.ToList();
+                List<LicenseNode> licenseList = this.notExpiredLicenseList.ToList();
                 LicenseNode licenseNode = this.notExpiredLicenseList.ToList()[selectedIndex];
 
                 licenseList.RemoveAt(selectedIndex);
