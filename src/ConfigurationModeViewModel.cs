@@ -209,7 +209,7 @@ namespace LicenseManagerViewModel
                     // stores it only if the field still holds the list read above. If another
                     // thread changed the field meanwhile, the loop retries with the newer list, so
                     // no concurrent add or remove is lost.
-                    handler = System.Threading.Interlocked.CompareExchange<EventHandler>(
+                    handler = Interlocked.CompareExchange<EventHandler>(
                     ref this.configurationModeEventHandler, newHandler, comparandHandler);
                 }
                 while (handler != comparandHandler);
@@ -225,7 +225,7 @@ namespace LicenseManagerViewModel
                     EventHandler newHandler = (EventHandler)Delegate.Remove(comparandHandler, value);
                     // Same retry loop for unsubscribe. Removing a handler that was never added
                     // returns the list unchanged, and removing the last one leaves the field null.
-                    handler = System.Threading.Interlocked.CompareExchange<EventHandler>(
+                    handler = Interlocked.CompareExchange<EventHandler>(
                     ref this.configurationModeEventHandler, newHandler, comparandHandler);
                 }
                 while (handler != comparandHandler);
@@ -247,7 +247,7 @@ namespace LicenseManagerViewModel
                     PropertyChangedEventHandler newHandler =
                                 (PropertyChangedEventHandler)Delegate.Combine(
                                 comparandHandler, value);
-                    handler = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(
+                    handler = Interlocked.CompareExchange<PropertyChangedEventHandler>(
                     ref this.propertyChanged, newHandler, comparandHandler);
                 }
                 while (handler != comparandHandler);
@@ -262,7 +262,7 @@ namespace LicenseManagerViewModel
                     comparandHandler = handler;
                     PropertyChangedEventHandler newHandler =
                     (PropertyChangedEventHandler)Delegate.Remove(comparandHandler, value);
-                    handler = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(
+                    handler = Interlocked.CompareExchange<PropertyChangedEventHandler>(
                     ref this.propertyChanged, newHandler, comparandHandler);
                 }
                 while (handler != comparandHandler);
@@ -282,7 +282,7 @@ namespace LicenseManagerViewModel
                 {
                     comparandHandler = handler;
                     EventHandler newHandler = (EventHandler)Delegate.Combine(comparandHandler, value);
-                    handler = System.Threading.Interlocked.CompareExchange<EventHandler>(
+                    handler = Interlocked.CompareExchange<EventHandler>(
                     ref this.licenseServerConfigGridCellValueChangedEventHandler, newHandler, comparandHandler);
                 }
                 while (handler != comparandHandler);
@@ -296,7 +296,7 @@ namespace LicenseManagerViewModel
                 {
                     comparandHandler = handler;
                     EventHandler newHandler = (EventHandler)Delegate.Remove(comparandHandler, value);
-                    handler = System.Threading.Interlocked.CompareExchange<EventHandler>(
+                    handler = Interlocked.CompareExchange<EventHandler>(
                     ref this.licenseServerConfigGridCellValueChangedEventHandler, newHandler, comparandHandler);
                 }
                 while (handler != comparandHandler);
