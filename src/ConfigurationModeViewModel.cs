@@ -166,7 +166,7 @@ namespace LicenseManagerViewModel
                     // Created once and reused, so every binding shares a single command instance.
                     this.loadMasterModeCommand = new DelegateCommand(
                         this.LoadMasterModeExecute,
-                        this.CanLoadMasterModeCanExecute);
+                        this.CanLoadMasterModeExecute);
                 }
                 return this.loadMasterModeCommand;
             }
@@ -183,7 +183,7 @@ namespace LicenseManagerViewModel
                 {
                     this.loadSingleNodeCommand = new DelegateCommand(
                         this.LoadSingleNodeExecute,
-                        this.CanLoadSingleNodeExecuteCanExecute);
+                        this.CanLoadSingleNodeExecute);
                 }
                 return this.loadSingleNodeCommand;
             }
@@ -628,7 +628,7 @@ namespace LicenseManagerViewModel
         /// Command load Master Mode
         /// </summary>
         /// <returns>always returns true</returns>
-        private bool CanLoadMasterModeCanExecute()
+        private bool CanLoadMasterModeExecute()
         {
             // Always true, so the command stays enabled, including while a switch is running.
             return true;
@@ -638,7 +638,7 @@ namespace LicenseManagerViewModel
         /// Command load single Mode
         /// </summary>
         /// <returns>always returns true</returns>
-        private bool CanLoadSingleNodeExecuteCanExecute()
+        private bool CanLoadSingleNodeExecute()
         {
             return true;
         }
