@@ -385,8 +385,8 @@ namespace LicenseManagerViewModel
         private static void ChangeServiceStartupMode(string serviceName, string startMode)
         {
             // WMI object path selecting the Win32_Service instance by its name.
-            string filterString = "Win32_Service.Name='" + serviceName + "'";
-            using (ManagementObject service = new ManagementObject(new ManagementPath(filterString)))
+            string servicePath = "Win32_Service.Name='" + serviceName + "'";
+            using (ManagementObject service = new ManagementObject(new ManagementPath(servicePath)))
             {
                 ManagementBaseObject parameter = service.GetMethodParameters("ChangeStartMode");
                 // Win32_Service.ChangeStartMode takes values such as "Automatic", "Manual" or
