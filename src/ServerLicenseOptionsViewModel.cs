@@ -371,7 +371,7 @@ namespace LicenseManagerViewModel
             // On the tab whose text is "SYSTEM" in any case, the unassigned license and the
             // machine list selection are used. Any other tab uses the assign-to-node machine and
             // the selected license.
-            if (LicenseViewModel.SelectedTabItem.ToString().ToUpper(CultureInfo.InvariantCulture).Equals("SYSTEM"))
+            if (LicenseViewModel.SelectedTabItem.ToUpper(CultureInfo.InvariantCulture).Equals("SYSTEM"))
             {
                 this.selectedLicenseToInstall = LicenseViewModel.SelectedNonAssignedLicense;
                 this.selectedMachineToInstall = MachineViewModel.SelectedMachine;
