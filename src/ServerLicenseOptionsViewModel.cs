@@ -225,16 +225,16 @@ namespace LicenseManagerViewModel
                 return nodeTypeMachine;
             }
 
-            using (MachineDataModel machine = new MachineDataModel())
+            using (MachineDataModel machineData = new MachineDataModel())
             {
                 // Only Simsci lookups use the license server version. Other node types ignore it.
                 if (nodeType == MachineOrLicenseType.Simsci)
                 {
-                    nodeTypeMachine = machine.FetchSimsciMachineByMachineName(machineName, nodeType, licenseServerVersion);
+                    nodeTypeMachine = machineData.FetchSimsciMachineByMachineName(machineName, nodeType, licenseServerVersion);
                 }
                 else
                 {
-                    nodeTypeMachine = machine.FetchMachineByMachineName(machineName, nodeType);
+                    nodeTypeMachine = machineData.FetchMachineByMachineName(machineName, nodeType);
                 }
             }
 
@@ -256,17 +256,17 @@ namespace LicenseManagerViewModel
                 return;
             }
 
-            using (ServerLicenseOptionsModel createServerLicenseOptions = new ServerLicenseOptionsModel())
+            using (ServerLicenseOptionsModel serverLicenseOptionsModel = new ServerLicenseOptionsModel())
             {
                 // Only Feature and Simsci licenses fill a list. Any other type leaves both lists
                 // unchanged.
                 if (this.selectedLicenseToInstall.LicenseType.Equals(MachineOrLicenseType.Feature))
                 {
-                    this.ServerLicenseOptionsDetails = createServerLicenseOptions.CreateServerLicenseOptions(this.selectedMachineToInstall.MachineName, this.selectedLicenseToInstall);
+                    this.ServerLicenseOptionsDetails = serverLicenseOptionsModel.CreateServerLicenseOptions(this.selectedMachineToInstall.MachineName, this.selectedLicenseToInstall);
                 }
                 else if (this.selectedLicenseToInstall.LicenseType.Equals(MachineOrLicenseType.Simsci))
                 {
-                    this.SimsciLicenseProductNodeDetails = createServerLicenseOptions.CreateServerLicenseProductNodeDetails(this.selectedMachineToInstall.MachineName, this.selectedMachineToInstall.ServiceName, this.selectedLicenseToInstall);
+                    this.SimsciLicenseProductNodeDetails = serverLicenseOptionsModel.CreateServerLicenseProductNodeDetails(this.selectedMachineToInstall.MachineName, this.selectedMachineToInstall.ServiceName, this.selectedLicenseToInstall);
                 }
             }
         }
@@ -388,16 +388,16 @@ namespace LicenseManagerViewModel
         /// </summary>
         private void SaveServerLicenseOptions()
         {
-            LicenseServerModel saveServerLicenseOptions = new LicenseServerModel();
+            LicenseServerModel licenseServerModel = new LicenseServerModel();
             // This relies on CreateServerLicenseOptions having set both selections. A null license
             // throws here.
             if (this.selectedLicenseToInstall.LicenseType.Equals(MachineOrLicenseType.Feature))
             {
-                saveServerLicenseOptions.UpdateLicenseServerConfig(this.selectedMachineToInstall, this.ServerLicenseOptionsDetails);
+                licenseServerModel.UpdateLicenseServerConfig(this.selectedMachineToInstall, this.ServerLicenseOptionsDetails);
             }
             else if (this.selectedLicenseToInstall.LicenseType.Equals(MachineOrLicenseType.Simsci))
             {
-                saveServerLicenseOptions.UpdateLicenseServerConfig(this.selectedMachineToInstall, this.SimsciLicenseProductNodeDetails);
+                licenseServerModel.UpdateLicenseServerConfig(this.selectedMachineToInstall, this.SimsciLicenseProductNodeDetails);
             }
 
             // The change flag is cleared only after the update call returns, so an exception
