@@ -283,7 +283,7 @@ namespace LicenseManagerViewModel
                 return false;
             }
 
-            int listCount = 0;
+            int matchCount = 0;
             // ServerLicenseOptionsDetails must already be filled, normally by
             // CreateServerLicenseOptions for a feature license. A null list throws here.
             foreach (LicenseServerConfigurationNode serverLicenseEntry in this.ServerLicenseOptionsDetails)
@@ -292,14 +292,14 @@ namespace LicenseManagerViewModel
                 // invariant culture. Rows with a null or empty option name never count.
                 if (!string.IsNullOrEmpty(serverLicenseEntry.LicenseOptionName) && entry.ToUpper(CultureInfo.InvariantCulture).Equals(serverLicenseEntry.LicenseOptionName.ToUpper(CultureInfo.InvariantCulture)))
                 {
-                    listCount++;
+                    matchCount++;
                 }
             }
 
             // The entry being checked is itself one of the rows, so a single match is just that
             // row and a duplicate needs two or more. For example, rows "Alpha" and "ALPHA" with
             // entry "alpha" count 2 and return true.
-            if (listCount > 1)
+            if (matchCount > 1)
             {
                 return true;
             }
@@ -322,20 +322,20 @@ namespace LicenseManagerViewModel
                 return false;
             }
 
-            int listCount = 0;
+            int matchCount = 0;
             foreach (SimsciLicenseProductNode serverLicenseEntry in this.SimsciLicenseProductNodeDetails)
             {
                 // Only the entity name is case-insensitive. Product code and member type must
                 // match exactly, including case, for a row to count.
                 if (!string.IsNullOrEmpty(serverLicenseEntry.EntityName) && entry.ToUpper(CultureInfo.InvariantCulture).Equals(serverLicenseEntry.EntityName.ToUpper(CultureInfo.InvariantCulture)) && productCode.Equals(serverLicenseEntry.ProductCode) && memberType.Equals(serverLicenseEntry.MemberType))
                 {
-                    listCount++;
+                    matchCount++;
                 }
             }
 
             // As in the other overload, a count of one is the row itself, so two or more matches
             // mean a duplicate.
-            if (listCount > 1)
+            if (matchCount > 1)
             {
                 return true;
             }
