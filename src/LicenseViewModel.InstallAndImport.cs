@@ -879,19 +879,19 @@ namespace LicenseManagerViewModel
                 this.FetchTheSelectedValuesForUnInstall();
                 result = this.UninstallTheSelectedComponentBasedOnType();
             }
-            catch (IOException exce)
+            catch (IOException ex)
             {
-                LicenseManagerLogger2.LogTrace("LicenseViewModel::UninstallSingleComponentFromMachine():" + exce.Message + exce.StackTrace);
+                LicenseManagerLogger2.LogTrace("LicenseViewModel::UninstallSingleComponentFromMachine():" + ex.Message + ex.StackTrace);
                 result = "Uninstall License Failed. Access denied or License(s) are not available to uninstall.";
             }
-            catch (NullReferenceException exce)
+            catch (NullReferenceException ex)
             {
-                LicenseManagerLogger2.LogTrace("LicenseViewModel::UninstallSingleComponentFromMachine():" + exce.Message + exce.StackTrace);
+                LicenseManagerLogger2.LogTrace("LicenseViewModel::UninstallSingleComponentFromMachine():" + ex.Message + ex.StackTrace);
                 result = "Uninstall License Failed. Access denied or License(s) are not available to uninstall.";
             }
-            catch (ArgumentException exce)
+            catch (ArgumentException ex)
             {
-                LicenseManagerLogger2.LogTrace("LicenseViewModel:: UninstallSingleComponentFromMachine():" + exce.Message + exce.StackTrace);
+                LicenseManagerLogger2.LogTrace("LicenseViewModel:: UninstallSingleComponentFromMachine():" + ex.Message + ex.StackTrace);
                 result = "Uninstall License Failed. Access denied or License(s) are not available to uninstall.";
             }
             finally
